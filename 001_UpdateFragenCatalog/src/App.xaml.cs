@@ -1,0 +1,6 @@
+namespace UpdateFragenCatalog
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}

@@ -1,0 +1,121 @@
+using PrivaZo.Classes;
+using System;
+using System.ComponentModel;
+using System.Data.Entity;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Input;
+
+namespace PrivaZo
+{
+	public partial class TmpRemoveFiles : Window
+	{
+
+        public TmpRemoveFiles()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Only reports folder and file names and changes nothing on disk.
+        /// </summary>
+        private void scanModules(IProgress<string> progress) {
+            progress.Report("Сканируем папки...");
+            string[] dirs = Directory.GetDirectories("modules", "*files*", SearchOption.AllDirectories);
+            foreach(var dir in dirs) {
+                progress.Report("Folder" + dir);
+                var filePaths = Directory.GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly);
+                foreach(var p in filePaths) {
+                    progress.Report( p);
+                }
+            }
+
+        }
+        private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            // Once the log passes 50 lines it starts over, so the TextBox does not grow without
+            // bound.
+            if (tbProgress.LineCount > 50) tbProgress.Text = "";
+            tbProgress.Text = tbProgress.Text+e.UserState.ToString()+Environment.NewLine;
+        }
+
+        /// <summary>
+        /// Runs on the BackgroundWorker thread. It checks the top-level files of every folder under
+        /// "modules" whose name contains "files", then of every one containing "previews". Each
+        /// file with no matching media record is copied to F:\Backup\ and removed. Progress goes
+        /// through ReportProgress so only the UI thread touches the TextBox.
+        /// </summary>
+        private void worker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            int i = 0;
+            string[] dirs = Directory.GetDirectories("modules", "*files*", SearchOption.AllDirectories);
+            foreach (var dir in dirs)
+            {
+                (sender as BackgroundWorker).ReportProgress(i, dir);
+                // The backup mirrors the relative path, e.g. "modules\a\files" becomes
+                // "F:\Backup\modules\a\files". CreateDirectory also creates any missing parents.
+                if (!Directory.Exists("F:\\Backup\\" + dir)) Directory.CreateDirectory("F:\\Backup\\" + dir);
+                var filePaths = Directory.GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly);
+                foreach (var p in filePaths)
+                {
+                    string fast = Path.GetFileName(p);
+                    // A file counts as used when its name appears anywhere inside file_path_de or
+                    // collection_items_de through SQL LIKE. This is a substring match. Count()
+                    // runs the query, and line 60 runs it again.
+                    var cnt = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.file_path_de, $"%{fast}%") || DbFunctions.Like(me.collection_items_de, $"%{fast}%")) select me;
+                    if (cnt.Count() == 0) {
+                            // Copy runs before Delete, so a failed copy throws and the original
+                            // stays. File.Copy without overwrite throws if the backup already
+                            // holds that path.
+                            File.Copy(p, "F:\\Backup\\"+p);
+                            File.Delete(p);
+                    }
+                    (sender as BackgroundWorker).ReportProgress(i, p + " ("+fast+") -" + cnt.Count().ToString());
+                    // Yields the worker thread briefly after each file.
+                    Thread.Sleep(1);
+                }
+                Thread.Sleep(1);
+            }
+            // Preview files are matched only against preview_image_de.
+            dirs = Directory.GetDirectories("modules", "*previews*", SearchOption.AllDirectories);
+            foreach (var dir in dirs)
+            {
+                (sender as BackgroundWorker).ReportProgress(i, dir);
+                if (!Directory.Exists("F:\\Backup\\" + dir)) Directory.CreateDirectory("F:\\Backup\\"+dir);
+                var filePaths = Directory.GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly);
+                foreach (var p in filePaths)
+                {
+                    string fast = Path.GetFileName(p);
+                    var cnt = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.preview_image_de, $"%{fast}%")) select me;
+                    if (cnt.Count() == 0)
+                    {
+                            File.Copy(p, "F:\\Backup\\" + p);
+                            File.Delete(p);
+                    }
+                    (sender as BackgroundWorker).ReportProgress(i, p + " (" + fast + ") -" + cnt.Count().ToString());
+                    Thread.Sleep(1);
+                }
+                Thread.Sleep(1);
+            }
+
+        }
+
+        /// <summary>
+        /// Each click starts a separate worker, so a second click while one runs starts another
+        /// pass over the same folders.
+        /// </summary>
+        private void Button_PreviewMouseLeftButtonUpAsync(object sender, MouseButtonEventArgs e)
+        {
+            tbProgress.Text = "Начинаем работать..."+Environment.NewLine;
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerReportsProgress = true;
+            worker.DoWork += worker_DoWork;
+            worker.ProgressChanged += worker_ProgressChanged;
+            worker.RunWorkerAsync(10000);
+
+
+        }
+    }
+}
