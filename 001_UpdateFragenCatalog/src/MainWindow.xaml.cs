@@ -365,6 +365,8 @@ namespace UpdateFragenCatalog
         public MainWindow()
         {
             InitializeComponent();
+            string[] args = Environment.GetCommandLineArgs();
+            if (args.Length > 2) { File1.Content = args[1]; File2.Content = args[2]; }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -377,11 +379,10 @@ namespace UpdateFragenCatalog
                 UpdateLayout();
                 pathPrivazo = File1.Content.ToString();
                 pathUpdate = File2.Content.ToString();
-                // Close only requests the window to close; execution carries on to the checks
-                // below.
                 if (pathPrivazo == "" || pathUpdate == "")
                 {
                     MessageBox.Show("Select two files please"); Close();
+                    return;
                 }
                 if (!File.Exists(pathUpdate))
                 {
