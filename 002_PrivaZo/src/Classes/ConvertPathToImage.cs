@@ -7,7 +7,6 @@ using System.Windows.Shapes;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Dsafa.WpfColorPicker;
-using PrivaZo.Classes.Controllers;
 
 
 namespace PrivaZo.Classes
