@@ -9,8 +9,9 @@ namespace FontAwesome.WPF
     public enum FontAwesomeIcon
     {
         ArrowLeft = 1, ArrowsH, CheckSquareOutline, ChevronLeft, ChevronRight, Close, Coffee, Columns,
-        Comment, Desktop, Expand, Eye, EyeSlash, Folder, FolderOpen, FolderOutline, Image, LevelUp,
-        PaintBrush, PauseCircle, PlayCircle, Share, Spinner, Star, StarOutline, StickyNote, Stop, Th,
-        Trash, Upload, VideoCamera, VolumeUp
+        Comment, Desktop, Download, Exchange, Expand, Eye, EyeSlash, Folder, FolderOpen, FolderOutline,
+        Home, Image, LevelUp, List, Magnet, PaintBrush, PauseCircle, PlayCircle, QuestionCircle, Share,
+        SignOut, Spinner, Star, StarOutline, StickyNote, Stop, Th, Trash, Upload, Users, VideoCamera,
+        VolumeUp
     }
 }

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using PrivaZo.Classes;
-using PrivaZo.Manage;
 using PrivaZo.UserControls;
 using System;
 using System.Collections.Generic;
@@ -120,7 +119,7 @@ namespace PrivaZo.Dialogs
             dgPresentationList.ItemsSource = pE;
         }
 
-        private void generateDownloadPack()
+        private void generateDownloadPack(List<presentationExportList> exportList)
         {
             int countFiles;
             int processedFiles;
@@ -156,7 +155,7 @@ namespace PrivaZo.Dialogs
 
             if (exportPresentations)
             {
-                List<int> presentationPks = (from x in (List<presentationExportList>)dgPresentationList.ItemsSource where x.ischecked select x.id).ToList();
+                List<int> presentationPks = (from x in exportList where x.ischecked select x.id).ToList();
 
                 // The checked ids are joined into IN (...). If nothing is checked, this becomes
                 // "IN ()".
@@ -606,7 +605,8 @@ namespace PrivaZo.Dialogs
             // removes the handler again.
             this.Closing += Window_Closing;
 
-            Task.Factory.StartNew(() => generateDownloadPack());
+            List<presentationExportList> exportList = (List<presentationExportList>)dgPresentationList.ItemsSource;
+            Task.Factory.StartNew(() => generateDownloadPack(exportList));
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
