@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
+using WibuCmNET;
 
 namespace PrivaZo.Classes
 {
@@ -21,7 +22,7 @@ namespace PrivaZo.Classes
     /// the licensed modules, the open windows and the shared helpers. Its initializers create no
     /// WPF object.
     /// </summary>
-    public static class Globals
+    public static partial class Globals
     {
         /* PATHS AND DATA */
         public static string cachePath;
@@ -41,6 +42,11 @@ namespace PrivaZo.Classes
         public static string CompanyName = "";
         public static string CompanyAddress = "";
         public static string CompanyLogo = "";
+        /// <summary>
+        /// The users file where pwn.dat is missing: the administrator alone, who logs in as admin
+        /// with the password privazo and changes both in EditAdmin.
+        /// </summary>
+        private const string defaultUsers = "<users><user login=\"\" firstname=\"\" lastname=\"\" pass=\"\" id=\"1\" isadmin=\"1\" secondlogin=\"admin\" secondpass=\"{0}\" photo=\"\" username=\"\" usersurname=\"\"/></users>";
 
         /* LICENCE: filled at login from the dongle */
         public static Dictionary<string, List<string>> accessedIDS = new Dictionary<string, List<string>>();
@@ -100,6 +106,63 @@ namespace PrivaZo.Classes
             }
             db = new MyDatabase();
             dbcontext = new DBContext(new SQLiteConnection("Data Source=" + dbFile));
+        }
+
+        /// <summary>
+        /// Reads the users from pwn.dat (pwn.xml zipped, in the working directory) into xmlAccess
+        /// and DbUserList; without pwn.dat the default users file is taken.
+        /// </summary>
+        public static void loadUsers()
+        {
+            xmlAccess.LoadXml(File.Exists("pwn.dat") ? UnZip("pwn.dat", "pwn.xml") : string.Format(defaultUsers, CreateMD5(MainPass + "-privazo")));
+            DbUserList.Clear();
+            foreach (XmlElement u in xmlAccess.SelectNodes("//user"))
+                DbUserList.Add(new cUsers(u.GetAttribute("login"), u.GetAttribute("firstname"), u.GetAttribute("lastname"), u.GetAttribute("pass"),
+                    Convert.ToInt32(u.GetAttribute("id")), u.GetAttribute("isadmin") == "1", u.GetAttribute("secondlogin"), u.GetAttribute("secondpass"),
+                    u.GetAttribute("photo"), u.GetAttribute("username"), u.GetAttribute("usersurname")));
+        }
+
+        /// <summary>
+        /// A teacher logs in with login and pass, the administrator with secondlogin and
+        /// secondpass (logins in any case, as they are unique regardless of case). On success the
+        /// user, his settings (a teacher_settings row with the defaults is made where he has none),
+        /// his ticked media and the modules the licence dongle grants are set; empty input fails.
+        /// </summary>
+        public static bool logIn(string login, string password)
+        {
+            if (login == "" || password == "") return false;
+            string hash = CreateMD5(MainPass + "-" + password);
+            cUsers user = DbUserList.FirstOrDefault(u => login.Equals(u.login, StringComparison.OrdinalIgnoreCase) && u.pass == hash
+                || u.isadmin && login.Equals(u.secondlogin, StringComparison.OrdinalIgnoreCase) && u.secondpass == hash);
+            if (user == null) return false;
+            currentUser = user;
+            teacherID = user.id.ToString();
+            teacherName = user.isadmin && user.secondlogin != "" ? user.secondlogin : user.login;
+            AdminLogin = user.isadmin ? teacherName : "";
+            AdminPassword = user.isadmin ? password : "";
+
+            int id = user.id;
+            teacher_settings settings = dbcontext.teacher_settings.FirstOrDefault(t => t.teacher_id == id);
+            if (settings == null)
+            {
+                settings = dbcontext.teacher_settings.Add(new teacher_settings { teacher_id = id });
+                dbcontext.SaveChanges();
+            }
+            isShowClock = settings.display_presentation_time;
+            isAutoPlayVideos = settings.autoplay_videos;
+            isAutoPlaySound = settings.autoplay_audios;
+            isVideoPlayOnlyInSecondScreen = settings.videos_on_sec_screen_only;
+            isSecondScreenOpen = settings.is_second_screen_open;
+            NoteFontSizeLong = settings.font_size_long;
+            checkedMedia = dbcontext.teacher_checked.Where(t => t.teacher_id == id).ToList();
+
+            string[] modules = LicenceDongle.IsPresent() ? LicenceDongle.GetGrantedModuleIds() : new string[0];
+            accessedIDS = new Dictionary<string, List<string>> { { "dongle", modules.ToList() } };
+            sAccessedIDS = string.Join(",", modules.Select(m => "'" + m + "'"));
+            // The question catalogue is no licensed module: its updates are listed for every school
+            // (ucwUpdates) and its tables are not among the modules.
+            showFragenInMenu = true;
+            return true;
         }
 
         /// <summary>

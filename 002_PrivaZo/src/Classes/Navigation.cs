@@ -17,3 +17,23 @@ namespace PrivaZo.Classes
         public NavigateEventArgs(string token) : base(NavEvents.NavigateEvent) => Token = token;
     }
 }
+
+namespace PrivaZo
+{
+    /// <summary>
+    /// A page of the main screen that is told when it is shown and when it is left.
+    /// </summary>
+    public interface IActivatablePage
+    {
+        void OnActivate();
+        void OnDeactivate();
+    }
+
+    /// <summary>
+    /// Shows the page named by the token ("Main", "Admin", "MainMedia", "Fragen", ...).
+    /// </summary>
+    public interface INavigationService
+    {
+        void Navigate(string token);
+    }
+}
