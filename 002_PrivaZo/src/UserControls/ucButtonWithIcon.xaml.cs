@@ -27,7 +27,7 @@ namespace PrivaZo.UserControls
         {
             // Raised on left-button release anywhere over the grid, whose transparent background
             // keeps the empty area hit-testable.
-            MouseClick?.Invoke(this, new RoutedEventArgs());
+            MouseClick?.Invoke(this, e);
         }
     }
 

@@ -25,7 +25,6 @@ using System.Threading;
 using Conversive.PHPSerializationLibrary;
 using System.Diagnostics;
 using System.Data.SqlClient;
-using Usb.Events;
 
 namespace PrivaZo.ucWindows
 {
@@ -36,7 +35,6 @@ namespace PrivaZo.ucWindows
         private DispatcherTimer fillTimer = null;
         private DispatcherTimer fillContentTimer = null;        
         private Dictionary<string, List<string>> relatedCards;
-        private ProgressBarWindow pgWindow = null;
         private bool dragButtonGreen = true;
         
         private Point _startPosition;
@@ -91,7 +89,7 @@ namespace PrivaZo.ucWindows
             ComboCategories.SelectionChanged -= ComboCategories_SelectionChanged;
             fillFirstCombo();
             UserControls.ucComboBoxItem cbi = (UserControls.ucComboBoxItem)ComboCategories.SelectedItem;
-            if (cbi == null) {
+            if (cbi?.Tag == null) {
                 ComboCategories.SelectedIndex = 0;
                 cbi = (UserControls.ucComboBoxItem)ComboCategories.Items[0];
             }
@@ -108,6 +106,7 @@ namespace PrivaZo.ucWindows
             context = Globals.dbcontext;
             TopicID = "";
             fillFirstCombo();            
+            ComboCategories.SelectionChanged += ComboCategories_SelectionChanged;
             createFillTimer();
             createFillContentTimer();
         }
@@ -228,7 +227,7 @@ namespace PrivaZo.ucWindows
             ComboCategories.SelectionChanged -= ComboCategories_SelectionChanged;
             fillFirstCombo();            
             UserControls.ucComboBoxItem cbi = (UserControls.ucComboBoxItem)ComboCategories.SelectedItem;
-            if (cbi == null)
+            if (cbi?.Tag == null)
             {
                 ComboCategories.SelectedIndex = 0;
                 cbi = (UserControls.ucComboBoxItem)ComboCategories.Items[0];
@@ -1084,7 +1083,7 @@ namespace PrivaZo.ucWindows
         private void ComboSubCategories_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             spPresentationSource.Children.Clear();
-            ComboBox cb = (ComboBox)sender;
+            ucComboBox cb = (ucComboBox)sender;
 
             UserControls.ucComboBoxItem cbi = (UserControls.ucComboBoxItem)cb.SelectedItem;
             if (cbi == null) return;
@@ -1219,9 +1218,9 @@ namespace PrivaZo.ucWindows
                     Dictionary<string, string> card = rows[i];
                     allCards.Add(card);
                     bool isChecked = true;
-                    if (lChecked.Any(ta => ta.media_element_id == card["id"]))
+                    if (lChecked.Any(ta => ta.media_element_id == card["media_element_id"]))
                     {
-                        teacher_checked tcheck = lChecked.Where(c => c.media_element_id == card["id"]).FirstOrDefault<teacher_checked>();
+                        teacher_checked tcheck = lChecked.Where(c => c.media_element_id == card["media_element_id"]).FirstOrDefault<teacher_checked>();
                         isChecked = tcheck.is_checked == 1;
                     }
                     lPreparedCards[card["media_element_id"]] = isChecked;
@@ -1363,9 +1362,9 @@ namespace PrivaZo.ucWindows
                     Dictionary<string, string> card = rows[i];
                     allCards.Add(card);
                     bool isChecked = true;
-                    if (lChecked.Any(ta => ta.media_element_id == card["id"]))
+                    if (lChecked.Any(ta => ta.media_element_id == card["media_element_id"]))
                     {
-                        teacher_checked tcheck = lChecked.Where(c => c.media_element_id == card["id"]).FirstOrDefault<teacher_checked>();
+                        teacher_checked tcheck = lChecked.Where(c => c.media_element_id == card["media_element_id"]).FirstOrDefault<teacher_checked>();
                         isChecked = tcheck.is_checked == 1;
                     }
                     lPreparedCards[card["media_element_id"]] = isChecked;
@@ -1494,7 +1493,7 @@ namespace PrivaZo.ucWindows
                 foreach (Dictionary<string, string> card in rows)
                 {
                     Dictionary<string, string> media_type = lMediaTypes.Find(d => d["id"] == card["media_type_id"]);
-                    if (media_type["type"] != mediaType)
+                    if (getCardType(card["media_type_id"]) != mediaType)
                     {
                         continue;
                     }

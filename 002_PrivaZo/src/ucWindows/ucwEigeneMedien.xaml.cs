@@ -1,4 +1,3 @@
-using CefSharp;
 using FontAwesome.WPF;
 using Microsoft.Win32;
 using NReco.VideoConverter;
@@ -1283,7 +1282,7 @@ namespace PrivaZo.ucWindows
         private PresentationCard _dummyDragSource = null;
         private void ScrollViewer_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            _isDown = true;
+            _isDown = e.Source is PresentationCard;
             _isDragging = false;
             _startPoint = e.GetPosition(CardFolderContainer);
 

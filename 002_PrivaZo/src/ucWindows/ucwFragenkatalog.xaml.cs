@@ -114,6 +114,7 @@ namespace PrivaZo.ucWindows
                 dmodule.parentid = Convert.ToInt32(module["parent_id"]);
                 dmodule.title = module["title"];
                 moduleList.Add(dmodule);
+                gChapterList.Children.Add(new CheckBox { Content = module["title"], Tag = module["id"] });
 
                 string sqlTopics = "SELECT * FROM sylevex_topics WHERE fragen_module_id=" + module["id"] + " ORDER BY sort";
                 topics = db.Execute(sqlTopics);
@@ -1101,6 +1102,7 @@ namespace PrivaZo.ucWindows
 
         private void Fragen_Loaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= Fragen_Loaded;
             this.iVideoPlayer.LoadedBehavior = MediaState.Manual;
             fillModules();
             foreach (TextBlock t in FindVisualChildren<TextBlock>(spTopicList))
