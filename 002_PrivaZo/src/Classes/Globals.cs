@@ -21,7 +21,7 @@ namespace PrivaZo.Classes
     /// the licensed modules, the open windows and the shared helpers. Its initializers create no
     /// WPF object.
     /// </summary>
-    public static class Globals
+    public static partial class Globals
     {
         /* PATHS AND DATA */
         public static string cachePath;

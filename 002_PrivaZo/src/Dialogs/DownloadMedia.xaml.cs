@@ -472,7 +472,7 @@ namespace PrivaZo.Dialogs
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    pbProgress.IsIndeterminate = true;
+                    pbProgress.IsIndeterminate = false;
                     pbProgress.Minimum = 0;
                     pbProgress.Maximum = countFiles;
                 }));

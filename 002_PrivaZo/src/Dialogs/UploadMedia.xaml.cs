@@ -131,13 +131,8 @@ namespace PrivaZo.Dialogs
 
         private string changeFolderName(Dictionary<string, string> keyValuePairs, string qs)
         {
-            foreach(KeyValuePair<string, string> kv in keyValuePairs)
-            {
-                string fk = "'folder" + kv.Key + "'";
-                string fv = "'folder" + kv.Value + "'";
-                qs = qs.Replace(fk, fv);
-            }
-            return qs;
+            // Each 'folderN' is replaced once, so a new id is not taken for an old one again.
+            return Regex.Replace(qs, @"'folder(\d+)'", m => keyValuePairs.TryGetValue(m.Groups[1].Value, out string v) ? "'folder" + v + "'" : m.Value);
         }
                 
 
@@ -308,7 +303,7 @@ namespace PrivaZo.Dialogs
 
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        pbProgress.IsIndeterminate = true;
+                        pbProgress.IsIndeterminate = false;
                         pbProgress.Minimum = 0;
                         pbProgress.Maximum = fileCount-1; // Устанавливаем максимум для ProgressBar
                         pbProgress.Value = 0; // Устанавливаем текущее значение
@@ -319,6 +314,8 @@ namespace PrivaZo.Dialogs
                     var events = new FastZipEvents();
                     events.Progress = (sender, e) =>
                     {
+                        // Progress fires at the start and at the end of each file: only the end counts.
+                        if (e.PercentComplete != 100) return;
                         processedFiles++;
                         Application.Current.Dispatcher.Invoke(() =>
                         {

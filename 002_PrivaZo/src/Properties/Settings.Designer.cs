@@ -21,5 +21,41 @@ namespace PrivaZo.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://cdn.updates.example/offline/privazo.ver")]
+        public string UpdateVersionUrl {
+            get {
+                return ((string)(this["UpdateVersionUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://cdn.updates.example/offline/privazo.zip")]
+        public string UpdateZipUrl {
+            get {
+                return ((string)(this["UpdateZipUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("8.8.8.8")]
+        public string OnlineCheckHost {
+            get {
+                return ((string)(this["OnlineCheckHost"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://www.google.com")]
+        public string OnlineCheckUrl {
+            get {
+                return ((string)(this["OnlineCheckUrl"]));
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ using PrivaZo.Classes;
 namespace PrivaZo.ucWindows {
   public partial class ucwOurUpdates : UserControl, IActivatablePage {
     private DispatcherTimer _timer;
-    string _updateUrl = "https://cdn.updates.example/offline/privazo.ver";
+    string _updateUrl = Properties.Settings.Default.UpdateVersionUrl;
     string _updateContent = "";
     private Version _version;
 
@@ -73,12 +73,12 @@ namespace PrivaZo.ucWindows {
     private bool IsConnectedToInternet() {
       try {
         using (Ping ping = new Ping()) {
-          PingReply reply = ping.Send("8.8.8.8", 1000);
+          PingReply reply = ping.Send(Properties.Settings.Default.OnlineCheckHost, 1000);
           return reply.Status == IPStatus.Success;
         }
       } catch {
         try {
-          WebRequest request = WebRequest.Create("http://www.google.com");
+          WebRequest request = WebRequest.Create(Properties.Settings.Default.OnlineCheckUrl);
           request.Timeout = 5000; // Таймаут в миллисекундах
           using (request.GetResponse()) {
             return true;
@@ -125,7 +125,7 @@ namespace PrivaZo.ucWindows {
     private async void BDownloadUpdate_Click(object sender, RoutedEventArgs e) {
       gridDownload.Visibility = Visibility.Visible;
       System.Threading.Thread.Sleep(500);
-      string url = "https://cdn.updates.example/offline/privazo.zip";
+      string url = Properties.Settings.Default.UpdateZipUrl;
       string localFolder = Path.Combine(Globals.cachePath, "Update");
       string localZipFile = Path.Combine(localFolder, "privazo.zip");
       string extractPath = localFolder;

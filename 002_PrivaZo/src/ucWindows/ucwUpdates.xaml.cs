@@ -37,8 +37,8 @@ namespace PrivaZo.ucWindows
 
 
              // Always lists the 'Fragenkatalog' row, plus updates whose name matches the caption
-             // of an accessed module. Globals.sAccessedIDS is inlined into IN (...), so it must be
-             // a comma-separated id list that is not empty.
+             // of an accessed module. Globals.sAccessedIDS is inlined into IN (...); without licensed
+             // modules that is IN (), which SQLite accepts, and only the catalogue row is listed.
              string sql_UpdateList = $"SELECT * FROM updates_offline WHERE name='Fragenkatalog' OR name IN (SELECT caption FROM modules WHERE id IN ({Globals.sAccessedIDS})) ORDER BY name ASC";
 
             List<Dictionary<string, string>> Updates_Offline = Globals.db.Execute(sql_UpdateList);
