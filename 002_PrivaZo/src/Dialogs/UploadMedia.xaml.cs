@@ -292,7 +292,7 @@ namespace PrivaZo.Dialogs
                                     if (goMatch.Success)
                                     {
                                         string goDocumentGuid = goMatch.Value;
-                                        QS = QS.Replace(goDocumentGuid, guidsDictionary[goDocumentGuid]);
+                                        QS = QS.Replace(goDocumentGuid, guidsDictionary.ContainsKey(goDocumentGuid) ? guidsDictionary[goDocumentGuid] : myNewGuid);
                                     }
                                     db.Execute(QS);
                                 }                                    
