@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using PrivaZo.Classes;
 using PrivaZo.Dialogs;
 using PrivaZo.UserControls;
-using CalteVik.AddOns;
 using CalteVik.UserControls;
 
 namespace PrivaZo.ucWindows
