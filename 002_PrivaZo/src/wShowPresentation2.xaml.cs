@@ -387,10 +387,11 @@ namespace PrivaZo
 
         private void SaveMainImage_OkClick(object sender, RoutedEventArgs e)
         {
-            string fName = "Temp/" + SaveMainImage.windowValue + ".png";
+            string fName = Globals.cachePath + @"Temp\" + SaveMainImage.windowValue + ".png";
             RenderVisualService.RenderToPNGFile(drawCanvas, fName);
             Globals.windowMainScreen.mainMediaWindow.setSelectedFolder = "folder2";
             Globals.windowMainScreen.mainMediaWindow.saveExternalImage(fName);
+            Globals.windowMainScreen.mainMediaWindow.setSelectedFolder = "folder1";
             SaveMainImage.Visibility = Visibility.Collapsed;
         }
 

@@ -1,10 +1,8 @@
-using CefSharp;
 using CefSharp.Wpf;
 using EzSockets;
 using FontAwesome.WPF;
 using PrivaZo;
 using PrivaZo.Classes;
-using PrivaZo.Pages;
 using PrivaZo.UserControls;
 using PrivaZo.ucWindows;
 using System;
@@ -155,8 +153,9 @@ namespace PrivaZo.ucWindows
                 if (Globals.loadedPresentationID == null)
                 {
                     SavePresentation.Visibility = Visibility.Visible;
-
-                    SavePresentation.OkClick += (object sender1, RoutedEventArgs e1) =>
+                    SavePresentation.OkClick -= savePresentationOkClick;
+                    SavePresentation.CancelClick -= savePresentationCancelClick;
+                    SavePresentation.OkClick += savePresentationOkClick = (object sender1, RoutedEventArgs e1) =>
                     {
                         if (SavePresentation.windowValue != "bild")
                         {
@@ -207,7 +206,7 @@ namespace PrivaZo.ucWindows
                         }
                     };
 
-                    SavePresentation.CancelClick += (object sender1, RoutedEventArgs e1) =>
+                    SavePresentation.CancelClick += savePresentationCancelClick = (object sender1, RoutedEventArgs e1) =>
                     {
                         this.RaiseEvent(new NavigateEventArgs("CreatePresentation"));
                         if (Globals.windowShowPresentation2 != null)

@@ -9,9 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Usb.Events;
 using static PrivaZo.Classes.Globals;
-using static PrivaZo.Classes.NotesAndSheets;
 using static PrivaZo.Classes.pCard;
 using PrivaZo.Classes;
 using PrivaZo.UserControls;
@@ -23,7 +21,6 @@ using NReco.VideoConverter;
 using System.Windows.Threading;
 using System.Diagnostics.Contracts;
 using System.Security.Cryptography;
-using PrivaZo.Languages;
 using System.Windows.Resources;
 
 namespace PrivaZo.ucWindows
@@ -466,7 +463,7 @@ namespace PrivaZo.ucWindows
                     // the current position of the mouse
                     double sx = e.GetPosition(svCardList).X;
                     bool isbeforeLastPC = true;
-                    foreach (PresentationCard c in CardList.Children.ToList().OfType<PresentationCard>())
+                    foreach (PresentationCard c in CardList.Children.OfType<PresentationCard>())
                     {
                         // if the target is a PC, but not a border 
                         if (c.GetType() == typeof(PresentationCard))

@@ -1,4 +1,3 @@
-using CefSharp;
 using CefSharp.Wpf;
 using FontAwesome.WPF;
 using System.IO;
@@ -17,7 +16,6 @@ using System.Windows.Shapes;
 using System.ComponentModel;
 using System.Threading;
 using System.IO.Compression;
-using XMLSerializer;
 using NReco.VideoConverter;
 using PrivaZo.Classes;
 using PrivaZo.UserControls;

@@ -198,13 +198,13 @@ namespace PrivaZo.ucWindows
                     if (System.IO.File.Exists(Path))
                     {
                         Confirm.Visibility = Visibility.Visible;
-                        // These handlers are attached again on every call, so after repeated saves
-                        // a single click runs several of them.
-                        Confirm.NegativeClick += delegate (object sender, RoutedEventArgs e) {
+                        Confirm.NegativeClick -= deleteDrawingNegativeClick;
+                        Confirm.PositiveClick -= deleteDrawingPositiveClick;
+                        Confirm.NegativeClick += deleteDrawingNegativeClick = delegate (object sender, RoutedEventArgs e) {
                             Confirm.Visibility = Visibility.Collapsed;
                         };
 
-                        Confirm.PositiveClick += delegate (object sender, RoutedEventArgs e) {
+                        Confirm.PositiveClick += deleteDrawingPositiveClick = delegate (object sender, RoutedEventArgs e) {
                             System.IO.File.Delete(Path);
                             Confirm.Visibility = Visibility.Collapsed;
                             drwLoad.IconColor = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#99000000")); //Grey button

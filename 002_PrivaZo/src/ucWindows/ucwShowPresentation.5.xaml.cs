@@ -14,7 +14,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Xml.Serialization;
-using PrivaZo.ucDialogs;
 using PrivaZo.UserControls;
 using Path = System.Windows.Shapes.Path;
 
@@ -480,6 +479,7 @@ namespace PrivaZo.ucWindows
                     newtb.Focus();
                     newtb.LostFocus += textBox_LostFocus;
                     newtb.TextChanged += Tb_TextChanged;
+                    newtb.PreviewKeyUp += newtb_PreviewKeyUpMain;
 
                     // A new text box always appears at the fixed point (200,100) of the canvas.
                     Canvas.SetTop(newtb, 100);

@@ -19,7 +19,6 @@ using FontAwesome.WPF;
 using Conversive.PHPSerializationLibrary;
 using System.Windows.Threading;
 using System.Collections;
-using PrivaZo.UserControls.PresentationPageControls;
 using System.Xml;
 using System.Security.RightsManagement;
 using System.Security.Cryptography;
@@ -56,6 +55,7 @@ namespace PrivaZo.ucWindows
         int mainMediaCounter = 0;
         bool DrawingOnOff_FromContext = false;
         bool callFromContext = false;
+        RoutedEventHandler savePresentationOkClick, savePresentationCancelClick, deleteDrawingPositiveClick, deleteDrawingNegativeClick;
 
         private Alert exitAlert = null;
 
@@ -333,6 +333,7 @@ namespace PrivaZo.ucWindows
             dataContext.stackPanel = CardList;
 
             isPresentationChanged = false;
+            isFullLoaded = true;
             gProgress.Visibility = Visibility.Collapsed;
             Action action = delegate ()
             {

@@ -22,7 +22,6 @@ using TheArtOfDev.HtmlRenderer.WPF;
 using CefSharp.Wpf;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
-using MessagesServer;
 using System.Runtime.InteropServices.ComTypes;
 using PrivaZo.Classes;
 using PrivaZo.UserControls;

@@ -1,4 +1,3 @@
-using CefSharp;
 using CefSharp.Wpf;
 using PrivaZo.Classes;
 using PrivaZo.UserControls;
@@ -13,9 +12,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Data.Entity.Migrations;
-using PrivaZo.Windows;
 using System.IO;
-using dynamicTablet;
 using System.Windows.Media.Animation;
 using System.Management;
 
@@ -445,7 +442,7 @@ namespace PrivaZo.ucWindows
                 ucMyBorder umb = CardList.Children[prevIndex] as ucMyBorder;
                 pcTmp = getPresentationCard(dCardList[umb.cardID]);
                 CardList.Children.Remove(umb);
-                CardList.Children.Insert(newIndex, pcTmp);
+                CardList.Children.Insert(prevIndex, pcTmp);
                 CardList.UpdateLayout();
             }
             else
@@ -462,7 +459,7 @@ namespace PrivaZo.ucWindows
                 // isCardClicked = true to the second display.
                 if (isClickCard)
                 {
-                    hl(ref newIndex);
+                    { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
 
                     MainImage.Focus();
                     showViewZone(ref pcTmp);
@@ -480,17 +477,16 @@ namespace PrivaZo.ucWindows
                     // set. Any larger jump, or a click, goes straight to another card. The | is a
                     // non-short-circuit OR, so both sides are always evaluated.
                     if (!(Math.Abs(newIndex - prevIndex) == 1) | isClickCard)
-                        hl(ref newIndex);
+                        { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
                     else
                     {
                         // Example: with 3 images and pointer 2, pressing right makes the pointer
-                        // 3. That is out of range, so hl moves to the next card. Otherwise
+                        // 3. That is out of range, so ActivateCard moves to the next card. Otherwise
                         // newIndex is reset to prevIndex so the same card stays active.
                         pcTmp.imagesCollectionPointer += newIndex - prevIndex;
-                        // The pointer is left at the out-of-range value (-1 or Count) when hl
-                        // switches cards. It is not clamped here.
+                        // When it switches cards, ActivateCard resets the pointer to 0.
                         if (pcTmp.imagesCollectionPointer < 0 || pcTmp.imagesCollectionPointer > pcTmp.imagesCollection.Count - 1)
-                            hl(ref newIndex);
+                            { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
                         else
                             newIndex = prevIndex;
                     }
@@ -499,7 +495,7 @@ namespace PrivaZo.ucWindows
                 {
                     // If there is no next card, nothing is shown or signalled.
                     if (!(newIndex < CardList.Children.Count)) return;
-                    hl(ref newIndex);
+                    { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
                 }
             }
             catch (Exception ex)
