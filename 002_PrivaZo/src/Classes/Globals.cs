@@ -22,7 +22,7 @@ namespace PrivaZo.Classes
     /// the licensed modules, the open windows and the shared helpers. Its initializers create no
     /// WPF object.
     /// </summary>
-    public static partial class Globals
+    public static class Globals
     {
         /* PATHS AND DATA */
         public static string cachePath;
@@ -53,7 +53,9 @@ namespace PrivaZo.Classes
         public static string sAccessedIDS = "";
         public static bool showFragenInMenu;
 
-        /* WINDOWS AND NAVIGATION */
+        /* WINDOWS AND NAVIGATION: the main screen, and the slide show's student-screen window while it is open */
+        public static MainScreen windowMainScreen;
+        public static wShowPresentation2 windowShowPresentation2;
         public static Window newWindow;
         public static Window oldWindow;
         public static bool XExit;
@@ -289,6 +291,42 @@ namespace PrivaZo.Classes
             teacher_settings settings = dbcontext.teacher_settings.FirstOrDefault(t => t.teacher_id == id);
             if (settings != null && Enum.TryParse(settings.controls_position, true, out HorizontalAlignment alignment))
                 controls.HorizontalAlignment = alignment;
+        }
+
+        /// <summary>
+        /// The hand-over folder, where the magnetic board (MagneticBoard.exe, a separate program)
+        /// puts the images it exports.
+        /// </summary>
+        public static string boardExportPath => cachePath + @"Magnettafel\";
+
+        /// <summary>
+        /// The export timer's work while the magnetic board runs (every 3 s): each image (.png,
+        /// .jpg, .gif) in the hand-over folder is moved into its taken\ subfolder, so it is added
+        /// once, and saved to the teacher's own media folder 3 "Magnettafel" the way a white-board
+        /// drawing is saved to folder 2. An image the board still writes can't be moved yet and
+        /// waits for the next tick; the taken files are deleted when the program ends. The timer
+        /// runs on a worker thread, so the work is done on the main window's dispatcher.
+        /// </summary>
+        public static void exportTimerWork(object state)
+        {
+            windowMainScreen.Dispatcher.Invoke(() =>
+            {
+                Directory.CreateDirectory(boardExportPath + "taken");
+                foreach (string file in Directory.GetFiles(boardExportPath).Where(f => new[] { ".png", ".jpg", ".gif" }.Contains(Path.GetExtension(f).ToLower())))
+                {
+                    string taken = boardExportPath + @"taken\" + Path.GetFileName(file);
+                    try
+                    {
+                        File.Delete(taken);
+                        File.Move(file, taken);
+                    }
+                    catch (IOException) { continue; }
+                    windowMainScreen.mainMediaWindow.setSelectedFolder = "folder3";
+                    windowMainScreen.mainMediaWindow.saveExternalImage(taken);
+                    windowMainScreen.mainMediaWindow.setSelectedFolder = "folder1";
+                    addFileToDeleteList(taken);
+                }
+            });
         }
     }
 }
