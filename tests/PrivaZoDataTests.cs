@@ -62,7 +62,7 @@ namespace Tests
             teacher_folders folder = new teacher_folders { teacher_id = 7, parent_id = 1, folder_name = "Vorfahrt" };
             Globals.dbcontext.teacher_folders.Add(folder);
             Globals.dbcontext.SaveChanges();
-            Assert.True(folder.id > 0);
+            Assert.True(folder.id > 3); // 1 to 3 are the root folders folder1 to folder3
 
             Assert.Equal("Vorfahrt", Globals.db.Execute("SELECT folder_name FROM teacher_folders WHERE id=" + folder.id)[0]["folder_name"]);
             Globals.db.Execute("INSERT INTO teacher_folders (teacher_id, parent_id, folder_name) VALUES ('7', 2, 'Tafel')");

@@ -61,6 +61,8 @@ namespace PrivaZo
             previousPage = currentPage;
             currentPage = token;
             ccContent.Content = pages[token];
+            // pages read their templated parts when activated
+            ccContent.UpdateLayout();
             topMenu.setActiveItem(token == "MainMedia" ? "Eigene" : Array.IndexOf(adminPages, token) >= 0 ? "Admin" : token);
             (ccContent.Content as IActivatablePage)?.OnActivate();
         }

@@ -124,7 +124,6 @@ namespace FontAwesome.WPF
                 case FontAwesomeIcon.PlayCircle: return "\u25B6";
                 case FontAwesomeIcon.QuestionCircle: return "\u2753";
                 case FontAwesomeIcon.Share: return "\u27A6";
-                case FontAwesomeIcon.SignOut: return "\U0001F6AA";
                 case FontAwesomeIcon.Spinner: return "\u21BB";
                 case FontAwesomeIcon.Star: return "\u2605";
                 case FontAwesomeIcon.StarOutline: return "\u2606";

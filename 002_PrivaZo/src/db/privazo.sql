@@ -46,6 +46,10 @@ CREATE TABLE teacher_checked (teacher_id INTEGER, media_element_id TEXT, is_chec
     PRIMARY KEY (teacher_id, media_element_id));
 
 CREATE TABLE teacher_folders (id INTEGER PRIMARY KEY, teacher_id INTEGER, parent_id INTEGER, folder_name TEXT);
+-- Ids 1 to 3 stand for the three root folders of the own media (folder1 to folder3, parent_id 1
+-- to 3), so the rows below keep them: a teacher's own folders start at 4.
+INSERT INTO teacher_folders (id, teacher_id, parent_id, folder_name) VALUES
+    (1, 0, 0, 'Eigene Medieninhalte'), (2, 0, 0, 'Weißwand'), (3, 0, 0, 'Magnettafel');
 
 CREATE TABLE teacher_settings (id INTEGER PRIMARY KEY, teacher_id INTEGER, autoplay_videos INTEGER,
     autoplay_audios INTEGER, student_screen_monitor_nr INTEGER, autoplay_collections INTEGER,
