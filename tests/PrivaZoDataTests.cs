@@ -123,6 +123,23 @@ namespace Tests
         }
 
         [Fact]
+        public void DeleteListedFiles_AtTheEnd_DeletesTheQueuedPathsAndFileUris()
+        {
+            string preview = Path.Combine(dir, "preview.png"), temp = Path.Combine(dir, "temp.jpg");
+            File.WriteAllText(preview, "");
+            File.WriteAllText(temp, "");
+            // own media pass the card image as a file URI, uploads their temp files as paths
+            Globals.addFileToDeleteList(new Uri(preview).ToString());
+            Globals.addFileToDeleteList(Path.Combine(dir, "gone.png"));
+            Globals.addFileToDeleteList(temp);
+
+            Globals.deleteListedFiles();
+
+            Assert.False(File.Exists(preview));
+            Assert.False(File.Exists(temp));
+        }
+
+        [Fact]
         public void RepairSerializedString_FixesEditedLengthsSoDeserializeSucceeds()
         {
             string broken = "a:2:{i:0;a:1:{s:9:\"file_path\";s:3:\"modules/Straße.jpg\";}i:1;a:1:{s:9:\"file_path\";s:99:\"a\";b\";}}";
