@@ -54,6 +54,8 @@ namespace Tests
             Assert.Empty(db.Execute("SELECT * FROM presentations"));
             // a select that fails is answered with no rows
             Assert.Empty(db.Execute("SELECT * FROM no_such_table"));
+            // the media types that upload, cards and slide show look up by name
+            Assert.Equal(new[] { "file", "html", "image", "pdf", "video" }, db.Execute("SELECT type FROM media_types ORDER BY type").Select(r => r["type"]));
         }
 
         [Fact]

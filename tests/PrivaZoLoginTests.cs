@@ -116,6 +116,19 @@ namespace Tests
 
             Assert.DoesNotContain(Globals.accessedIDS, kvp => kvp.Value.Contains("e8078e21"));
             Assert.Equal("", Globals.sAccessedIDS);
+        }
+
+        [Fact]
+        public void Login_OffersTheQuestionCatalogueOnceTheDatabaseHoldsOne()
+        {
+            loadUsersFile();
+            Assert.True(Globals.logIn("mueller", "geheim1"));
+            Assert.False(Globals.showFragenInMenu);
+
+            // what UpdateFragenCatalog copies in: modules and their topics
+            Globals.db.Execute("INSERT INTO fragen_modules (id, parent_id, title) VALUES (1, NULL, 'Grundstoff')");
+            Globals.db.Execute("INSERT INTO sylevex_topics (id, fragen_module_id, sort, title) VALUES (5, 1, 1, 'Vorfahrt')");
+            Assert.True(Globals.logIn("mueller", "geheim1"));
             Assert.True(Globals.showFragenInMenu);
         }
 

@@ -10,7 +10,7 @@ namespace FontAwesome.WPF
     {
         ArrowLeft = 1, ArrowsH, CheckSquareOutline, ChevronLeft, ChevronRight, Close, Coffee, Columns,
         Comment, Desktop, Download, Exchange, Expand, Eye, EyeSlash, Folder, FolderOpen, FolderOutline,
-        Home, Image, LevelUp, List, Magnet, PaintBrush, PauseCircle, PlayCircle, QuestionCircle, Share,
+        Home, Image, LevelUp, List, Magnet, PaintBrush, PauseCircle, Pencil, PlayCircle, QuestionCircle, Share,
         Spinner, Star, StarOutline, StickyNote, Stop, Th, Trash, Upload, Users, VideoCamera,
         VolumeUp
     }

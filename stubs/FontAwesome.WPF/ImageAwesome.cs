@@ -121,6 +121,7 @@ namespace FontAwesome.WPF
                 case FontAwesomeIcon.Magnet: return "\U0001F9F2";
                 case FontAwesomeIcon.PaintBrush: return "\U0001F58C";
                 case FontAwesomeIcon.PauseCircle: return "\u23F8";
+                case FontAwesomeIcon.Pencil: return "\u270E";
                 case FontAwesomeIcon.PlayCircle: return "\u25B6";
                 case FontAwesomeIcon.QuestionCircle: return "\u2753";
                 case FontAwesomeIcon.Share: return "\u27A6";

@@ -162,8 +162,9 @@ namespace PrivaZo.Classes
             accessedIDS = new Dictionary<string, List<string>> { { "dongle", modules.ToList() } };
             sAccessedIDS = string.Join(",", modules.Select(m => "'" + m + "'"));
             // The question catalogue is no licensed module: its updates are listed for every school
-            // (ucwUpdates) and its tables are not among the modules.
-            showFragenInMenu = true;
+            // (ucwUpdates) and its tables are not among the modules. Its entry shows once
+            // UpdateFragenCatalog has filled the catalogue with topics.
+            showFragenInMenu = db.Execute("SELECT t.id FROM sylevex_topics AS t INNER JOIN fragen_modules AS m ON m.id=t.fragen_module_id LIMIT 1").Count > 0;
             return true;
         }
 

@@ -96,6 +96,15 @@ namespace PrivaZo.Dialogs
             return value?.Replace("'", "''");
         }
 
+        /// <summary>
+        /// The column's value as an SQL literal. MyDatabase reads NULL as "", so an empty value of a
+        /// number column goes out as NULL again: EF can't read '' as a number.
+        /// </summary>
+        private static string SqlValue(KeyValuePair<string, string> column, List<string> numberColumns)
+        {
+            return column.Value == "" && numberColumns.Contains(column.Key) ? "NULL" : "'" + SqlText(column.Value) + "'";
+        }
+
 
         /// <summary>
         /// Every presentation of the teacher starts out checked for export.
@@ -275,6 +284,8 @@ namespace PrivaZo.Dialogs
                 string insertMainMedia = "";
 
                 List<Dictionary<string, string>> mainMedia = db.Execute(sql);
+                List<string> numberColumns = db.Execute("PRAGMA table_info(media_elements)").Concat(db.Execute("PRAGMA table_info(media_element_versions)"))
+                    .Where(c => c["type"] == "INTEGER").Select(c => c["name"]).ToList();
 
                 elemCount += mainMedia.Count;
 
@@ -299,7 +310,8 @@ namespace PrivaZo.Dialogs
                     string trennzeichen = "";
 
                     // The column list follows the dictionary's order, so every column of the
-                    // source row is copied. Every value is quoted, numbers included.
+                    // source row is copied. Every value is quoted, numbers included, but for the
+                    // empty value of a number column, which goes out as NULL.
                     foreach (KeyValuePair<string, string> kvp in mainElem)
                     {
                         collumns += trennzeichen + kvp.Key;
@@ -310,7 +322,7 @@ namespace PrivaZo.Dialogs
                             values += trennzeichen + "'" + GUID + "'";
                         }
                         else
-                            values += trennzeichen + "'" + (kvp.Key == "teacher_id" ? "@teacher_id@" : SqlText(kvp.Value)) + "'";
+                            values += trennzeichen + (kvp.Key == "teacher_id" ? "'@teacher_id@'" : SqlValue(kvp, numberColumns));
 
                         trennzeichen = ",";
                     }
@@ -391,7 +403,7 @@ namespace PrivaZo.Dialogs
                             values += trennzeichen2 + "'" + SqlText(result2) + "'";
                         }
                         else
-                            values += trennzeichen2 + "'" + SqlText(kvp.Value) + "'";
+                            values += trennzeichen2 + SqlValue(kvp, numberColumns);
 
                         trennzeichen2 = ",";
                     }

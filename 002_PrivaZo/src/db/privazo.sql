@@ -12,6 +12,9 @@ CREATE TABLE chapters (id TEXT PRIMARY KEY, module_id TEXT, parent_id TEXT, topi
     teacher_wb_chapter INTEGER, teacher_id INTEGER);
 
 CREATE TABLE media_types (id TEXT PRIMARY KEY, type TEXT, caption TEXT);
+-- The media types the code looks up by name (own media upload, cards, slide show, cache).
+INSERT INTO media_types (id, type, caption) VALUES
+    ('1', 'image', 'Bild'), ('2', 'video', 'Video'), ('3', 'pdf', 'PDF'), ('4', 'file', 'Datei'), ('5', 'html', 'HTML');
 
 CREATE TABLE media_elements (id TEXT PRIMARY KEY, barcode TEXT, media_type_id TEXT, chapter_id TEXT,
     teacher_id INTEGER, sort INTEGER DEFAULT 0, is_deactivated INTEGER, is_hidden INTEGER DEFAULT 0,

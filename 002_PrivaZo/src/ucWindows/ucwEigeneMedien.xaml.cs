@@ -337,6 +337,7 @@ namespace PrivaZo.ucWindows
 
             if (l.Count == 0)
             {
+                checkDeleteFolderButton();
                 gProgress.Visibility = Visibility.Collapsed;
                 return;
             }
@@ -1282,7 +1283,7 @@ namespace PrivaZo.ucWindows
         private PresentationCard _dummyDragSource = null;
         private void ScrollViewer_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            _isDown = e.Source is PresentationCard;
+            _isDown = cardHolding(e.Source) != null;
             _isDragging = false;
             _startPoint = e.GetPosition(CardFolderContainer);
 
@@ -1298,7 +1299,7 @@ namespace PrivaZo.ucWindows
                 if (!_isDragging && ((Math.Abs(e.GetPosition(CardFolderContainer).X - _startPoint.X) > SystemParameters.MinimumHorizontalDragDistance) || (Math.Abs(e.GetPosition(CardFolderContainer).Y - _startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)))
                 {
                     _isDragging = true;
-                    _realDragSource = e.Source as PresentationCard;
+                    _realDragSource = cardHolding(e.Source);
                     _realDragSource.CaptureMouse();
                     _dummyDragSource = new PresentationCard();
                     _dummyDragSource.CardImage = _realDragSource.CardImage;
@@ -1316,6 +1317,18 @@ namespace PrivaZo.ucWindows
             }
         }
 
+
+        /// <summary>
+        /// The PresentationCard that holds the element under the mouse: in a handler on the
+        /// ScrollViewer, e.Source is the card's inner element.
+        /// </summary>
+        private static PresentationCard cardHolding(object source)
+        {
+            DependencyObject element = source as DependencyObject;
+            while (element != null && !(element is PresentationCard))
+                element = VisualTreeHelper.GetParent(element);
+            return element as PresentationCard;
+        }
 
         private void ScrollViewer_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {

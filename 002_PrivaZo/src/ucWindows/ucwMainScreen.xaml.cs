@@ -148,7 +148,7 @@ namespace PrivaZo.ucWindows {
     }
 
     private void LSupportLink_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-      System.Diagnostics.Process.Start("https://www.support-portal.example/fernwartung-starten/");
+      System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.support-portal.example/fernwartung-starten/") { UseShellExecute = true });
     }
   }
 }
