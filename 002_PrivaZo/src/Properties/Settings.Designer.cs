@@ -48,14 +48,5 @@ namespace PrivaZo.Properties {
                 return ((string)(this["OnlineCheckHost"]));
             }
         }
-        
-        [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://www.google.com")]
-        public string OnlineCheckUrl {
-            get {
-                return ((string)(this["OnlineCheckUrl"]));
-            }
-        }
     }
 }

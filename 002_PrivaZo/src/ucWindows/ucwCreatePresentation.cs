@@ -2266,7 +2266,9 @@ namespace PrivaZo.ucWindows
             List<Dictionary<string, string>> rows = db.Execute(q);
             Dictionary<string, string> card = rows[0];
             newPC = new PresentationCard();
-            newPC.CardImage = new BitmapImage(new Uri(card["preview_image_de"]));
+            if (card["preview_image_de"].Substring(0, 7) == "modules")
+                newPC.CardImage = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + card["preview_image_de"]));
+            else newPC.CardImage = new BitmapImage(new Uri(card["preview_image_de"]));
             newPC.isRedLineVisible = Visibility.Collapsed;
             newPC.isCheckBoxVisible = Visibility.Hidden;
             newPC.isDownArrowVisible = Visibility.Hidden;
@@ -2312,8 +2314,10 @@ namespace PrivaZo.ucWindows
                 }
                 Dictionary<string, string> card = allCards.FirstOrDefault(element => element.ContainsKey("media_element_id") && element["media_element_id"] == border.cardID);
                 if(card == null)
-                    card = allContentCards.FirstOrDefault(element => element.ContainsKey("media_element_id") && element["media_element_id"] == border.cardID);
-                var pc = getPresentationCardForContent(card);
+                    card = allContentCards?.FirstOrDefault(element => element.ContainsKey("media_element_id") && element["media_element_id"] == border.cardID);
+                // A card from a list that has been replaced since (another sub-category, a search)
+                // is read from the database.
+                var pc = card == null ? getPresentationCardForContent(border.cardID) : getPresentationCardForContent(card);
                 int order = ArrangePanel.GetOrder(border);
                 int index = PresentationContent.Children.IndexOf(border);
                 PresentationContent.Children.RemoveAt(index);

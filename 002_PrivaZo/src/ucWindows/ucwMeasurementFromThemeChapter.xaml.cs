@@ -625,7 +625,7 @@ namespace PrivaZo.ucWindows
 
             // After a collapse, 306 is saved so that reopening gives a usable width instead of 0.
             leftPanelStartWidth = PanelsContainer.ActualWidth < 270 ? 306 : PanelsContainer.ActualWidth;
-            (Globals.dbcontext.teacher_settings.Local.First()).sp_leftpanel_width = leftPanelStartWidth;
+            teacher_settings.sp_leftpanel_width = leftPanelStartWidth;
             // The save is not awaited, so the UI does not block while it runs.
             Globals.dbcontext.SaveChangesAsync();
             isLeftExpanedrDragged = false;
@@ -633,7 +633,7 @@ namespace PrivaZo.ucWindows
 
         private void GsBottomExpander_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
-            (Globals.dbcontext.teacher_settings.Local.First()).sp_bottompanel_height = rdBottomSlider.ActualHeight;
+            teacher_settings.sp_bottompanel_height = rdBottomSlider.ActualHeight;
             Globals.dbcontext.SaveChangesAsync();
             // Cards are loaded again because a different height may make a different number of
             // cards visible.
@@ -761,19 +761,19 @@ namespace PrivaZo.ucWindows
                     break;
 
                 case "Simulator2":
-                    Globals.p2 = System.Diagnostics.Process.Start(sim_path + @"\Simulatoren\VDO-Simulator1.3\Start.exe");
+                    Globals.p2 = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sim_path + @"\Simulatoren\VDO-Simulator1.3\Start.exe") { UseShellExecute = true });
                     break;
 
                 case "Simulator3":
-                    Globals.p3 = System.Diagnostics.Process.Start(sim_path + @"\Simulatoren\VDO-Simulator1.4\Start.exe");
+                    Globals.p3 = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sim_path + @"\Simulatoren\VDO-Simulator1.4\Start.exe") { UseShellExecute = true });
                     break;
 
                 case "Simulator4":
-                    Globals.p4 = System.Diagnostics.Process.Start(sim_path + @"\Simulatoren\SE5000 6\SE5000_rev_6_Simulator.exe");
+                    Globals.p4 = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sim_path + @"\Simulatoren\SE5000 6\SE5000_rev_6_Simulator.exe") { UseShellExecute = true });
                     break;
 
                 case "Simulator5":
-                    Globals.p5 = System.Diagnostics.Process.Start(sim_path + @"\Simulatoren\SE5000 7.2\SE5000_rev_7-2_setup_7-2b104.exe");
+                    Globals.p5 = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(sim_path + @"\Simulatoren\SE5000 7.2\SE5000_rev_7-2_setup_7-2b104.exe") { UseShellExecute = true });
                     break;
 
                 case "Simulator6":

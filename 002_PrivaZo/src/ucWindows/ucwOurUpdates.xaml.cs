@@ -78,7 +78,7 @@ namespace PrivaZo.ucWindows {
         }
       } catch {
         try {
-          WebRequest request = WebRequest.Create(Properties.Settings.Default.OnlineCheckUrl);
+          WebRequest request = WebRequest.Create("http://www.google.com");
           request.Timeout = 5000; // Таймаут в миллисекундах
           using (request.GetResponse()) {
             return true;

@@ -160,7 +160,8 @@ namespace PrivaZo.ucWindows
                         if (SavePresentation.windowValue != "bild")
                         {
                             List<Dictionary<string, string>> chapterRow = db.Execute("SELECT * FROM chapters WHERE id='" + Globals.selectedChapterID + "'");
-                            string moduleID = chapterRow[0]["module_id"];
+                            // A lesson that is no module's (own media) keeps "MainMedia", as the builder saves it.
+                            string moduleID = chapterRow.Count > 0 ? chapterRow[0]["module_id"] : "MainMedia";
 
                             List<Dictionary<string, string>> presentationRow = db.Execute("SELECT MAX(id) AS maxid FROM presentations");
                             if (presentationRow[0]["maxid"] == "") presentationRow[0]["maxid"] = "0";

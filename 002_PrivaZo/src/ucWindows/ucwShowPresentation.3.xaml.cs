@@ -71,7 +71,7 @@ namespace PrivaZo.ucWindows
 
                 CategoryConteiner.Children.Add(spAdded);
 
-                List<Dictionary<String, String>> dic = db.Execute("SELECT m.image, m.caption, c.id, m.id as mid FROM modules m INNER JOIN chapters c ON m.id=c.module_id WHERE c.parent_id IS NULL ORDER BY c.sort");
+                List<Dictionary<String, String>> dic = db.Execute("SELECT m.image, m.caption, c.id, m.id as mid FROM modules m INNER JOIN chapters c ON m.id=c.module_id WHERE c.parent_id IS NULL AND m.id IN (" + Globals.sAccessedIDS + ") ORDER BY c.sort");
 
                 for (int i = 0; i < dic.Count; i++)
                 {

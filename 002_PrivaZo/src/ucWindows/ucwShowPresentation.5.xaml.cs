@@ -53,6 +53,7 @@ namespace PrivaZo.ucWindows
             // -1.
             dataContext.cardForDelete = CardList.Children.IndexOf(card);
             CardList.Children.Remove(card);
+            isPresentationChanged = true;
             CardList.UpdateLayout();
             LazyLoadPresentationCard();
         }

@@ -459,7 +459,7 @@ namespace PrivaZo.ucWindows
                 // isCardClicked = true to the second display.
                 if (isClickCard)
                 {
-                    { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
+                    hl(ref newIndex);
 
                     MainImage.Focus();
                     showViewZone(ref pcTmp);
@@ -477,16 +477,16 @@ namespace PrivaZo.ucWindows
                     // set. Any larger jump, or a click, goes straight to another card. The | is a
                     // non-short-circuit OR, so both sides are always evaluated.
                     if (!(Math.Abs(newIndex - prevIndex) == 1) | isClickCard)
-                        { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
+                        hl(ref newIndex);
                     else
                     {
                         // Example: with 3 images and pointer 2, pressing right makes the pointer
-                        // 3. That is out of range, so ActivateCard moves to the next card. Otherwise
+                        // 3. That is out of range, so hl moves to the next card. Otherwise
                         // newIndex is reset to prevIndex so the same card stays active.
                         pcTmp.imagesCollectionPointer += newIndex - prevIndex;
-                        // When it switches cards, ActivateCard resets the pointer to 0.
+                        // When hl switches cards, ActivateCard resets the pointer to 0.
                         if (pcTmp.imagesCollectionPointer < 0 || pcTmp.imagesCollectionPointer > pcTmp.imagesCollection.Count - 1)
-                            { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
+                            hl(ref newIndex);
                         else
                             newIndex = prevIndex;
                     }
@@ -495,7 +495,7 @@ namespace PrivaZo.ucWindows
                 {
                     // If there is no next card, nothing is shown or signalled.
                     if (!(newIndex < CardList.Children.Count)) return;
-                    { var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex }; ActivateCard(ref activation); pcTmp = activation.pcTmp; }
+                    hl(ref newIndex);
                 }
             }
             catch (Exception ex)
@@ -511,6 +511,14 @@ namespace PrivaZo.ucWindows
             dataContext.isCardClicked = false;
             dataContext.imagesCollectionPointer = pcTmp.imagesCollectionPointer;
             dataContext.cardActiveIndex = newIndex;
+
+            // Activates the card at newIndex and takes it as pcTmp.
+            void hl(ref int newIndex)
+            {
+                var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex };
+                ActivateCard(ref activation);
+                pcTmp = activation.pcTmp;
+            }
         }
 
         private void PresentationCard_Click(object sender, MouseEventArgs e)
