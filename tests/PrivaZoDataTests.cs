@@ -52,8 +52,9 @@ namespace Tests
             Assert.Equal("1", rows[0]["id"]);
             Assert.Null(db.Execute("DELETE FROM presentations WHERE id=1"));
             Assert.Empty(db.Execute("SELECT * FROM presentations"));
-            // a select that fails is answered with no rows
-            Assert.Empty(db.Execute("SELECT * FROM no_such_table"));
+            // a select that fails, or a database that can't be opened, is reported to the caller
+            Assert.Throws<SQLiteException>(() => db.Execute("SELECT * FROM no_such_table"));
+            Assert.Throws<SQLiteException>(() => new MyDatabase(Path.Combine(dir, "missing") + Path.DirectorySeparatorChar));
             // the media types that upload, cards and slide show look up by name
             Assert.Equal(new[] { "file", "html", "image", "pdf", "video" }, db.Execute("SELECT type FROM media_types ORDER BY type").Select(r => r["type"]));
         }
@@ -112,6 +113,34 @@ namespace Tests
             Assert.Equal("modules/a1.jpg", m2.GetAttribute("fullimage"));
             Assert.Equal("1", m2.GetAttribute("isserialized"));
             Assert.False(File.Exists(Path.Combine(dir, "dbcache", "c3.xml")));
+        }
+
+        [Fact]
+        public void SaveGlobalChache_TakesTheNewestVersionInTheCurrentLanguage()
+        {
+            MyDatabase db = Globals.db;
+            db.Execute("INSERT INTO media_types (id, type, caption) VALUES ('t-img', 'image', 'Bild')");
+            db.Execute("INSERT INTO modules (id, image, caption) VALUES ('e8078e21-f0a1-4f8c-812e-64af8f5a79c8', 'auto', 'Auto')");
+            db.Execute("INSERT INTO chapters (id, module_id, parent_id, title_en, sort, sort_long) VALUES " +
+                       "('c1', 'e8078e21-f0a1-4f8c-812e-64af8f5a79c8', NULL, 'Basics', 1, '1'), ('c2', 'e8078e21-f0a1-4f8c-812e-64af8f5a79c8', 'c1', 'Right of way', 1, '1.1')");
+            db.Execute("INSERT INTO media_elements (id, media_type_id, chapter_id, sort, is_deactivated) VALUES ('m1', 't-img', 'c2', 1, 0), ('r1', 't-img', 'c2', 2, 0)");
+            // versions 1.5 and 2.0 of m1 and of r1, which is related to m1
+            db.Execute("INSERT INTO media_element_versions (media_element_id, major, minor, related_primary_id, file_path_de, file_path_en, is_published) VALUES " +
+                       "('m1', 1, 5, '', 'old_de.jpg', 'old_en.jpg', 1), ('m1', 2, 0, '', 'm1_de.jpg', 'm1_en.jpg', 1), " +
+                       "('r1', 1, 5, 'm1', 'old_de.jpg', 'old_en.jpg', 1), ('r1', 2, 0, 'm1', 'r1_de.jpg', 'r1_en.jpg', 1)");
+
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            Globals.langID = "en";
+            try { new DBCache().SaveGlobalChache(); }
+            finally { Environment.CurrentDirectory = cwd; Globals.langID = "de"; }
+
+            XmlDocument subDoc = new XmlDocument();
+            subDoc.Load(Path.Combine(dir, "dbcache", "c2.xml"));
+            XmlElement m1 = (XmlElement)subDoc.SelectSingleNode("/root/chapter/media_element[@id='m1']");
+            Assert.Equal("m1_en.jpg", m1.GetAttribute("fullimage"));
+            Assert.Equal("1", m1.GetAttribute("isprimary"));
+            Assert.Equal("r1_en.jpg", ((XmlElement)m1.SelectSingleNode("media_element[@id='r1']")).GetAttribute("fullimage"));
         }
 
         [Fact]

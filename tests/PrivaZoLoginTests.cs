@@ -27,14 +27,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A users file with the administrator (edited as EditAdmin does) and teacher 2 (added as
-        /// AddEditTeacher does), written to pwn.dat and loaded.
+        /// A users file with the administrator (as an older file holds him) and teacher 2 (added
+        /// as AddEditTeacher does), written to pwn.dat and loaded.
         /// </summary>
         private static void loadUsersFile()
         {
             Globals.Zip("<users>" +
                 "<user login=\"\" firstname=\"\" lastname=\"\" pass=\"\" id=\"1\" isadmin=\"1\" secondlogin=\"chef\" secondpass=\"" + Globals.CreateMD5(Globals.MainPass + "-chefpass") + "\" photo=\"\" username=\"\" usersurname=\"\"/>" +
-                "<user login=\"mueller\" firstname=\"Hans\" lastname=\"Müller\" pass=\"" + Globals.CreateMD5(Globals.MainPass + "-geheim1") + "\" id=\"2\" isadmin=\"0\" secondlogin=\"\" secondpass=\"\" photo=\"\" username=\"\" usersurname=\"\"/>" +
+                "<user login=\"mueller\" firstname=\"Hans\" lastname=\"Müller\" pass=\"" + Globals.HashPassword("geheim1") + "\" id=\"2\" isadmin=\"0\" secondlogin=\"\" secondpass=\"\" photo=\"\" username=\"\" usersurname=\"\"/>" +
                 "</users>", "pwn.dat", "pwn.xml");
             Globals.loadUsers();
         }
@@ -59,6 +59,8 @@ namespace Tests
             Assert.Equal(1, Globals.isShowClock);
             Assert.Equal(1, Globals.isAutoPlayVideos);
             Assert.Equal("14", Globals.NoteFontSizeLong);
+            // the password is stored salted: the same password hashes differently each time
+            Assert.NotEqual(Globals.HashPassword("geheim1"), Globals.currentUser.pass);
         }
 
         [Fact]

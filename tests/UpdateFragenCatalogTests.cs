@@ -32,6 +32,8 @@ namespace Tests
             Assert.Null(db.Execute("DELETE FROM questions"));
             Assert.Empty(db.Execute("SELECT * FROM questions"));
             db.CloseConnection();
+            // a database that can't be opened is reported to the caller
+            Assert.Throws<System.Data.SQLite.SQLiteException>(() => new Database(Path.Combine(dir, "missing", "a.db")));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace UpdateFragenCatalog
                 _connection.Open();
                 _command = new SQLiteCommand(_connection);
             }
-            catch (SQLiteException e) { Console.WriteLine(e.Message); }
+            catch (SQLiteException e) { Console.WriteLine(e.Message); throw; }
         }
 
         /// <summary>
@@ -42,11 +42,11 @@ namespace UpdateFragenCatalog
             try
             {
                 _connection.Open();
-                // If Open throws a SQLiteException it is only printed, _command stays null and the
-                // first Execute then throws a NullReferenceException.
+                // A SQLiteException of Open (missing folder, unreadable file) is printed and
+                // passed on to the caller.
                 _command = new SQLiteCommand(_connection);
             }
-            catch (SQLiteException e) { Console.WriteLine(e.Message); }
+            catch (SQLiteException e) { Console.WriteLine(e.Message); throw; }
         }
 
         /// <summary>

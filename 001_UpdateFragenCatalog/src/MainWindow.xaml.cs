@@ -396,6 +396,8 @@ namespace UpdateFragenCatalog
                 // The update file is attached as "newdb" so the copy below can run as plain INSERT
                 // ... SELECT within one connection.
                 dbPrivazo.Execute(@"attach database '" + realEscapeString(pathUpdate) + "' as newdb");
+                // Emptying and refilling run in one transaction: a failed copy rolls all back.
+                dbPrivazo.Execute("BEGIN TRANSACTION");
                 // Link tables are emptied before the tables they point to, and refilled the same
                 // way below; the order avoids foreign-key failures should they be enforced.
                 dbPrivazo.Execute(@"DELETE FROM amtl_subtopic_question");
@@ -421,6 +423,7 @@ namespace UpdateFragenCatalog
                 dbPrivazo.Execute(@"INSERT INTO fragen_modules SELECT * FROM newdb.fragen_modules");
                 dbPrivazo.Execute(@"INSERT INTO question_texts SELECT * FROM newdb.question_texts");
                 dbPrivazo.Execute(@"INSERT INTO questions SELECT * FROM newdb.questions");
+                dbPrivazo.Execute("COMMIT");
                 // Keeps the window up for two seconds before Environment.Exit ends the process.
                 System.Threading.Thread.Sleep(2000);
                 Close();
@@ -428,8 +431,9 @@ namespace UpdateFragenCatalog
             }
             catch (Exception exc)
             {
-                // Any failure only shows the stack trace and message; tables already emptied stay
-                // as they are and the window stays open.
+                // Any failure rolls back the emptied tables and shows the stack trace and message;
+                // the window stays open.
+                if (dbPrivazo != null && !dbPrivazo.conn.AutoCommit) dbPrivazo.Execute("ROLLBACK");
                 MessageBox.Show(exc.StackTrace);
                 MessageBox.Show(exc.Message);
             }

@@ -363,7 +363,7 @@ namespace CalteVik
                 aLogin.Value = login;
                 aFirstName.Value = fName;
                 aLastName.Value = lName;
-                aPass.Value = Globals.CreateMD5(Globals.MainPass + "-" + password);
+                aPass.Value = Globals.HashPassword(password);
                 aID.Value = maxID.ToString();
                 aIsAdmin.Value = "0";
 
@@ -414,7 +414,7 @@ namespace CalteVik
 
 
 
-                n.Attributes["pass"].Value = Globals.CreateMD5(Globals.MainPass + "-" + password);
+                n.Attributes["pass"].Value = Globals.HashPassword(password);
 
 
                 foreach (cUsers cu in Globals.DbUserList)

@@ -262,7 +262,7 @@ namespace CalteVik
             XmlNode n = Globals.xmlAccess.SelectSingleNode("//user[@isadmin='1']");
 
             n.Attributes["secondlogin"].Value = login;
-            n.Attributes["secondpass"].Value = Globals.CreateMD5(Globals.MainPass + "-" + password);
+            n.Attributes["secondpass"].Value = Globals.HashPassword(password);
 
             if (login != Globals.currentUser.secondlogin)
                 Globals.currentUser.secondlogin = login;

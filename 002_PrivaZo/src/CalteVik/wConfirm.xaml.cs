@@ -95,9 +95,15 @@ namespace CalteVik
           transaction.Commit();
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+          // Nothing is deleted then: the users are read back from pwn.dat and the dialog says so.
           transaction.Rollback();
+          Globals.loadUsers();
+          MessageBox.Show(ex.Message);
+          DialogResult = false;
+          Close();
+          return;
         }
       }
 

@@ -166,13 +166,14 @@ namespace PrivaZo.Classes
             String szSQL = "SELECT * FROM media_types WHERE type is not null";
             List<Dictionary<String, String>> lMediaTypes = db.Execute(szSQL);
 
-            // The subquery takes MAX(major) and MAX(minor) separately, so a row only matches if
-            // one version holds both maxima; rows tied to a primary element are left out here and
-            // added by generateRelatedElements.
+            // The subquery takes the highest minor of each element's highest major, i.e. its
+            // newest version; rows tied to a primary element are left out here and added by
+            // generateRelatedElements.
             szSQL = @"SELECT me.*, mev.* FROM media_elements as me " +
                     "JOIN media_element_versions as mev ON me.id = mev.media_element_id " +
-                    "JOIN(SELECT MAX(major) as major, MAX(minor) as minor, media_element_id " +
-                    "FROM media_element_versions GROUP BY media_element_id) AS c ON me.id = c.media_element_id " +
+                    "JOIN(SELECT v.major, MAX(v.minor) as minor, v.media_element_id FROM media_element_versions AS v " +
+                    "WHERE v.major = (SELECT MAX(major) FROM media_element_versions WHERE media_element_id = v.media_element_id) " +
+                    "GROUP BY v.media_element_id) AS c ON me.id = c.media_element_id " +
                     "AND mev. major = c.major AND mev.minor = c.minor " +
                     "WHERE me.chapter_id = '" + EscapeSqlValue(parentid) + "' AND (mev.related_primary_id='' OR mev.related_primary_id IS NULL) " +
                     "AND me.is_deactivated=0 AND me.is_deleted=0 " +
@@ -202,10 +203,10 @@ namespace PrivaZo.Classes
                 XmlAttribute prwimgAttr = subDoc.CreateAttribute("previewimage");
                 prwimgAttr.Value = card["preview_image_" + Globals.langID];
                 XmlAttribute fullimgAttr = subDoc.CreateAttribute("fullimage");
-                // A non-empty file path for the current language is tested but the German path is
-                // used; when empty, the first collection item's file_path is used instead.
+                // The file path for the current language; when empty, the first collection item's
+                // file_path is used instead.
                 if (card["file_path_" + Globals.langID] != "")
-                    fullimgAttr.Value = card["file_path_de"];
+                    fullimgAttr.Value = card["file_path_" + Globals.langID];
                 else
                 {
                     Serializer ze = new Serializer();
@@ -253,8 +254,9 @@ namespace PrivaZo.Classes
         {
             String szSQL = @"SELECT mev.*, me.media_type_id FROM media_element_versions AS mev " +
                             " JOIN media_elements AS me ON me.id=mev.media_element_id " +
-                            " JOIN(SELECT MAX(major) as major, MAX(minor) as minor, media_element_id " +
-                                "FROM media_element_versions GROUP BY media_element_id) AS c " +
+                            " JOIN(SELECT v.major, MAX(v.minor) as minor, v.media_element_id FROM media_element_versions AS v " +
+                                "WHERE v.major = (SELECT MAX(major) FROM media_element_versions WHERE media_element_id = v.media_element_id) " +
+                                "GROUP BY v.media_element_id) AS c " +
                             " ON c.media_element_id = mev.media_element_id AND mev.major = c.major AND mev.minor = c.minor " +
                             "WHERE related_primary_id = '" + EscapeSqlValue(parentid) + "'";
 
@@ -283,7 +285,7 @@ namespace PrivaZo.Classes
                 prwimgAttr.Value = card["preview_image_" + Globals.langID];
                 XmlAttribute fullimgAttr = subDoc.CreateAttribute("fullimage");
                 if (card["file_path_" + Globals.langID] != "")
-                    fullimgAttr.Value = card["file_path_de"];
+                    fullimgAttr.Value = card["file_path_" + Globals.langID];
                 else
                 {
                     Serializer ze = new Serializer();

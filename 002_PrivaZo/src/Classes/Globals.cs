@@ -133,9 +133,8 @@ namespace PrivaZo.Classes
         public static bool logIn(string login, string password)
         {
             if (login == "" || password == "") return false;
-            string hash = CreateMD5(MainPass + "-" + password);
-            cUsers user = DbUserList.FirstOrDefault(u => login.Equals(u.login, StringComparison.OrdinalIgnoreCase) && u.pass == hash
-                || u.isadmin && login.Equals(u.secondlogin, StringComparison.OrdinalIgnoreCase) && u.secondpass == hash);
+            cUsers user = DbUserList.FirstOrDefault(u => login.Equals(u.login, StringComparison.OrdinalIgnoreCase) && CheckPassword(u.pass, password)
+                || u.isadmin && login.Equals(u.secondlogin, StringComparison.OrdinalIgnoreCase) && CheckPassword(u.secondpass, password));
             if (user == null) return false;
             currentUser = user;
             teacherID = user.id.ToString();
@@ -169,7 +168,29 @@ namespace PrivaZo.Classes
         }
 
         /// <summary>
-        /// Hex MD5 of the UTF-8 text; passwords are stored as CreateMD5(MainPass + "-" + password).
+        /// Salted PBKDF2 (SHA-256) of the password as "pbkdf2$salt$hash" (Base64), as the teacher
+        /// and administrator dialogs store it.
+        /// </summary>
+        public static string HashPassword(string password)
+        {
+            byte[] salt = RandomNumberGenerator.GetBytes(16);
+            return "pbkdf2$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32));
+        }
+
+        /// <summary>
+        /// Whether the password matches a stored HashPassword value or one stored before as
+        /// CreateMD5(MainPass + "-" + password) (older users files, the default administrator).
+        /// </summary>
+        public static bool CheckPassword(string stored, string password)
+        {
+            string[] parts = stored.Split('$');
+            if (parts.Length != 3 || parts[0] != "pbkdf2") return stored == CreateMD5(MainPass + "-" + password);
+            return CryptographicOperations.FixedTimeEquals(Convert.FromBase64String(parts[2]),
+                Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[1]), 100000, HashAlgorithmName.SHA256, 32));
+        }
+
+        /// <summary>
+        /// Hex MD5 of the UTF-8 text; older users files hold passwords as CreateMD5(MainPass + "-" + password).
         /// </summary>
         public static string CreateMD5(string input)
         {

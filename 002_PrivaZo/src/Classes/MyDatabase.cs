@@ -39,6 +39,7 @@ namespace PrivaZo.Classes
             catch (SQLiteException ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
         //Конструктор
@@ -56,6 +57,7 @@ namespace PrivaZo.Classes
             catch (SQLiteException ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -110,7 +112,7 @@ namespace PrivaZo.Classes
                 {
                     Console.WriteLine(ex.Message);
                     if (_reader != null) _reader.Close();
-                    dbRows = new List<Dictionary<string, string>>();
+                    throw;
                 }
 
             }
