@@ -185,8 +185,8 @@ namespace PrivaZo
                     System.Drawing.Rectangle mW = s.WorkingArea;
                     this.Width = 1200;
                     this.Height = 900;
-                    this.Top = mW.Height / 2 - this.Height / 2;
-                    this.Left = mW.Width / 2 - this.Width / 2;
+                    this.Top = mW.Top + mW.Height / 2 - this.Height / 2;
+                    this.Left = mW.Left + mW.Width / 2 - this.Width / 2;
 
 
                 }));
@@ -620,10 +620,11 @@ namespace PrivaZo
                                 ucMyBorder umb = obc as ucMyBorder;
 
                                 pcTmpPrev = getPresentationCard(Globals.windowMainScreen.showPresentation.dCardList[umb.cardID]);
+                                pcTmpPrev.MouseLeftButtonUp += PresentationCard_Click;
                                 CardList.Children.Remove(umb);
                                 CardList.Children.Insert(cardCurrentActiveIndex, pcTmpPrev);
+                                pcTmpPrev.setActive();
                             }
-                            pcTmpPrev.setActive();
 
 
 
@@ -647,7 +648,7 @@ namespace PrivaZo
                     case "ReorderCards":
                         int[] ReorderIndexes = dcc.reorderIndexes;
                         // ReorderIndexes holds the source index first and the target index second.
-                        PresentationCard pcReorder = CardList.Children[ReorderIndexes[0]] as PresentationCard;
+                        UIElement pcReorder = CardList.Children[ReorderIndexes[0]];
                         CardList.Children.Remove(pcReorder);
                         CardList.Children.Insert(ReorderIndexes[1], pcReorder);
 
@@ -1054,6 +1055,9 @@ namespace PrivaZo
         {
             if (DrawingOnOff.isActive && isCanvasActivated)
             {
+                drawCanvas.MouseDown -= canvas_MouseDown;
+                drawCanvas.MouseMove -= canvas_MouseMove;
+                drawCanvas.MouseUp -= canvas_MouseUp;
                 drawCanvas.MouseDown += canvas_MouseDown;
                 drawCanvas.MouseMove += canvas_MouseMove;
                 drawCanvas.MouseUp += canvas_MouseUp;
@@ -1208,11 +1212,12 @@ namespace PrivaZo
         }
 
         /// <summary>
-        /// Re-adding the key handler here pairs with the edit path. The handler can end up
-        /// subscribed more than once.
+        /// Re-adding the key handler here pairs with the edit path. It is removed first so it
+        /// stays subscribed only once.
         /// </summary>
         private void textBox_LostFocus(object sender, RoutedEventArgs e)
         {
+            this.PreviewKeyUp -= this.Window_PreviewKeyUp;
             this.PreviewKeyUp += this.Window_PreviewKeyUp;
             TextBox tb = (TextBox)sender;
             tb.IsReadOnly = true;
@@ -1359,6 +1364,7 @@ namespace PrivaZo
                         cc = parent.Parent as ContentControl;
 
                     cc.Style = (Style)FindResource("DesignerItemStyle");
+                    this.PreviewKeyUp -= this.Window_PreviewKeyUp;
                     this.PreviewKeyUp += this.Window_PreviewKeyUp;
                     initObjectsSelection();
                     return true;
@@ -1614,6 +1620,9 @@ namespace PrivaZo
                 }
 
             }
+            drawCanvas.MouseDown -= canvas_MouseDown;
+            drawCanvas.MouseMove -= canvas_MouseMove;
+            drawCanvas.MouseUp -= canvas_MouseUp;
             drawCanvas.MouseDown += canvas_MouseDown;
             drawCanvas.MouseMove += canvas_MouseMove;
             drawCanvas.MouseUp += canvas_MouseUp;
@@ -2608,6 +2617,7 @@ namespace PrivaZo
             {
                 ucMyBorder umb = ownbc as ucMyBorder;
                 PresentationCard pcb = getPresentationCard(Globals.windowMainScreen.showPresentation.dCardList[umb.cardID]);
+                pcb.MouseLeftButtonUp += PresentationCard_Click;
                 CardList.Children.Remove(umb);
                 CardList.Children.Insert(cardCurrentActiveIndex, pcb);
                 centerCardInCardList(ref pcb);
@@ -2839,16 +2849,18 @@ namespace PrivaZo
             VideoProgress.Value = 0;
             isVideoPlaying = Globals.isAutoPlayVideos == 1 ? true : false;
             VideoProgressHider.Start();
-            // Each media open adds another Tick handler to the shared timer.
-            VideoProgressHider.Tick += (object sender1, EventArgs args) =>
+            VideoProgressHider.Tick -= VideoProgressHider_Tick;
+            VideoProgressHider.Tick += VideoProgressHider_Tick;
+        }
+
+        private void VideoProgressHider_Tick(object sender, EventArgs e)
+        {
+            try
             {
-                try
-                {
-                    VideoProgressHider.Stop();
-                    VideoProgress.Visibility = Visibility.Collapsed;
-                }
-                catch { }
-            };
+                VideoProgressHider.Stop();
+                VideoProgress.Visibility = Visibility.Collapsed;
+            }
+            catch { }
         }
 
         private void Window_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
@@ -2857,11 +2869,8 @@ namespace PrivaZo
             {
                 VideoProgress.Visibility = Visibility.Visible;
                 VideoProgressHider.Stop();
-                VideoProgressHider.Tick += (object sender1, EventArgs args) =>
-                {
-                    VideoProgressHider.Stop();
-                    VideoProgress.Visibility = Visibility.Collapsed;
-                };
+                VideoProgressHider.Tick -= VideoProgressHider_Tick;
+                VideoProgressHider.Tick += VideoProgressHider_Tick;
                 VideoProgressHider.Start();
             }
         }

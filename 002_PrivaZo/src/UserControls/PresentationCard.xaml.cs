@@ -166,13 +166,14 @@ namespace PrivaZo.UserControls
 
         /// <summary>
         /// Each positive value creates a new timer and adds a Tick handler. A timer made by an
-        /// earlier set is not stopped here, so if it is running it keeps ticking.
+        /// earlier set is stopped first, so it does not keep ticking.
         /// </summary>
         public int SwitchSeconds
         {
             get { return this._switchSeconds; }
             set
             {
+                this.collectionTimer?.Stop();
                 this._switchSeconds = value;
                 if (value > 0)
                 {
