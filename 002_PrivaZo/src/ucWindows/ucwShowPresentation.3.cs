@@ -59,12 +59,13 @@ namespace PrivaZo.ucWindows
                 if (CardDropArea.Visibility == Visibility.Visible)
                     CardDropArea.Visibility = Visibility.Hidden;
 
+                // The press is over, so a later move without a pressed button must not start a drag
+                _isDown = false;
                 // If the mouse button is up before to start drag, then there's not _realDragSource
                 if (_realDragSource == null) return;
 
                 // Release the withe MouseCapture
                 // It end also the drag
-                _isDown = false;
                 _isDragging = false;
                 _realDragSource.ReleaseMouseCapture();
             }
@@ -86,6 +87,8 @@ namespace PrivaZo.ucWindows
 
                         // sender is the thing that's generated the drag. Probably a PresentationCard
                         _realDragSource = e.Source as PresentationCard;
+                        // Not over a card: nothing to drag, so the drag state is cleared again
+                        if (_realDragSource == null) { _isDragging = false; return; }
 
                         // From now the only control that get the activity ability is _realDragSource
                         // Allo other controls are blocked in the Drag operation
@@ -211,10 +214,9 @@ namespace PrivaZo.ucWindows
                     }
                     else
                     {
-                        // Steps back one slot to offset the marker that is still in the list when
-                        // the index is read and is removed just below; with no marker present, a
-                        // first slot of 0 would become -1 and make Insert throw.
-                        di--;
+                        // Steps back one slot for each marker still in the list before the card
+                        // when the index is read, because the markers are removed just below.
+                        di -= CardList.Children.OfType<Border>().Count(b => CardList.Children.IndexOf(b) < di);
                         lastBorderIndex = di;
                         Console.WriteLine("DragEnter - " + lastBorderIndex.ToString());
                         // erase all the borders contained in the CardList

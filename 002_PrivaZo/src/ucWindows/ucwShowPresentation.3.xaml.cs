@@ -532,7 +532,7 @@ namespace PrivaZo.ucWindows
                         }
                         else
                         {
-                            arrow.X1 = cc.Width;
+                            arrow.X1 = cc.Width - 6;
                             arrow.X2 = 0;
                         }
 
@@ -637,6 +637,8 @@ namespace PrivaZo.ucWindows
                             if (delete.Name == this.dataContext.lastControlName)
                             {
                                 drawCanvas.Children.Remove(delete);
+                                // The next child has moved into this slot.
+                                i--;
                             }
                         }
 

@@ -161,10 +161,9 @@ namespace PrivaZo.ucWindows
                         if (!(drawCanvas.Children[i] is ContentControl item)) continue;
                         // Brush strokes held as in-memory bitmaps are written to PNG files and the
                         // Image is pointed at that file, because XamlWriter can only store the
-                        // image as a Source URI.
-                        if (item.Name.Contains("brush"))
+                        // image as a Source URI. Strokes loaded as vector paths are written as they are.
+                        if (item.Name.Contains("brush") && item.Content is Image brushImage)
                         {
-                            var brushImage = item.Content as Image;
                             var src = brushImage.Source as BitmapImage;
                             var tmpFileName = Guid.NewGuid().ToString() + ".png";
                             Globals.SaveImageToFile(src, Globals.cachePath + @"Temp\" + tmpFileName);
@@ -217,8 +216,10 @@ namespace PrivaZo.ucWindows
             catch (Exception e)
             {
                 Globals.SaveErrorToFile(e);
+                MessageBox.Show("Die Zeichnung konnte nicht gespeichert werden.", "Fehler");
+                return;
             }
-            // Listeners are notified even when the save failed or nothing was written.
+            // Listeners are notified even when nothing was written.
             dataContext.signalOwner = "main";
             dataContext.NotifyPropertyChanged("CanvasSaved");
         }

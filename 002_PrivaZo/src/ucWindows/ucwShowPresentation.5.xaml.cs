@@ -507,9 +507,7 @@ namespace PrivaZo.ucWindows
                 else {
                     disactivateAllBrushButtons();
                     button.IsActive = true;
-                    // Handlers are attached only when leaving selection, because
-                    // initDrawCanvasToDraw adds them without removing them first and a repeat
-                    // would double every mouse event.
+                    // Handlers are attached only when leaving selection.
                     if (lastSelectedBrush.Name == "drwSelect" && button.Name != "drwSelect")
                         initDrawCanvasToDraw();
                     lastSelectedBrush = button;
@@ -541,10 +539,12 @@ namespace PrivaZo.ucWindows
                 }
             }
 
-            // These are added without removing them first; each extra call attaches the handlers
-            // again, so one press would fire canvas_MouseDown more than once.
+            // Each handler is removed before it is added, so repeated calls attach it only once.
+            drawCanvas.MouseDown -= canvas_MouseDown;
             drawCanvas.MouseDown += canvas_MouseDown;
+            drawCanvas.MouseMove -= canvas_MouseMove;
             drawCanvas.MouseMove += canvas_MouseMove;
+            drawCanvas.MouseUp -= canvas_MouseUp;
             drawCanvas.MouseUp += canvas_MouseUp;
             isCanvasActivated = true;
         }

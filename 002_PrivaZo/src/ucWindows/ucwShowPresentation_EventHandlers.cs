@@ -221,9 +221,6 @@ namespace PrivaZo.ucWindows
                 newPC.isInfoButtonVisible = true;
                 newPC.isDeleteButtonVisible = false;
                 newPC.isImagesCircleVisible = (newPC.imagesCollection.Count > 0) ? Visibility.Visible : Visibility.Collapsed;
-                // The click handler is attached twice, here and again below, so each click on this
-                // card calls PresentationCard_Click twice.
-                newPC.PreviewMouseLeftButtonUp += PresentationCard_Click;
                 PresentationCard pcTmp1 = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
 
                 pcTmp1.setInactive();
