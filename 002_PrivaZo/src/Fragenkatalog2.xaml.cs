@@ -329,7 +329,8 @@ namespace PrivaZo
                 // if there are images check where to put them
                 Checkbox_questions.Visibility = Visibility.Visible;
                 if (dq.image != "" && dq.isvideo == false)
-                    iQuestiomImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + dq.image));
+                    try { iQuestiomImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + dq.image)); }
+                    catch { iQuestiomImage.Visibility = Visibility.Collapsed; }
 
                 // A video question hides the answers behind the start button. Show answers stays
                 // disabled until showAnswersAfterVideo enables it again.
@@ -437,7 +438,7 @@ namespace PrivaZo
 
         private void stopVideo()
         {
-            iBigQuestionImage.Visibility = Visibility.Collapsed;
+            iBigQuestionImage.Visibility = Visibility.Visible;
             bVideoPlayPause.Visibility = iVideoPlayer.Visibility = Visibility.Collapsed;
             gMediaContainer.Visibility = Visibility.Collapsed;
             isVideoPlaying = false;

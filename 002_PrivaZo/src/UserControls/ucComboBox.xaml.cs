@@ -146,11 +146,12 @@ namespace PrivaZo.UserControls
 
         /// <summary>
         /// Toggles the overlay canvas rather than the popup itself. The popup stays Visible inside
-        /// the canvas.
+        /// the canvas. Without an overlay canvas (no host window or its content is not a Panel)
+        /// nothing is shown.
         /// </summary>
         private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is ucComboBox comboBox && comboBox.ItemsPopup != null)
+            if (d is ucComboBox comboBox && comboBox._overlayCanvas != null)
             {
                 // Show/hide the popup on an overlay
                 comboBox._overlayCanvas.Visibility = ((bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed);
@@ -284,7 +285,7 @@ namespace PrivaZo.UserControls
                         this.AddItem(comboBoxItem);
 
                         if (comboBoxItem.IsSelected == true)
-                            SelectedItem = (ucComboBoxItem)comboBoxItem.Clone();
+                            SelectedItem = comboBoxItem;
                     }
                 }
             }
@@ -327,9 +328,8 @@ namespace PrivaZo.UserControls
                     item.IsSelected = false;
                 }
                 comboBoxItem.IsSelected = true;
-                // Because a clone is stored, Items.IndexOf will not find it and SelectedIndex
-                // becomes -1.
-                this.SelectedItem = (ucComboBoxItem)comboBoxItem.Clone();
+                // The entry itself is stored, so SelectedIndex becomes its position in Items.
+                this.SelectedItem = comboBoxItem;
 
                 IsOpen = false;
 
@@ -357,8 +357,7 @@ namespace PrivaZo.UserControls
         }
 
         /// <summary>
-        /// Only the old and new objects have their flags updated, which may be the clones rather
-        /// than the entries in Items.
+        /// Only the old and new objects have their flags updated.
         /// </summary>
         protected virtual void OnSelectionChanged(ucComboBoxItem oldItem, ucComboBoxItem newItem)
         {
@@ -435,6 +434,7 @@ namespace PrivaZo.UserControls
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                 new Action(() =>
                 {
+                    if (_overlayCanvas == null) return;
                     var comboBoxPosition = MainBorder.PointToScreen(new Point(0, 4));
                     var relativePosition = _overlayCanvas.PointFromScreen(comboBoxPosition);
 

@@ -10,7 +10,7 @@ namespace PrivaZo.UserControls
     /// <summary>
     /// Interaction logic for ucComboBoxItem.xaml
     /// </summary>
-    public partial class ucComboBoxItem : UserControl, ICloneable
+    public partial class ucComboBoxItem : UserControl, ICloneable, INotifyPropertyChanged
     {
         public bool IsSelected = false;
         public bool IsHoverActive = true;
@@ -148,8 +148,7 @@ namespace PrivaZo.UserControls
         }
 
         /// <summary>
-        /// The type does not implement INotifyPropertyChanged, so bindings do not subscribe to this
-        /// event.
+        /// Raised for DisplayContent, so the XAML binding picks up every change of Content.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
 

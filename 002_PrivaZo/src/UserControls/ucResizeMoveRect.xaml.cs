@@ -34,7 +34,7 @@ namespace PrivaZo.UserControls
             double xdelta = -e.VerticalChange;
             Canvas.SetTop(this, top);
             Canvas.SetLeft(this, left - xdelta);
-            this.Height -= xdelta;
+            this.Height += xdelta;
 
             
         }

@@ -316,10 +316,11 @@ namespace PrivaZo.UserControls
                     Proc.StartInfo.WorkingDirectory = programFilesDir;
                     Proc.StartInfo.RedirectStandardOutput = false;
                     Proc.Exited += new EventHandler(Proc_Exited);
-                    Proc.Start();
                     // Starts Globals.exportTimerWork immediately and repeats it every 3 seconds
-                    // until the board process exits.
+                    // until the board process exits. It is assigned before the start, so Exited
+                    // always disposes this timer.
                     Globals.exportTimer = new System.Threading.Timer(Globals.exportTimerWork, "", TimeSpan.Zero, TimeSpan.FromSeconds(3));
+                    Proc.Start();
                 }
             }
 

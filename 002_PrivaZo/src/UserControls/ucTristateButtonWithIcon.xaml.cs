@@ -79,13 +79,13 @@ namespace PrivaZo.UserControls
                 if (mIsDisabled)
                 {
                     // The icon colour is left as it was when disabling; re-enabling always
-                    // restores full alpha F2.
+                    // restores full alpha F2 and the active or normal background.
                     MainGrid.Background = disabledBackground;
                     MainGrid.Cursor = Cursors.Arrow;
                 }
                 else
                 {
-                    MainGrid.Background = normalBackground;
+                    MainGrid.Background = mIsActive ? activeBackground : normalBackground;
                     MainGrid.Cursor = Cursors.Hand;
                     MainIcon.Foreground = (Brush)new BrushConverter().ConvertFromString("#F2" + strForegroundColor);
                 }

@@ -345,7 +345,8 @@ namespace PrivaZo.ucWindows
                 TImages_questions.Visibility = Visibility.Collapsed;
                 Checkbox_questions.Visibility = Visibility.Visible;
                 if (question.image != "" && !question.isvideo)
-                    this.iQuestiomImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + question.image));
+                    try { this.iQuestiomImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + question.image)); }
+                    catch { this.iQuestiomImage.Visibility = Visibility.Collapsed; }
                 if (question.isvideo)
                 {
                     QuestionAnswers.Visibility = Visibility.Collapsed;
@@ -720,7 +721,7 @@ namespace PrivaZo.ucWindows
         {
             // get teacher settings
             int uid = Convert.ToInt16(Globals.teacherID);
-            var teacherSettings = Globals.dbcontext.teacher_settings.Where(ts => ts.teacher_id == uid).FirstOrDefault();
+            var teacherSettings = Globals.dbcontext.teacher_settings.Where(ts => ts.teacher_id == uid).FirstOrDefault() ?? new teacher_settings();
 
             w2 = new Fragenkatalog2();
             w2.DataContext = this.DataContext;
@@ -848,7 +849,8 @@ namespace PrivaZo.ucWindows
                 spSubTopicList.Children.Add(qc);
                 spSubTopicList.Children.Add(sep);
             }
-            currentQuestionIndex = 0;
+            // The shown question is not in the new list, so next moves to the first result.
+            currentQuestionIndex = -1;
         }
 
         private void BVideoPlayPause_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -896,7 +898,7 @@ namespace PrivaZo.ucWindows
             if (show)
             {
                 cbShowAnswers.ButtonIcon = FontAwesomeIcon.EyeSlash;
-                dQuestion q = questionSet[currentQuestionIndex].Tag as dQuestion;
+                dQuestion q = dataContext.currentQuestion;
                 cbAnswer1.isChecked = q.answer_1 == "1";
                 cbAnswer2.isChecked = q.answer_2 == "1";
                 cbAnswer3.isChecked = q.answer_3 == "1";

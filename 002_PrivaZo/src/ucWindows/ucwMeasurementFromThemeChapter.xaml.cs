@@ -214,10 +214,11 @@ namespace PrivaZo.ucWindows
 
                 // Content is still null when no case matched or when the brush case broke out
                 // early. Such a wrapper is not kept, and the drawing state below is left
-                // untouched.
+                // untouched; only the mouse capture is released.
                 if (ccObject.Content == null)
                 {
                     drawCanvas.Children.Remove(ccObject);
+                    drawCanvas.ReleaseMouseCapture();
                     return;
                 }
                 else
@@ -733,7 +734,7 @@ namespace PrivaZo.ucWindows
                     }
                     break;
                 case "bShowNotes":
-                    if (NotesTopPanel.Visibility == System.Windows.Visibility.Collapsed)
+                    if (NotesTopPanel.Visibility != System.Windows.Visibility.Visible)
                     {
                         this.NotesTopPanel.Visibility = System.Windows.Visibility.Visible;
                     }
