@@ -50,9 +50,8 @@ namespace PrivaZo.ucWindows
                 PresentationCard iPC = new PresentationCard();
                 BitmapImage myBitmapImage;
                 // Preview paths that start with "modules" are relative to the application folder
-                // and anything else is used as an absolute path. Substring throws if the path has
-                // fewer than 7 characters.
-                if (mev.preview_image_de.Substring(0, 7) == "modules")
+                // and anything else is used as an absolute path.
+                if (mev.preview_image_de.StartsWith("modules"))
                     myBitmapImage = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + mev.preview_image_de));
                 else
                     myBitmapImage = new BitmapImage(new Uri(mev.preview_image_de));
@@ -130,7 +129,7 @@ namespace PrivaZo.ucWindows
                     imageURL = AppDomain.CurrentDomain.BaseDirectory + "modules/noimage.png";
                 else
                 {
-                    if (mev.preview_image_de.Substring(0, 7) == "modules")
+                    if (mev.preview_image_de.StartsWith("modules"))
                         imageURL = AppDomain.CurrentDomain.BaseDirectory + imageURL;
                 }
 
@@ -154,6 +153,15 @@ namespace PrivaZo.ucWindows
 
                 iPC.InfoButtonClick += PresentationCard_InfoButtonClick;
                 wpSlides.Children.Add(iPC);
+
+                // The row LazyLoadThemeCards rebuilds the card from once it scrolled out of view
+                // and back in, with the values this card was made of.
+                allThemeCards.Add(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+                {
+                    ["media_element_id"] = mev.media_element_id, ["media_type_id"] = el.media_type_id ?? "",
+                    ["preview_image_de"] = mev.preview_image_de, ["title_de"] = mev.title_de ?? "",
+                    ["file_path_" + Globals.langID] = mev.file_path_de ?? "", ["collection_items_" + Globals.langID] = mev.collection_items_de ?? ""
+                });
             }
 
         }
@@ -207,11 +215,11 @@ namespace PrivaZo.ucWindows
             wpSlides.Children.Add(l);
 
             string cbEA;
-            // Picks each media element's newest version by folding major and minor into one
-            // integer, so 1 and 10 give 110 and 11 and 0 also give 110; the other columns come
-            // from the row SQLite chooses for that MAX. The folder id is put into chapter_id, so
-            // folder media share the chapter_id column with chapters.
-            cbEA = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + id.Replace("'", "''") + "' AND is_published=1 AND me.teacher_id=" + teacherID + "  GROUP BY media_element_id  order by me.sort";
+            // Picks each media element's newest version by the highest major, then minor, compared
+            // as numbers; the other columns come from the row SQLite chooses for that MAX. The
+            // folder id is put into chapter_id, so folder media share the chapter_id column with
+            // chapters.
+            cbEA = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + id.Replace("'", "''") + "' AND is_published=1 AND me.teacher_id=" + teacherID + "  GROUP BY media_element_id  order by me.sort";
             List<Dictionary<string, string>> queryRows = db.Execute(cbEA);
 
             if (queryRows.Count == 0)
@@ -328,7 +336,7 @@ namespace PrivaZo.ucWindows
 
             PresentationCard iPC = new PresentationCard();
             BitmapImage myBitmapImage;
-            if (card["preview_image_de"].Substring(0, 7) == "modules")
+            if (card["preview_image_de"].StartsWith("modules"))
                 myBitmapImage = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + card["preview_image_de"]));
             else
                 myBitmapImage = new BitmapImage(new Uri(card["preview_image_de"]));
@@ -397,7 +405,7 @@ namespace PrivaZo.ucWindows
                 imageURL = AppDomain.CurrentDomain.BaseDirectory + "modules/noimage.png";
             else
             {
-                if (card["preview_image_de"].Substring(0, 7) == "modules")
+                if (card["preview_image_de"].StartsWith("modules"))
                     imageURL = $@"{AppDomain.CurrentDomain.BaseDirectory}{imageURL}";
             }
 
@@ -585,7 +593,7 @@ namespace PrivaZo.ucWindows
                 {
                     Dictionary<string, string> chapter = selectedChapters[k];
                     htmlSource =
-                                "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + chapter["id"].Replace("'", "''") + "' AND is_published=1 AND me.is_queued_for_deletion=0 AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0  GROUP BY media_element_id  order by me.sort";
+                                "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + chapter["id"].Replace("'", "''") + "' AND is_published=1 AND me.is_queued_for_deletion=0 AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0  GROUP BY media_element_id  order by me.sort";
                     List<Dictionary<string, string>> rows = db.Execute(htmlSource);
 
                     if (rows.Count > 0)
@@ -605,7 +613,7 @@ namespace PrivaZo.ucWindows
                         // Absolute preview paths that do not exist on disk are skipped, but the
                         // row stays in allThemeCards. Skipped rows do not count toward the limit
                         // of 51 real cards.
-                        if (row["preview_image_de"].Substring(0, 7) != "modules" &&
+                        if (!row["preview_image_de"].StartsWith("modules") &&
                             !(File.Exists(row["preview_image_de"])))
                             continue;
 

@@ -35,7 +35,8 @@ namespace PrivaZo.ucWindows
         {
             this.Loaded -= Window_Loaded;
 
-            EzSocket.MaxMessageSize = 2147483591;
+            // A pushed image may take up to 64 MB; a longer message closes the sender's connection.
+            EzSocket.MaxMessageSize = 64 * 1024 * 1024;
             ezSocketServer = new EzSocketListener(new EzEventsListener
             {
                 OnNewConnectionHandler = (EzSocket socket) =>
@@ -103,7 +104,9 @@ namespace PrivaZo.ucWindows
 
             int teacherIDInt = Convert.ToInt16(Globals.teacherID);
 
-            teacher_settings = Globals.dbcontext.teacher_settings.Where(ts => ts.teacher_id == teacherIDInt).FirstOrDefault();
+            // A teacher without a settings row gets one with the defaults, as at log-in.
+            teacher_settings = Globals.dbcontext.teacher_settings.Where(ts => ts.teacher_id == teacherIDInt).FirstOrDefault()
+                ?? Globals.dbcontext.teacher_settings.Add(new teacher_settings { teacher_id = teacherIDInt });
 
             if (teacher_settings.sp_leftpanel_width != 0)
             {
@@ -526,6 +529,10 @@ namespace PrivaZo.ucWindows
             Globals.lCardsSelectedID = -1;
 
             fillCategoryCardContainer();
+
+            // With no card in the list there is none to activate.
+            if (CardList.Children.Count == 0)
+                return;
 
             UIElement uiThumbnailActive = CardList.Children[cardCurrentActiveIndex];
 

@@ -169,10 +169,9 @@ namespace PrivaZo.ucWindows
                     plocalCard.isScrollable = Convert.ToInt16(card["is_scrollable"]);
                     plocalCard.imagesCollection = new ArrayList();
 
-                    // Substring(0, 7) throws if preview_image_de is shorter than seven characters.
                     // Paths that start with "modules" are relative to the application folder; any
                     // other path is used as it is.
-                    if (card["preview_image_de"].Substring(0, 7) == "modules")
+                    if (card["preview_image_de"].StartsWith("modules"))
                         plocalCard.imagePath = AppDomain.CurrentDomain.BaseDirectory + card["preview_image_de"];
                     else
                         plocalCard.imagePath = card["preview_image_de"];
@@ -182,7 +181,7 @@ namespace PrivaZo.ucWindows
                     {
                         // Whether file_path_de is treated as relative depends on the
                         // preview_image_de prefix, not on file_path_de itself.
-                        if (card["preview_image_de"].Substring(0, 7) == "modules")
+                        if (card["preview_image_de"].StartsWith("modules"))
                             fullImagePath = AppDomain.CurrentDomain.BaseDirectory + card["file_path_de"];
                         else
                             fullImagePath = card["file_path_de"];
@@ -287,6 +286,10 @@ namespace PrivaZo.ucWindows
             // index 0 unless it is set again.
             Globals.lCardsSelectedID = -1;
             fillCategoryCardContainer();
+
+            // With no card in the list there is none to activate.
+            if (CardList.Children.Count == 0)
+                return;
 
             // activate PresentationCard:
             UIElement controlAtIndex = CardList.Children[cardCurrentActiveIndex];
@@ -432,9 +435,9 @@ namespace PrivaZo.ucWindows
             searchstring = searchstring.Replace("'", "''");
 
             // Only accessible, published, visible and active elements match by barcode or cheat
-            // sheet text, grouped to one row per element and capped at 60. MAX over major||minor
-            // joins the digits as text, so 1.10 becomes 110 and 11.0 also becomes 110.
-            var cardsQuery = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id IN (SELECT chapter_id FROM modules WHERE id IN (" + Globals.sAccessedIDS + ")) AND is_published=1 AND me.is_queued_for_deletion=0 AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 AND (me.barcode LIKE '%" + searchstring + "%' OR mev.cheat_sheet_de LIKE '%" + searchstring + "%' )  GROUP BY media_element_id  order by me.sort LIMIT 0, 60";
+            // sheet text, grouped to one row per element and capped at 60. The newest version is
+            // the one with the highest major, then minor, compared as numbers.
+            var cardsQuery = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id IN (SELECT chapter_id FROM modules WHERE id IN (" + Globals.sAccessedIDS + ")) AND is_published=1 AND me.is_queued_for_deletion=0 AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 AND (me.barcode LIKE '%" + searchstring + "%' OR mev.cheat_sheet_de LIKE '%" + searchstring + "%' )  GROUP BY media_element_id  order by me.sort LIMIT 0, 60";
             var mediaEls = db.Execute(cardsQuery);
 
             return mediaEls;
@@ -443,13 +446,14 @@ namespace PrivaZo.ucWindows
         {
             try
             {
-                // Each key press cancels the pending search, so the query only runs 750 ms after
-                // the last keystroke.
-                if (dTimeout != null)
-                    dTimeout.Stop();
-
+                // Arrow keys leave the text and the pending search as they are.
                 if (e.Key == Key.Left || e.Key == Key.Right || e.Key == Key.Down || e.Key == Key.Up)
                     return;
+
+                // Each other key press cancels the pending search, so the query only runs 750 ms
+                // after the last keystroke.
+                if (dTimeout != null)
+                    dTimeout.Stop();
 
                 wpSearchSlides.Children.Clear();
                 // Fewer than four characters shows the hint text and runs no search.
