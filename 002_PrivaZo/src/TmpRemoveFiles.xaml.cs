@@ -12,6 +12,7 @@ namespace PrivaZo
 {
 	public partial class TmpRemoveFiles : Window
 	{
+        private BackgroundWorker worker;
 
         public TmpRemoveFiles()
         {
@@ -32,6 +33,11 @@ namespace PrivaZo
                 }
             }
 
+        }
+        private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            // An exception in worker_DoWork ends the pass; it arrives here as e.Error.
+            if (e.Error != null) MessageBox.Show("Ошибка: " + e.Error.Message);
         }
         private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
@@ -103,16 +109,18 @@ namespace PrivaZo
         }
 
         /// <summary>
-        /// Each click starts a separate worker, so a second click while one runs starts another
-        /// pass over the same folders.
+        /// A click while a pass is still running is ignored, so only one worker uses the database
+        /// context at a time.
         /// </summary>
         private void Button_PreviewMouseLeftButtonUpAsync(object sender, MouseButtonEventArgs e)
         {
+            if (worker != null && worker.IsBusy) return;
             tbProgress.Text = "Начинаем работать..."+Environment.NewLine;
-            BackgroundWorker worker = new BackgroundWorker();
+            worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;
             worker.DoWork += worker_DoWork;
             worker.ProgressChanged += worker_ProgressChanged;
+            worker.RunWorkerCompleted += worker_RunWorkerCompleted;
             worker.RunWorkerAsync(10000);
 
 

@@ -34,8 +34,8 @@ namespace PrivaZo.Dialogs
         {
             InitializeComponent();
             pTeacherID = teacherID;
-            // The name goes into an XML attribute, so XML special characters are escaped first.
-            pTeacherName = System.Security.SecurityElement.Escape(teacherName);
+            // The name goes into an XML attribute; SetAttribute escapes XML special characters itself.
+            pTeacherName = teacherName;
             pbProgress.IsIndeterminate = false;
             pbProgress.Minimum = 0;
             pbProgress.Maximum = 100;
@@ -346,8 +346,13 @@ namespace PrivaZo.Dialogs
                     }
 
                     // Only the first version row is exported. A media element with no version row
-                    // makes elemVers[0] throw below, outside any catch in the copy loop.
+                    // is exported with its element row alone.
                     List<Dictionary<string, string>> elemVers = db.Execute(sql);
+                    if (elemVers.Count == 0)
+                    {
+                        xmlmainmedia.AppendChild(xmlone_element);
+                        continue;
+                    }
 
                     try
                     {
@@ -442,12 +447,11 @@ namespace PrivaZo.Dialogs
 
                     XmlElement qs22temp = doc.CreateElement("qs");
 
-                    // parent_id is inlined without quotes. An empty value leaves a gap in the
-                    // VALUES list.
+                    // parent_id is inlined without quotes. An empty value goes out as NULL.
                     string sql221 = "INSERT INTO teacher_folders_temp (id, teacher_id, parent_id, folder_name) VALUES (" +
                         row["id"] + ", " +
                         "@teacher_id@, " +
-                        row["parent_id"] + ", " +
+                        (row["parent_id"] == "" ? "NULL" : row["parent_id"]) + ", " +
                         "'" + SqlText(row["folder_name"]) + "');";
 
                     qs22temp.AppendChild(doc.CreateCDataSection(sql221));

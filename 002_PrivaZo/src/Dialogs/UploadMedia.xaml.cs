@@ -26,6 +26,7 @@ namespace PrivaZo.Dialogs
         MyDatabase db = Globals.db;
 
         private bool hasUploadError = false;
+        private string uploadErrorMessage = "";
 
         public UploadMedia(string mfp, string tid)
         {
@@ -64,7 +65,7 @@ namespace PrivaZo.Dialogs
                 } else {
                     this.DialogResult = false;
                     this.Close();
-                    MessageBox.Show("Dieses Paket wurde bereits installiert. Erstellen Sie ein neues Paket und versuchen Sie es erneut.");
+                    MessageBox.Show("Der Import ist fehlgeschlagen: " + uploadErrorMessage);
                 }
                 
             });
@@ -156,12 +157,6 @@ namespace PrivaZo.Dialogs
                 return cbMainMediaUpload.IsChecked ?? false;
             });
 
-            string qs = ReadFileContentFromZip("userdata.dat");
-            qs = qs.Replace("@teacher_id@", pTeacherID);
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.LoadXml(qs);
-            XmlNode root = xmlDoc.DocumentElement;
-            string openedTeacherName = root.Attributes["name"].Value;
             Dictionary<string, string> guidsDictionary = new Dictionary<string, string>();
 
 
@@ -169,6 +164,13 @@ namespace PrivaZo.Dialogs
             try {
                 string presID = "";
                 try {
+                    string qs = ReadFileContentFromZip("userdata.dat");
+                    qs = qs.Replace("@teacher_id@", pTeacherID);
+                    XmlDocument xmlDoc = new XmlDocument();
+                    xmlDoc.LoadXml(qs);
+                    XmlNode root = xmlDoc.DocumentElement;
+                    string openedTeacherName = root.Attributes["name"].Value;
+
                     XmlNode foldersNode = root.SelectSingleNode("folders");
                     if (foldersNode != null)
                     {
@@ -298,7 +300,8 @@ namespace PrivaZo.Dialogs
 
                     if (!Directory.Exists(Globals.cachePath + "teachers\\" + pTeacherID)) Directory.CreateDirectory(Globals.cachePath + "teachers/" + pTeacherID);
                     // Получаем общее количество файлов в архиве
-                    int fileCount = (int)new ZipFile(mediaFilePath).Count;
+                    int fileCount;
+                    using (ZipFile countZip = new ZipFile(mediaFilePath)) fileCount = (int)countZip.Count;
                     int processedFiles = 0;
 
                     Application.Current.Dispatcher.Invoke(() =>
@@ -339,11 +342,12 @@ namespace PrivaZo.Dialogs
 
                     transaction.Commit();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     // Откат транзакции в случае ошибки
                     transaction.Rollback();
                     hasUploadError = true;
+                    uploadErrorMessage = ex.Message;
                 }
             }
             finally

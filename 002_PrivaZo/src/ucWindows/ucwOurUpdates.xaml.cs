@@ -66,6 +66,12 @@ namespace PrivaZo.ucWindows {
             bDownloadUpdate.IsEnabled = true;
           }
         } catch (HttpRequestException) {
+        } catch (TaskCanceledException) {
+          // Timed out: checked again on the next tick, as after a failed request.
+        } catch (Exception) {
+          // A version text that isn't major.minor.build: checked again on the next tick.
+          _updateContent = "";
+          lVersions.Content = "Version auf Update prüfen...";
         }
       }
     }
@@ -74,7 +80,9 @@ namespace PrivaZo.ucWindows {
       try {
         using (Ping ping = new Ping()) {
           PingReply reply = ping.Send(Properties.Settings.Default.OnlineCheckHost, 1000);
-          return reply.Status == IPStatus.Success;
+          // A ping without answer (e.g. ICMP blocked) goes to the web check below, like a failed ping.
+          if (reply.Status != IPStatus.Success) throw new PingException(reply.Status.ToString());
+          return true;
         }
       } catch {
         try {
@@ -146,8 +154,14 @@ namespace PrivaZo.ucWindows {
         Directory.CreateDirectory(localFolder);
       }
 
-      await DownloadFileAsync(url, localZipFile);
-      ZipFile.ExtractToDirectory(localZipFile, extractPath);
+      try {
+        await DownloadFileAsync(url, localZipFile);
+        ZipFile.ExtractToDirectory(localZipFile, extractPath);
+      } catch (Exception ex) {
+        gridDownload.Visibility = Visibility.Collapsed;
+        MessageBox.Show("Das Update konnte nicht heruntergeladen werden: " + ex.Message);
+        return;
+      }
       MessageBox.Show("Das Programm wird zur Aktualisierung neu gestartet");
       string updaterPath = "SCUpdater.exe";
       string cacheUpdatePath = Path.Combine(localFolder, "PrivaZo", updaterPath);
