@@ -96,6 +96,7 @@ namespace PrivaZo.UserControls
                 // Removing before adding keeps exactly one update handler even after repeated
                 // clicks, and stops the prompt from creating a new folder.
                 mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickNewFolder;
+                mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickUpdateFolder;
                 mu.ucNewFolder.OkClick += mu.UcNewFolder_OkClickUpdateFolder;
                 mu.ucNewFolder.windowValue = this.FolderName;
 
@@ -107,6 +108,7 @@ namespace PrivaZo.UserControls
                 mu.ucNewFolder.PHeader = "        Ordner umbenennen        ";
                 mu.ucNewFolder.EditID = this.FolderID;
                 mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickNewFolder;
+                mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickUpdateFolder;
                 mu.ucNewFolder.OkClick += mu.UcNewFolder_OkClickUpdateFolder;
                 mu.ucNewFolder.windowValue = this.FolderName;
 

@@ -138,7 +138,11 @@ namespace PrivaZo.UserControls
                    b.Margin = new Thickness(2,0,2,0);
                    b.Height = 56;
                    Image img = new Image();
-                   img.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"]));
+                   // Paths starting with "modules" are relative to the program folder, as for the
+                   // main image below; anything else is used as an absolute URI.
+                   if (h["file_path"].ToString().StartsWith("modules"))
+                       img.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"]));
+                   else img.Source = new BitmapImage(new Uri(h["file_path"].ToString()));
                    RenderOptions.SetBitmapScalingMode(img,BitmapScalingMode.HighQuality);
                    img.Height = 54;
                    b.Child = img;
@@ -186,7 +190,9 @@ namespace PrivaZo.UserControls
                     // An empty file path means the image comes from the first collection item, so
                     // arr must be non-null here.
                     Hashtable h = (Hashtable)arr[0];
-                    iCardCurrentImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"]));
+                    if (h["file_path"].ToString().StartsWith("modules"))
+                        iCardCurrentImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"]));
+                    else iCardCurrentImage.Source = new BitmapImage(new Uri(h["file_path"].ToString()));
                 }
                 // The Details tab preview mirrors whatever main image was chosen.
                 this.medElPreview.Source = iCardCurrentImage.Source;

@@ -429,7 +429,7 @@ namespace PrivaZo.ucWindows
         private void PresentationViewSV_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             var ScrollViewer = (ScrollViewer)sender;
-            if (e.ViewportHeight == 0 || e.VerticalOffset == 0)
+            if (e.ViewportHeight == 0 || (e.VerticalOffset == 0 && e.VerticalChange == 0))
             {
                 return;
             }
@@ -489,6 +489,8 @@ namespace PrivaZo.ucWindows
         private void fillSearchResults(int from, int to)
         {
             this.Dispatcher.BeginInvoke((Action)(() => {
+                // Several scroll events near the bottom ask for the same page; only the first adds it.
+                if (from != StartRecordForSearch) return;
                 gProgress.Visibility = Visibility.Visible;
                 string sSearch = tbPresentationScreenSearch.Text.Replace("'", "''");
 
@@ -1158,6 +1160,7 @@ namespace PrivaZo.ucWindows
             if (id == "folder1" || id == "folder2" || id == "folder3")
             {
                 PresentationSource.ScrollToTop();
+                this.PresentationSource.ScrollChanged -= PresentationViewSV_ScrollChanged;
                 this.PresentationSource.ScrollChanged += PresentationViewSV_ScrollChanged;
                 allCards = new List<Dictionary<string, string>>();                
                 lPreparedCards.Clear();
@@ -1301,6 +1304,7 @@ namespace PrivaZo.ucWindows
             if (id == "folder1" || id == "folder2" || id == "folder3")
             {
                 PresentationSource.ScrollToTop();
+                this.PresentationSource.ScrollChanged -= PresentationViewSV_ScrollChanged;
                 this.PresentationSource.ScrollChanged += PresentationViewSV_ScrollChanged;
                 allCards = new List<Dictionary<string, string>>();                
                 lPreparedCards.Clear();
@@ -1674,6 +1678,7 @@ namespace PrivaZo.ucWindows
             GC.WaitForPendingFinalizers();
             GC.Collect();
             PresentationSource.ScrollToTop();
+            this.PresentationSource.ScrollChanged -= PresentationViewSV_ScrollChanged;
             this.PresentationSource.ScrollChanged += PresentationViewSV_ScrollChanged;
             if (this.clearSource)
             {
@@ -2260,9 +2265,9 @@ namespace PrivaZo.ucWindows
         }
         private PresentationCard getPresentationCardForContent(string id)
         {            
-            string q = "SELECT me.*, mev.preview_image_de, mt.type AS media_type FROM media_elements as me JOIN media_element_versions as mev ON me.id = mev.media_element_id JOIN" +
-                        "(SELECT MAX(major) as major, MAX(minor) as minor, media_element_id FROM media_element_versions WHERE is_published=1 GROUP BY media_element_id) AS c" +
-                        " ON me.id = c.media_element_id AND mev. major = c.major AND mev.minor = c.minor LEFT JOIN media_types as mt ON me.media_type_id=mt.id  WHERE me.id='" + id + "' ORDER BY me.sort";
+            // The newest published version: the highest major, then its highest minor.
+            string q = "SELECT me.*, mev.preview_image_de, mt.type AS media_type FROM media_elements as me JOIN media_element_versions as mev ON me.id = mev.media_element_id" +
+                        " LEFT JOIN media_types as mt ON me.media_type_id=mt.id  WHERE me.id='" + id + "' AND mev.is_published=1 ORDER BY mev.major DESC, mev.minor DESC LIMIT 1";
             List<Dictionary<string, string>> rows = db.Execute(q);
             Dictionary<string, string> card = rows[0];
             newPC = new PresentationCard();
@@ -2431,6 +2436,8 @@ namespace PrivaZo.ucWindows
 
         public void OnActivate()
         {
+            this.PresentationSource.ScrollChanged -= PresentationViewSV_ScrollChanged;
+            this.PresentationSource.ScrollChanged += PresentationViewSV_ScrollChanged;
         }
 
         public void OnDeactivate()

@@ -300,6 +300,7 @@ namespace PrivaZo.ucWindows
             ElementListSource.Children.Clear();
             FolderListSource.Children.Clear();
             CardFolderContainer.ScrollToTop();
+            CardFolderContainer.ScrollChanged -= CardFolderContainer_ScrollChanged;
             CardFolderContainer.ScrollChanged += CardFolderContainer_ScrollChanged;
             allCards = new List<Dictionary<string, string>>();
             lMediaTypes = db.Execute("SELECT * FROM media_types WHERE type is not null");
@@ -349,6 +350,11 @@ namespace PrivaZo.ucWindows
             for (int i = 0; i < l.Count; i++)
             {
                 Dictionary<string, string> card = l[i];
+                // Paths stored relative to the cache folder ("teachers\...") are resolved against
+                // cachePath, as in the cleanup after a delete.
+                foreach (string pathKey in new[] { "preview_image_de", "file_path_de" })
+                    if (card[pathKey].StartsWith("teachers"))
+                        card[pathKey] = Path.Combine(Globals.cachePath, card[pathKey]);
                 allCards.Add(card);
                 if (i > maxRecords)
                 {
@@ -465,9 +471,10 @@ namespace PrivaZo.ucWindows
         /// </summary>
         private void CardFolderContainer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            // A zero offset means the list sits at the top, where fillSourceList has already built
-            // the first cards, so no swapping is done.
-            if (e.ViewportHeight == 0 || e.VerticalOffset == 0)
+            // A zero offset that did not change means the list sits at the top, where
+            // fillSourceList has already built the first cards, so no swapping is done. Scrolling
+            // back to the top does swap, so the cards made placeholders on the way down return.
+            if (e.ViewportHeight == 0 || (e.VerticalOffset == 0 && e.VerticalChange == 0))
                 return;
 
             // The layout must be current before TransformToAncestor in IsUserVisible gives valid
@@ -777,7 +784,7 @@ namespace PrivaZo.ucWindows
 
         /// <summary>
         /// Stores an image from outside under a new GUID name in the teacher's cache folder and
-        /// uses the current folderSelected value as chapter_id, without adding a prefix.
+        /// uses the current folder as chapter_id, with the "folder" prefix as in fileUpload.
         /// </summary>
         public void saveExternalImage(string fName)
         {
@@ -799,12 +806,13 @@ namespace PrivaZo.ucWindows
             string maxSort = getNextSort();
             string previewFile = folderPreviews + newFileName + ".png";
             string fileFrom = folderMain + newFileName + FileExtension;
+            string mId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
             string query = "INSERT INTO media_elements (id, barcode, media_type_id, chapter_id, teacher_id, sort, is_deactivated, is_hidden, is_queued_for_creation, is_queued_for_deletion, is_deleted, created_at, updated_at) VALUES " +
                   "(" +
                   "'" + newFileName + "'" + "," +
                   "'" + newFileName + "'" + "," +
                   "'" + mType + "'" + "," +
-                  "'" + folderSelected + "', " +
+                  "'" + mId + "', " +
                   Globals.teacherID + ", " +
                   maxSort + ", " +
                   "0,0,0,0,0, datetime('now'), datetime('now'))";
@@ -1135,7 +1143,7 @@ namespace PrivaZo.ucWindows
 
             teacher_folders tf = Globals.dbcontext.teacher_folders.First(f => f.id == currentFolderID);
             Globals.dbcontext.teacher_folders.Remove(tf);
-            Globals.dbcontext.SaveChangesAsync();
+            Globals.dbcontext.SaveChanges();
 
             breadCrumbStack.Pop();
             folderSelected = breadCrumbStack.Peek().id;
@@ -1226,6 +1234,10 @@ namespace PrivaZo.ucWindows
         private void EmbNewFolder_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             ucNewFolder.Visibility = Visibility.Visible;
+            // A rename that was cancelled left the update handler on OK; a new folder is created.
+            ucNewFolder.OkClick -= UcNewFolder_OkClickUpdateFolder;
+            ucNewFolder.OkClick -= UcNewFolder_OkClickNewFolder;
+            ucNewFolder.OkClick += UcNewFolder_OkClickNewFolder;
             ucNewFolder.PHeader = "Neuen Ordner erstellen in '" + emFolderName.Text + "'";
             ucNewFolder.windowValue = "";
             ucNewFolder.inputText.Focus();
@@ -1283,7 +1295,10 @@ namespace PrivaZo.ucWindows
         private PresentationCard _dummyDragSource = null;
         private void ScrollViewer_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            _isDown = cardHolding(e.Source) != null;
+            // The card is taken at the press: by the time the pointer passes the drag threshold it
+            // may be over a folder or empty space.
+            _realDragSource = cardHolding(e.Source);
+            _isDown = _realDragSource != null;
             _isDragging = false;
             _startPoint = e.GetPosition(CardFolderContainer);
 
@@ -1299,7 +1314,6 @@ namespace PrivaZo.ucWindows
                 if (!_isDragging && ((Math.Abs(e.GetPosition(CardFolderContainer).X - _startPoint.X) > SystemParameters.MinimumHorizontalDragDistance) || (Math.Abs(e.GetPosition(CardFolderContainer).Y - _startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)))
                 {
                     _isDragging = true;
-                    _realDragSource = cardHolding(e.Source);
                     _realDragSource.CaptureMouse();
                     _dummyDragSource = new PresentationCard();
                     _dummyDragSource.CardImage = _realDragSource.CardImage;
