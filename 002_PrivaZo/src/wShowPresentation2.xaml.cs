@@ -2421,7 +2421,7 @@ namespace PrivaZo
 
                 // A preview path that starts with "modules" is relative to the application folder;
                 // any other value is used as a full URI.
-                if (mev.preview_image_de.Substring(0, 7) == "modules")
+                if (mev.preview_image_de.StartsWith("modules"))
                 {
                     pc.CardImage = new BitmapImage(new Uri(System.AppDomain.CurrentDomain.BaseDirectory + mev.preview_image_de));
                 }
@@ -2431,7 +2431,7 @@ namespace PrivaZo
                 bool imagesCollectionCreated = false;
                 if (mev.file_path_de != "")
                 {
-                    if (mev.preview_image_de.Substring(0, 7) == "modules")
+                    if (mev.preview_image_de.StartsWith("modules"))
                         pc.fullImageURL = System.AppDomain.CurrentDomain.BaseDirectory + mev.file_path_de;
                     else
                         pc.fullImageURL = mev.file_path_de;
@@ -2889,9 +2889,9 @@ namespace PrivaZo
                     for (int i = 0; i < drawCanvas.Children.Count; i++)
                     {
                         ContentControl a = drawCanvas.Children[i] as ContentControl;
-                        if (a.Name.Contains("brush"))
+                        // Strokes loaded as vector paths are written as they are.
+                        if (a != null && a.Name.Contains("brush") && a.Content is Image img)
                         {
-                            Image img = a.Content as Image;
                             BitmapImage imgsource = img.Source as BitmapImage;
                             string fn = Guid.NewGuid().ToString() + ".png";
                             Globals.SaveImageToFile(imgsource, Globals.cachePath + "Temp\\" + fn);
@@ -2934,6 +2934,8 @@ namespace PrivaZo
             catch (Exception ex)
             {
                 Globals.SaveErrorToFile(ex);
+                MessageBox.Show("Die Zeichnung konnte nicht gespeichert werden.", "Fehler");
+                return;
             }
             dataContext.signalOwner = "second";
             dataContext.NotifyPropertyChanged("CanvasSaved");

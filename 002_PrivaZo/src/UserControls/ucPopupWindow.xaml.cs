@@ -170,16 +170,15 @@ namespace PrivaZo.UserControls
                     if (arr == null)
                     {
                         // Paths starting with "modules" are relative to the program folder;
-                        // anything else is used as an absolute URI. Substring(0,7) throws on
-                        // strings shorter than seven characters.
-                        if (MediaElementVersion[0]["file_path_de"].Substring(0,7) == "modules")
+                        // anything else is used as an absolute URI.
+                        if (MediaElementVersion[0]["file_path_de"].StartsWith("modules"))
                           this.iCardCurrentImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + MediaElementVersion[0]["file_path_de"]));
                         else this.iCardCurrentImage.Source = new BitmapImage(new Uri(MediaElementVersion[0]["file_path_de"]));
                     }
                     else
                     {
                         Hashtable h = (Hashtable)arr[0];
-                        if (h["file_path"].ToString().Substring(0,7) == "modules")
+                        if (h["file_path"].ToString().StartsWith("modules"))
                             this.iCardCurrentImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"].ToString()));
                         else
                             this.iCardCurrentImage.Source = new BitmapImage(new Uri(h["file_path"].ToString()));
@@ -201,7 +200,7 @@ namespace PrivaZo.UserControls
             {
                 svCardCurrentImage.Visibility = wbHTML.Visibility = Visibility.Collapsed;
                 meVideoPlayer.Visibility = Visibility.Visible;
-                if (MediaElementVersion[0]["file_path_de"].Substring(0, 7) == "modules")
+                if (MediaElementVersion[0]["file_path_de"].StartsWith("modules"))
                 {
                     meVideoPlayer.Source = new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + MediaElementVersion[0]["file_path_de"]);
                     this.medElPreview.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + MediaElementVersion[0]["preview_image_de"]));
@@ -218,7 +217,7 @@ namespace PrivaZo.UserControls
                 svCardCurrentImage.Visibility = meVideoPlayer.Visibility = Visibility.Collapsed;
                 wbHTML.Visibility = Visibility.Visible;
 
-                if (MediaElementVersion[0]["preview_image_de"].Substring(0, 7) == "modules")
+                if (MediaElementVersion[0]["preview_image_de"].StartsWith("modules"))
                 {
                     this.medElPreview.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + MediaElementVersion[0]["preview_image_de"]));
                     // The relative branch joins BaseDirectory with no separator, so it relies on

@@ -495,12 +495,12 @@ namespace PrivaZo.ucWindows
                 string sSearch = tbPresentationScreenSearch.Text.Replace("'", "''");
 
                 string q = "SELECT me.*, mev.* FROM media_elements as me JOIN media_element_versions as mev ON me.id = mev.media_element_id JOIN" +
-                        "(SELECT MAX(major) as major, MAX(minor) as minor, media_element_id FROM media_element_versions WHERE is_published=1 GROUP BY media_element_id) AS c" +
+                        "(SELECT v.major, MAX(v.minor) as minor, v.media_element_id FROM media_element_versions AS v WHERE v.is_published=1 AND v.major = (SELECT MAX(major) FROM media_element_versions WHERE is_published=1 AND media_element_id = v.media_element_id) GROUP BY v.media_element_id) AS c" +
                         " ON me.id = c.media_element_id AND mev. major = c.major AND mev.minor = c.minor WHERE me.chapter_id IN (SELECT chapter_id FROM modules WHERE id IN (" + Globals.sAccessedIDS + ")) AND (me.barcode LIKE '%" + sSearch + "%' OR mev.cheat_sheet_de LIKE '%" + sSearch + "%' ) AND me.chapter_id IS NOT NULL" +
                         " AND me.is_deactivated=0 AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 AND me.is_queued_for_deletion=0 AND mev.is_published=1" +
                         " ORDER BY me.sort LIMIT " + from + "," + to;
                 
-                q = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
+                q = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
                     " me.chapter_id IN (SELECT chapter_id FROM modules WHERE id IN (" + Globals.sAccessedIDS + ")) AND is_published=1 AND me.is_queued_for_deletion=0" +
                     " AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 AND" +
                     " (me.barcode LIKE '%" + sSearch + "%' OR mev.cheat_sheet_de LIKE '%" + sSearch + "%' ) " +
@@ -875,7 +875,7 @@ namespace PrivaZo.ucWindows
         }
         private List<Dictionary<string, string>> getChildCards(string cardID)
         {            
-            string q = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
+            string q = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
                     " mev.related_primary_id = '" + cardID + "' AND is_published=1 AND me.is_queued_for_deletion=0" +
                     " AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 " +
                     " GROUP BY media_element_id  order by me.sort";
@@ -1200,7 +1200,7 @@ namespace PrivaZo.ucWindows
             var wp = new WrapPanel();
             wp.Margin = new Thickness(0, 10, 1, 10);
 
-            string q = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
+            string q = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
                     " me.chapter_id = '" + id + "' AND is_published=1 AND me.teacher_id=" + Globals.teacherID +
                     " GROUP BY media_element_id  order by me.sort";
             List<Dictionary<string, string>> rows = db.Execute(q);
@@ -1344,7 +1344,7 @@ namespace PrivaZo.ucWindows
             var wp = new WrapPanel();
             wp.Margin = new Thickness(0, 10, 1, 10);
 
-            string q = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id " +
+            string q = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id " +
                     " INNER JOIN media_types AS mt ON mt.id=me.media_type_id WHERE " +
                     " me.chapter_id = '" + id + "' AND mt.type='" + mediaType+"' AND is_published=1 AND me.teacher_id=" + Globals.teacherID +
                     " GROUP BY media_element_id  order by me.sort";
@@ -1568,7 +1568,7 @@ namespace PrivaZo.ucWindows
         private PresentationCard getPresentationCard(Dictionary<string, string> card)
         {
             PresentationCard pc = new PresentationCard();
-            string path = card["preview_image_de"].Substring(0, 7) == "modules" ? AppDomain.CurrentDomain.BaseDirectory + card["preview_image_de"] : card["preview_image_de"];
+            string path = card["preview_image_de"].StartsWith("modules") ? AppDomain.CurrentDomain.BaseDirectory + card["preview_image_de"] : card["preview_image_de"];
             BitmapImage src = new BitmapImage(new Uri(path));
             pc.CardImage = src;
             pc.isRedLineVisible = card["is_primary"] == "1" ? Visibility.Visible : Visibility.Collapsed;
@@ -1731,7 +1731,7 @@ namespace PrivaZo.ucWindows
                 WrapPanel wp = new WrapPanel();
                 wp.Margin = new Thickness(0, 10, 1, 10);
 
-                string q = "SELECT mev.*, me.sort, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
+                string q = "SELECT mev.*, me.sort, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
                         " me.chapter_id = '" + categories["id"] + "' AND is_published=1 AND me.is_queued_for_deletion=0" +
                         " AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 " +
                         " GROUP BY media_element_id  order by mev.related_primary_id, me.sort";
@@ -2149,7 +2149,7 @@ namespace PrivaZo.ucWindows
                 else
                 {
                     PresentationCard pc = new PresentationCard();                                        
-                    if (card["preview_image_de"].Substring(0, 7) == "modules")
+                    if (card["preview_image_de"].StartsWith("modules"))
                         pc.CardImage = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + card["preview_image_de"]));
                     else pc.CardImage = new BitmapImage(new Uri(card["preview_image_de"]));
                     bool isPrimary = card["is_primary"] == "1";
@@ -2218,7 +2218,7 @@ namespace PrivaZo.ucWindows
         private PresentationCard getPresentationCardForContent(Dictionary<string, string> card)
         {
             newPC = new PresentationCard();
-            if (card["preview_image_de"].Substring(0, 7) == "modules")
+            if (card["preview_image_de"].StartsWith("modules"))
                 newPC.CardImage = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + card["preview_image_de"]));
             else newPC.CardImage = new BitmapImage(new Uri(card["preview_image_de"]));
             newPC.isRedLineVisible = Visibility.Collapsed;
@@ -2271,7 +2271,7 @@ namespace PrivaZo.ucWindows
             List<Dictionary<string, string>> rows = db.Execute(q);
             Dictionary<string, string> card = rows[0];
             newPC = new PresentationCard();
-            if (card["preview_image_de"].Substring(0, 7) == "modules")
+            if (card["preview_image_de"].StartsWith("modules"))
                 newPC.CardImage = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + card["preview_image_de"]));
             else newPC.CardImage = new BitmapImage(new Uri(card["preview_image_de"]));
             newPC.isRedLineVisible = Visibility.Collapsed;

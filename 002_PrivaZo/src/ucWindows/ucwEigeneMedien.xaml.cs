@@ -322,10 +322,10 @@ namespace PrivaZo.ucWindows
             // subfolder 17 is stored as chapter_id "folder17".
             string folderId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
 
-            // Version joins major and minor as text before casting, so major 1, minor 0 gives
-            // "10", i.e. 10. GROUP BY media_element_id returns one row per element, ordered by the
-            // element's sort value.
-            string query = "SELECT mev.*, MAX(CAST((major || minor) AS integer)) AS Version, me.chapter_id " +
+            // Version ranks major, then minor, as numbers (1.10 below 2.0). GROUP BY
+            // media_element_id returns one row per element, its newest, ordered by the element's
+            // sort value.
+            string query = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id " +
                                "FROM media_element_versions AS mev " +
                                "INNER JOIN media_elements AS me " +
                                "ON me.id=mev.media_element_id " +

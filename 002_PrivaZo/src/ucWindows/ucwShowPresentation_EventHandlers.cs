@@ -602,8 +602,8 @@ namespace PrivaZo.ucWindows
                 pcTmp.idToJump = ((mev.jump_to_media_element_id == null) ? "" : mev.jump_to_media_element_id);
                 BitmapImage pcImageTmp;
                 // Paths starting with "modules" are relative to the application folder. Other
-                // paths are used as given. A preview path shorter than 7 characters throws here.
-                if (mev.preview_image_de.Substring(0, 7) == "modules")
+                // paths are used as given.
+                if (mev.preview_image_de.StartsWith("modules"))
                 {
                     pcImageTmp = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + mev.preview_image_de));
                 }
@@ -613,7 +613,7 @@ namespace PrivaZo.ucWindows
                 bool pcTmpShow = false;
                 if (mev.file_path_de != "")
                 {
-                    if (mev.preview_image_de.Substring(0, 7) == "modules")
+                    if (mev.preview_image_de.StartsWith("modules"))
                         pcTmp.fullImageURL = AppDomain.CurrentDomain.BaseDirectory + mev.file_path_de;
                     else
                         pcTmp.fullImageURL = mev.file_path_de;
