@@ -138,13 +138,13 @@ namespace UpdateFragenCatalog
             // At most eight subtopic slots, deg_uthema01 to deg_uthema08, become rows; INSERT OR
             // IGNORE skips links that already exist.
             string QSD1 = @"INSERT or IGNORE INTO sylevex_subtopic_question (question_id, sylevex_subtopic_id) VALUES ";
-            string QSM = "";
+            string separator = "";
             for (int i = 1; i <= 8; i++)
             {
                 if (recUP["deg_uthema0" + i] != "")
                 {
-                    QSD1 += QSM + "(" + integerLiteral(recUP["fragen_nr"]) + ", " + integerLiteral(recUP["deg_uthema0" + i]) + ")";
-                    QSM = ", ";
+                    QSD1 += separator + "(" + integerLiteral(recUP["fragen_nr"]) + ", " + integerLiteral(recUP["deg_uthema0" + i]) + ")";
+                    separator = ", ";
                 }
             }
             // The question row is written before its subtopic links. If every slot is empty, QSD1
@@ -242,8 +242,7 @@ namespace UpdateFragenCatalog
             dbUpdate = new Database(pathUpdate);
 
             deleteBlocked();
-            string QS = "";
-            QS = @"SELECT * FROM klasse ORDER BY bezeichnung";
+            string QS = @"SELECT * FROM klasse ORDER BY bezeichnung";
             string QSD = @"SELECT * FROM fragen_modules ORDER BY title";
             updateProgress(40);
             var updLines = dbUpdate.Execute(QS);
@@ -269,9 +268,9 @@ namespace UpdateFragenCatalog
             {
                 var recUp = updLines[i];
                 var recSt = stLines[i];
-                // An unknown klasse leaves modulss at 0, which then counts as a difference.
-                modIDS.TryGetValue(recUp["klasse"], out int modulss);
-                if (modulss.ToString() != recSt["fragen_module_id"] || recUp["bezeichnung"] != recSt["title"] || recUp["sortierung"] != recSt["sort"])
+                // An unknown klasse leaves moduleId at 0, which then counts as a difference.
+                modIDS.TryGetValue(recUp["klasse"], out int moduleId);
+                if (moduleId.ToString() != recSt["fragen_module_id"] || recUp["bezeichnung"] != recSt["title"] || recUp["sortierung"] != recSt["sort"])
                 {
                     updateFragenModules(recUp, recSt);
                 }
@@ -314,7 +313,7 @@ namespace UpdateFragenCatalog
                     // updated for nothing or not at all.
                     if (recUp["klasse"] != recSt["modules"] || recUp["fehlerwert"] != recSt["penalty_points"] || recUp["frage_art"] != recSt["question_type_id"] || recUp["bildname"] != recSt["image"].Replace("fragenkatalog/", "") || recUp["video"] != recSt["video"].Replace("fragenkatalog/", "").Replace(".mp4", "") || recUp["anfangsbild"] != recSt["video_start_pic"].Replace("fragenkatalog/", "") || recUp["endbild"] != recSt["video_end_pic"].Replace("fragenkatalog/", "") || recUp["antwort1"] != recSt["answer_1"] || recUp["antwort2"] != recSt["answer_2"] || recUp["antwort3"] != recSt["answer_3"] || recUp["antwort_wert"] != recSt["number_answer_1"] || recUp["antwort_wert2"] != recSt["number_answer_2"] || recUp["amtl_nr"] != recSt["amtl_nr"] || recUp["bearbeitungs_status"] != recSt["question_status_id"] || recUp["kommentar"].Replace("\n", "").Replace("\t", "").Replace("\r", "").Replace(" ", "") != recSt["comment"].Replace("\n", "").Replace("\t", "").Replace("\r", "").Replace(" ", ""))
                     {
-                        updateFragens(recUp, recSt); ;
+                        updateFragens(recUp, recSt);
                     }
                 }
             }
