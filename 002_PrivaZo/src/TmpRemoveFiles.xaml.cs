@@ -66,19 +66,19 @@ namespace PrivaZo
                 var filePaths = Directory.GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly);
                 foreach (var p in filePaths)
                 {
-                    string fast = Path.GetFileName(p);
+                    string fileName = Path.GetFileName(p);
                     // A file counts as used when its name appears anywhere inside file_path_de or
                     // collection_items_de through SQL LIKE. This is a substring match. Count()
                     // runs the query, and line 60 runs it again.
-                    var cnt = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.file_path_de, $"%{fast}%") || DbFunctions.Like(me.collection_items_de, $"%{fast}%")) select me;
-                    if (cnt.Count() == 0) {
+                    var usingVersions = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.file_path_de, $"%{fileName}%") || DbFunctions.Like(me.collection_items_de, $"%{fileName}%")) select me;
+                    if (usingVersions.Count() == 0) {
                             // Copy runs before Delete, so a failed copy throws and the original
                             // stays. File.Copy without overwrite throws if the backup already
                             // holds that path.
                             File.Copy(p, "F:\\Backup\\"+p);
                             File.Delete(p);
                     }
-                    (sender as BackgroundWorker).ReportProgress(i, p + " ("+fast+") -" + cnt.Count().ToString());
+                    (sender as BackgroundWorker).ReportProgress(i, p + " ("+fileName+") -" + usingVersions.Count().ToString());
                     // Yields the worker thread briefly after each file.
                     Thread.Sleep(1);
                 }
@@ -93,14 +93,14 @@ namespace PrivaZo
                 var filePaths = Directory.GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly);
                 foreach (var p in filePaths)
                 {
-                    string fast = Path.GetFileName(p);
-                    var cnt = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.preview_image_de, $"%{fast}%")) select me;
-                    if (cnt.Count() == 0)
+                    string fileName = Path.GetFileName(p);
+                    var usingVersions = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.preview_image_de, $"%{fileName}%")) select me;
+                    if (usingVersions.Count() == 0)
                     {
                             File.Copy(p, "F:\\Backup\\" + p);
                             File.Delete(p);
                     }
-                    (sender as BackgroundWorker).ReportProgress(i, p + " (" + fast + ") -" + cnt.Count().ToString());
+                    (sender as BackgroundWorker).ReportProgress(i, p + " (" + fileName + ") -" + usingVersions.Count().ToString());
                     Thread.Sleep(1);
                 }
                 Thread.Sleep(1);
