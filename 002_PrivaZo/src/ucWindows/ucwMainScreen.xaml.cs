@@ -108,11 +108,11 @@ namespace PrivaZo.ucWindows {
     }
 
     private void setTimeout(Action TheAction, int Timeout) {
-      Thread a = new Thread(() => {
+      Thread thread = new Thread(() => {
         Thread.Sleep(Timeout);
         TheAction.Invoke();
       });
-      a.Start();
+      thread.Start();
     }
 
     private void MsTableRow_EditRow_Click(object sender, RoutedEventArgs e) {
@@ -137,8 +137,8 @@ namespace PrivaZo.ucWindows {
         db.Execute(sql);
         int index = spSavedPresentations.Children.IndexOf(r);
         try {
-          Separator previousElement = VisualTreeHelper.GetChild(spSavedPresentations, index + 1) as Separator;
-          spSavedPresentations.Children.Remove(previousElement);
+          Separator nextSeparator = VisualTreeHelper.GetChild(spSavedPresentations, index + 1) as Separator;
+          spSavedPresentations.Children.Remove(nextSeparator);
         } catch (Exception) {
         }
         spSavedPresentations.Children.Remove(r);
