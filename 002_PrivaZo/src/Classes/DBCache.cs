@@ -209,10 +209,10 @@ namespace PrivaZo.Classes
                     fullimgAttr.Value = card["file_path_" + Globals.langID];
                 else
                 {
-                    Serializer ze = new Serializer();
+                    Serializer serializer = new Serializer();
                     try
                     {
-                        ArrayList phpData = (ArrayList)ze.Deserialize(card["collection_items_" + Globals.langID]);
+                        ArrayList phpData = (ArrayList)serializer.Deserialize(card["collection_items_" + Globals.langID]);
                         Hashtable tableMaterialItem = (Hashtable)phpData[0];
                         fullimgAttr.Value = tableMaterialItem["file_path"].ToString();
                     }
@@ -288,10 +288,10 @@ namespace PrivaZo.Classes
                     fullimgAttr.Value = card["file_path_" + Globals.langID];
                 else
                 {
-                    Serializer ze = new Serializer();
+                    Serializer serializer = new Serializer();
                     try
                     {
-                        ArrayList phpData = (ArrayList)ze.Deserialize(card["collection_items_" + Globals.langID]);
+                        ArrayList phpData = (ArrayList)serializer.Deserialize(card["collection_items_" + Globals.langID]);
                         Hashtable tableMaterialItem = (Hashtable)phpData[0];
                         fullimgAttr.Value = tableMaterialItem["file_path"].ToString();
                     }
@@ -323,12 +323,12 @@ namespace PrivaZo.Classes
         {
             if (sArray == "") return false;
 
-            Serializer ze = new Serializer();
+            Serializer serializer = new Serializer();
 
             ArrayList phpData;
             try
             {
-                phpData = (ArrayList)ze.Deserialize(sArray);
+                phpData = (ArrayList)serializer.Deserialize(sArray);
             }
             catch
             {
@@ -345,11 +345,11 @@ namespace PrivaZo.Classes
         }
         private bool isSAltArraySerialized(String sAltArray)
         {
-            Serializer ze = new Serializer();
+            Serializer serializer = new Serializer();
             ArrayList phpData;
             try
             {
-                phpData = (ArrayList)ze.Deserialize(sAltArray);
+                phpData = (ArrayList)serializer.Deserialize(sAltArray);
             }
             catch
             {
@@ -366,23 +366,19 @@ namespace PrivaZo.Classes
         /// </summary>
         private List<Dictionary<String, String>> getChapterList()
         {
-            var lchapterlist = db.Execute("SELECT m.image, m.caption, m.id as module_id, c.id as chapter_id, c.color " +
+            return db.Execute("SELECT m.image, m.caption, m.id as module_id, c.id as chapter_id, c.color " +
                                             "FROM modules m INNER JOIN chapters c ON m.id=c.module_id " +
                                             "WHERE c.parent_id IS NULL AND m.id='e8078e21-f0a1-4f8c-812e-64af8f5a79c8' AND c.fes IS NULL " +
                                             "ORDER BY c.sort");
-
-            return lchapterlist;
         }
 
         private List<Dictionary<String, String>> getSubChapterList(String id)
         {
             // The title column is picked by the current language id, so a language without a
             // title_ column makes this query fail.
-            var lchapterlist = db.Execute("SELECT m.image, m.caption, m.id as module_id, c.id as chapter_id, c.sort_long, c.title_" + Globals.langID + " AS title, c.color " +
+            return db.Execute("SELECT m.image, m.caption, m.id as module_id, c.id as chapter_id, c.sort_long, c.title_" + Globals.langID + " AS title, c.color " +
                                        "FROM modules m INNER JOIN chapters c ON m.id=c.module_id " +
                                        "WHERE (c.parent_id='" + EscapeSqlValue(id) + "') AND c.fes IS NULL ORDER BY c.sort, sort_long");
-
-            return lchapterlist;
         }
 
         // Doubles single quotes so a value can be placed inside a quoted SQL literal
