@@ -34,8 +34,7 @@ namespace PrivaZo.ucWindows
             Nullable<bool> result = openFileDlg.ShowDialog();
             if (result == true)
             {
-                string filename = openFileDlg.FileName;
-                return filename;
+                return openFileDlg.FileName;
             }
             return null;
         }
