@@ -128,10 +128,10 @@ namespace PrivaZo.ucWindows
         private void Row_ClickUploadMedia(object sender, RoutedEventArgs e)
         {
             CalteVik.UserControls.ucOneTeacher ot = (CalteVik.UserControls.ucOneTeacher)sender;
-            string f = OpenFile();
-            if(f != null)
+            string filePath = OpenFile();
+            if(filePath != null)
             {
-                var dlg = new UploadMedia(f, ot.ID);
+                var dlg = new UploadMedia(filePath, ot.ID);
                 dlg.ShowDialog();
             }
          }
