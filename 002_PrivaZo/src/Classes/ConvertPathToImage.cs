@@ -40,8 +40,8 @@ namespace PrivaZo.Classes
             }
             catch
             {
-                Canvas pCnvs = lPath.Parent as Canvas;
-                pCnvs.Children.Remove(lPath);
+                Canvas parentCanvas = lPath.Parent as Canvas;
+                parentCanvas.Children.Remove(lPath);
                 nPathCanvas.Children.Add(lPath);
             }
             
