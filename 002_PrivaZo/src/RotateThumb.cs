@@ -71,11 +71,11 @@ namespace PrivaZo
 			if (designerItem != null && canvas != null)
             {
 				Point currentPoint = Mouse.GetPosition(canvas);
-				Vector deltaVector = Point.Subtract(currentPoint, centerPoint);
+				Vector currentVector = Point.Subtract(currentPoint, centerPoint);
 
 				// Signed degrees from the start vector to the current one. Starting at 30° and
 				// dragging 45° clockwise gives 75°.
-				double angle = Vector.AngleBetween(startVector, deltaVector);
+				double angle = Vector.AngleBetween(startVector, currentVector);
 
 				RotateTransform rotateTransform = designerItem.RenderTransform as RotateTransform;
 				rotateTransform.Angle = initialAngle + Math.Round(angle, 0);
