@@ -28,7 +28,7 @@ namespace PrivaZo
                 else
                 {
                     Globals.XExit = false;
-                    System.Windows.Window window = o as Window;
+                    System.Windows.Window window = o;
                     window.Close();
                     window=null;
                 }
@@ -50,7 +50,7 @@ namespace PrivaZo
                 }
                 else
                 {
-                    System.Windows.Window window = o as System.Windows.Window;
+                    System.Windows.Window window = o;
                     window.Close();
                     window = null;
                 }
