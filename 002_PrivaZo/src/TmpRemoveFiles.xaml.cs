@@ -69,7 +69,7 @@ namespace PrivaZo
                     string fileName = Path.GetFileName(p);
                     // A file counts as used when its name appears anywhere inside file_path_de or
                     // collection_items_de through SQL LIKE. This is a substring match. Count()
-                    // runs the query, and line 60 runs it again.
+                    // runs the query, and the progress report below runs it again.
                     var usingVersions = from me in Globals.dbcontext.media_element_versions where (DbFunctions.Like(me.file_path_de, $"%{fileName}%") || DbFunctions.Like(me.collection_items_de, $"%{fileName}%")) select me;
                     if (usingVersions.Count() == 0) {
                             // Copy runs before Delete, so a failed copy throws and the original
