@@ -115,17 +115,17 @@ namespace PrivaZo.Dialogs
 
             MyDatabase db = Globals.db;
 
-            List<Dictionary<string, string>> prist = db.Execute(sql);
-            List<presentationExportList> pE = new List<presentationExportList>();
+            List<Dictionary<string, string>> presentations = db.Execute(sql);
+            List<presentationExportList> exportList = new List<presentationExportList>();
 
-            for (int i = 0; i < prist.Count; i++)
+            for (int i = 0; i < presentations.Count; i++)
             {
-                Dictionary<string, string> pElem = prist[i];
+                Dictionary<string, string> presentation = presentations[i];
 
-                pE.Add(new presentationExportList { id = int.Parse(pElem["id"]), ischecked = true, name = pElem["name"] });
+                exportList.Add(new presentationExportList { id = int.Parse(presentation["id"]), ischecked = true, name = presentation["name"] });
             }
 
-            dgPresentationList.ItemsSource = pE;
+            dgPresentationList.ItemsSource = exportList;
         }
 
         private void generateDownloadPack(List<presentationExportList> exportList)
