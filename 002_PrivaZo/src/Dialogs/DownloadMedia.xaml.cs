@@ -439,24 +439,24 @@ namespace PrivaZo.Dialogs
                 xmlfolders.AppendChild(qs21);
 
                 sql2 = "SELECT * FROM teacher_folders WHERE teacher_id=" + pTeacherID;
-                List<Dictionary<string, string>> qs22 = db.Execute(sql2);
+                List<Dictionary<string, string>> folderRows = db.Execute(sql2);
 
-                for (int k = 0; k < qs22.Count; k++)
+                for (int k = 0; k < folderRows.Count; k++)
                 {
-                    Dictionary<string, string> row = qs22[k];
+                    Dictionary<string, string> row = folderRows[k];
 
-                    XmlElement qs22temp = doc.CreateElement("qs");
+                    XmlElement qsFolder = doc.CreateElement("qs");
 
                     // parent_id is inlined without quotes. An empty value goes out as NULL.
-                    string sql221 = "INSERT INTO teacher_folders_temp (id, teacher_id, parent_id, folder_name) VALUES (" +
+                    string insertFolder = "INSERT INTO teacher_folders_temp (id, teacher_id, parent_id, folder_name) VALUES (" +
                         row["id"] + ", " +
                         "@teacher_id@, " +
                         (row["parent_id"] == "" ? "NULL" : row["parent_id"]) + ", " +
                         "'" + SqlText(row["folder_name"]) + "');";
 
-                    qs22temp.AppendChild(doc.CreateCDataSection(sql221));
+                    qsFolder.AppendChild(doc.CreateCDataSection(insertFolder));
 
-                    xmlfolders.AppendChild(qs22temp);
+                    xmlfolders.AppendChild(qsFolder);
                 }
             }
 
