@@ -301,7 +301,7 @@ namespace PrivaZo.Dialogs
                     // ties the link rows to the element rows.
                     string GUID = "@GUID@";
                     if (newGUIDs.ContainsKey(mainElem["id"]))
-                        GUID = newGUIDs[mainElem["id"]]; ;
+                        GUID = newGUIDs[mainElem["id"]];
 
                     insertMainMedia = "INSERT INTO media_elements";
                     string collumns = "(";
