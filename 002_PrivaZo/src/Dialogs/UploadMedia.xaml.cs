@@ -28,11 +28,11 @@ namespace PrivaZo.Dialogs
         private bool hasUploadError = false;
         private string uploadErrorMessage = "";
 
-        public UploadMedia(string mfp, string tid)
+        public UploadMedia(string filePath, string teacherID)
         {
             InitializeComponent();
-            mediaFilePath = mfp;
-            pTeacherID = tid;
+            mediaFilePath = filePath;
+            pTeacherID = teacherID;
         }
 
         private void UpdateUI(string message, double pbValue)
@@ -58,10 +58,10 @@ namespace PrivaZo.Dialogs
                 if (!hasUploadError) {
                     this.DialogResult = false;
                     this.Close();
-                    Alert A = new Alert();
-                    A.aTitle = "Import abgeschlossen";
-                    A.aText = "Import von Eigenen Unterrichten und Medien erfolgreich abgeschlossen.";
-                    A.ShowDialog();
+                    Alert exitAlert = new Alert();
+                    exitAlert.aTitle = "Import abgeschlossen";
+                    exitAlert.aText = "Import von Eigenen Unterrichten und Medien erfolgreich abgeschlossen.";
+                    exitAlert.ShowDialog();
                 } else {
                     this.DialogResult = false;
                     this.Close();
