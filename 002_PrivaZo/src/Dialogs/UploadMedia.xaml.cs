@@ -164,10 +164,10 @@ namespace PrivaZo.Dialogs
             try {
                 string presID = "";
                 try {
-                    string qs = ReadFileContentFromZip("userdata.dat");
-                    qs = qs.Replace("@teacher_id@", pTeacherID);
+                    string userData = ReadFileContentFromZip("userdata.dat");
+                    userData = userData.Replace("@teacher_id@", pTeacherID);
                     XmlDocument xmlDoc = new XmlDocument();
-                    xmlDoc.LoadXml(qs);
+                    xmlDoc.LoadXml(userData);
                     XmlNode root = xmlDoc.DocumentElement;
                     string openedTeacherName = root.Attributes["name"].Value;
 
@@ -224,9 +224,9 @@ namespace PrivaZo.Dialogs
 
                     if (presentationsNode.Count > 0 & isPresentationUploadChecked)
                     {
-                        foreach (XmlNode pnn in presentationsNode)
+                        foreach (XmlNode presentationElement in presentationsNode)
                         {
-                            XmlNode presentationNode = pnn.SelectSingleNode("qs");
+                            XmlNode presentationNode = presentationElement.SelectSingleNode("qs");
                             dataNode = presentationNode.FirstChild;
                             if (dataNode != null && dataNode.NodeType == XmlNodeType.CDATA) {
                                 QS = dataNode.Value;
@@ -235,7 +235,7 @@ namespace PrivaZo.Dialogs
                             presID = getLastInsertID();
 
 
-                            XmlNode presentationMediaNode = pnn.SelectSingleNode("presentation_media");
+                            XmlNode presentationMediaNode = presentationElement.SelectSingleNode("presentation_media");
                             XmlNodeList qsNodeList = presentationMediaNode.SelectNodes("qs");
                             foreach (XmlNode qsNode in qsNodeList)
                             {
@@ -267,13 +267,13 @@ namespace PrivaZo.Dialogs
 
                     if (mainmediaNode != null & isMainmediaUploadChecked)
                     {
-                        XmlNodeList presentationMediaNode = mainmediaNode.SelectNodes("one_element");
-                        foreach (XmlNode pmn in presentationMediaNode)
+                        XmlNodeList mediaElementNodes = mainmediaNode.SelectNodes("one_element");
+                        foreach (XmlNode mediaElementNode in mediaElementNodes)
                         {
                             Guid myGuid = Guid.NewGuid();
                             string myNewGuid = myGuid.ToString();
 
-                            XmlNodeList qsNodeList = pmn.SelectNodes("qs");
+                            XmlNodeList qsNodeList = mediaElementNode.SelectNodes("qs");
                             foreach (XmlNode qsNode in qsNodeList)
                             {
                                 dataNode = qsNode.FirstChild;
