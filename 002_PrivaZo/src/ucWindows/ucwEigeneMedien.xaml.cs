@@ -334,9 +334,9 @@ namespace PrivaZo.ucWindows
                                "GROUP BY media_element_id " +
                                " order by me.sort";
 
-            var l = db.Execute(query);
+            var cardRows = db.Execute(query);
 
-            if (l.Count == 0)
+            if (cardRows.Count == 0)
             {
                 checkDeleteFolderButton();
                 gProgress.Visibility = Visibility.Collapsed;
@@ -347,9 +347,9 @@ namespace PrivaZo.ucWindows
             // once it comes into view.
             int maxRecords = 100;
 
-            for (int i = 0; i < l.Count; i++)
+            for (int i = 0; i < cardRows.Count; i++)
             {
-                Dictionary<string, string> card = l[i];
+                Dictionary<string, string> card = cardRows[i];
                 // Paths stored relative to the cache folder ("teachers\...") are resolved against
                 // cachePath, as in the cleanup after a delete.
                 foreach (string pathKey in new[] { "preview_image_de", "file_path_de" })
