@@ -271,12 +271,12 @@ namespace PrivaZo.ucWindows
                 tb.Margin = new Thickness(5);
                 tb.FontWeight = FontWeights.Bold;
                 tb.Foreground = new SolidColorBrush(Color.FromRgb(65, 131, 196));
-                tb.PreviewMouseLeftButtonUp += L_PreviewMouseLeftButtonUp;
+                tb.PreviewMouseLeftButtonUp += Breadcrumb_PreviewMouseLeftButtonUp;
                 spBreadcrumbs.Children.Add(tb);
             }
         }
 
-        private void L_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void Breadcrumb_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             TextBlock tb = (TextBlock)sender;
             // Entries are popped until the clicked crumb is on top, so every deeper level is
