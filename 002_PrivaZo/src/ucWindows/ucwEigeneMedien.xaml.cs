@@ -551,11 +551,11 @@ namespace PrivaZo.ucWindows
         {
             gProgress.Visibility = Visibility.Visible;
             embActionMenu.Visibility = Visibility.Collapsed;
-            ucEMFolder ucePM = (ucEMFolder)sender;
+            ucEMFolder clickedFolder = (ucEMFolder)sender;
 
-            folderSelected = ucePM.FolderID.ToString();
-            emFolderName.Text = ucePM.FolderName;
-            breadCrumbStack.Push(new BreadCrumbItem { id = folderSelected, foldername = ucePM.FolderName });
+            folderSelected = clickedFolder.FolderID.ToString();
+            emFolderName.Text = clickedFolder.FolderName;
+            breadCrumbStack.Push(new BreadCrumbItem { id = folderSelected, foldername = clickedFolder.FolderName });
             drawBreadCrumbsAndHeader();
             fillSourceList();
             checkDeleteFolderButton();
