@@ -759,14 +759,14 @@ namespace PrivaZo.ucWindows
         private void mergeLayers(string bgFile, string fgFile, string outFile) {
             // The foreground is drawn centred horizontally at the top edge at its own size; for a
             // 400 px wide background and a 200 px wide foreground it lands at x = 100, y = 0.
-            using (System.Drawing.Image img1 = System.Drawing.Image.FromFile(bgFile)) {
-                using (System.Drawing.Bitmap img2 = new System.Drawing.Bitmap(fgFile)) {
+            using (System.Drawing.Image bgImage = System.Drawing.Image.FromFile(bgFile)) {
+                using (System.Drawing.Bitmap fgImage = new System.Drawing.Bitmap(fgFile)) {
 
-                    using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(img1)) {
-                        g.DrawImage(img2, new System.Drawing.Rectangle(img1.Width / 2 - img2.Width/2,0, img2.Width, img2.Height));
-                        img1.Save(outFile);
-                        img1.Dispose();
-                        img2.Dispose();
+                    using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bgImage)) {
+                        g.DrawImage(fgImage, new System.Drawing.Rectangle(bgImage.Width / 2 - fgImage.Width/2,0, fgImage.Width, fgImage.Height));
+                        bgImage.Save(outFile);
+                        bgImage.Dispose();
+                        fgImage.Dispose();
                         g.Dispose();
                     }
                 }
