@@ -806,13 +806,13 @@ namespace PrivaZo.ucWindows
             string maxSort = getNextSort();
             string previewFile = folderPreviews + newFileName + ".png";
             string fileFrom = folderMain + newFileName + FileExtension;
-            string mId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
+            string chapterId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
             string query = "INSERT INTO media_elements (id, barcode, media_type_id, chapter_id, teacher_id, sort, is_deactivated, is_hidden, is_queued_for_creation, is_queued_for_deletion, is_deleted, created_at, updated_at) VALUES " +
                   "(" +
                   "'" + newFileName + "'" + "," +
                   "'" + newFileName + "'" + "," +
                   "'" + mType + "'" + "," +
-                  "'" + mId + "', " +
+                  "'" + chapterId + "', " +
                   Globals.teacherID + ", " +
                   maxSort + ", " +
                   "0,0,0,0,0, datetime('now'), datetime('now'))";
@@ -845,7 +845,7 @@ namespace PrivaZo.ucWindows
             string folderPreviews = Globals.cachePath + "teachers\\" + Globals.teacherID + "\\previews\\";
             // chapter_id always gets the "folder" prefix, whether the current folder is a root
             // folder or a subfolder.
-            string mId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
+            string chapterId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
             switch (FileExtension.ToLower())
             {
                 case ".jpg":
@@ -872,7 +872,7 @@ namespace PrivaZo.ucWindows
                         "'" + newFileName + "'" + "," +
                         "'" + newFileName + "'" + "," +
                         "'" + mType + "'" + "," +
-                        "'" + mId + "', " +
+                        "'" + chapterId + "', " +
                         Globals.teacherID + ", " +
                         maxSort + ", " +
                         "0,0,0,0,0, datetime('now'), datetime('now'))";
@@ -895,7 +895,7 @@ namespace PrivaZo.ucWindows
                         "'" + newFileName + "'" + "," +
                         "'" + newFileName + "'" + "," +
                         "'" + mType + "'" + "," +
-                        "'" + mId + "', " +
+                        "'" + chapterId + "', " +
                         Globals.teacherID + ", " +
                         maxSort + ", " +
                         "0,0,0,0,0, datetime('now'), datetime('now'))";
@@ -940,7 +940,7 @@ namespace PrivaZo.ucWindows
                           "'" + newFileName + "'" + "," +
                           "'" + newFileName + "'" + "," +
                           "'" + mType + "'" + "," +
-                          "'" + mId + "', " +
+                          "'" + chapterId + "', " +
                           Globals.teacherID + ", " +
                           maxSort + ", " +
                           "0,0,0,0,0, datetime('now'), datetime('now'))";
