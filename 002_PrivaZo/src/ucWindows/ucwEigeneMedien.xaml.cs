@@ -805,7 +805,7 @@ namespace PrivaZo.ucWindows
             string mType = getMediaTypeId("image");
             string maxSort = getNextSort();
             string previewFile = folderPreviews + newFileName + ".png";
-            string fileFrom = folderMain + newFileName + FileExtension;
+            string mainFile = folderMain + newFileName + FileExtension;
             string chapterId = folderSelected.Contains("folder") ? folderSelected : "folder" + folderSelected;
             string query = "INSERT INTO media_elements (id, barcode, media_type_id, chapter_id, teacher_id, sort, is_deactivated, is_hidden, is_queued_for_creation, is_queued_for_deletion, is_deleted, created_at, updated_at) VALUES " +
                   "(" +
@@ -819,7 +819,7 @@ namespace PrivaZo.ucWindows
             db.Execute(query);
 
             query = "INSERT INTO media_element_versions (media_element_id, major, minor, title_de, is_flagged_as_new, is_archived, is_published, created_at, updated_at, processed, preview_image_de, file_path_de)" +
-                " VALUES ('" + newFileName + "', 1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(fileFrom) + "')";
+                " VALUES ('" + newFileName + "', 1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(mainFile) + "')";
             db.Execute(query);
 
         }
@@ -866,7 +866,7 @@ namespace PrivaZo.ucWindows
                     string mType = getMediaTypeId("image");
                     string maxSort = getNextSort();
                     string previewFile = folderPreviews + newFileName + ".png";
-                    string fileFrom = folderMain + newFileName + FileExtension;
+                    string mainFile = folderMain + newFileName + FileExtension;
                     string query = "INSERT INTO media_elements (id, barcode, media_type_id, chapter_id, teacher_id, sort, is_deactivated, is_hidden, is_queued_for_creation, is_queued_for_deletion, is_deleted, created_at, updated_at) VALUES " +
                         "(" +
                         "'" + newFileName + "'" + "," +
@@ -879,7 +879,7 @@ namespace PrivaZo.ucWindows
                     db.Execute(query);
 
                     query = "INSERT INTO media_element_versions (media_element_id, media_type_id, major, minor, title_de, is_flagged_as_new, is_archived, is_published, created_at, updated_at, processed, preview_image_de, file_path_de)" +
-                        " VALUES ('" + newFileName + "', '" + mType + "', 1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(fileFrom) + "')";
+                        " VALUES ('" + newFileName + "', '" + mType + "', 1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(mainFile) + "')";
                     db.Execute(query);
 
                     break;
@@ -887,7 +887,7 @@ namespace PrivaZo.ucWindows
                     File.Copy(fName, folderMain + newFileName + FileExtension);
                     File.Copy(AppDomain.CurrentDomain.BaseDirectory + "\\img\\pdfthumb.jpg", folderPreviews + newFileName + ".jpg");
                     previewFile = folderPreviews + newFileName + ".jpg";
-                    fileFrom = folderMain + newFileName + FileExtension;
+                    mainFile = folderMain + newFileName + FileExtension;
                     mType = getMediaTypeId("pdf");
                     maxSort = getNextSort();
                     query = "INSERT INTO media_elements (id, barcode, media_type_id, chapter_id, teacher_id, sort, is_deactivated, is_hidden, is_queued_for_creation, is_queued_for_deletion, is_deleted, created_at, updated_at) VALUES " +
@@ -903,7 +903,7 @@ namespace PrivaZo.ucWindows
                     db.Execute(query);
 
                     query = "INSERT INTO media_element_versions (media_element_id, media_type_id, major, minor, title_de, is_flagged_as_new, is_archived, is_published, created_at, updated_at, processed, preview_image_de, file_path_de)" +
-                        " VALUES ('" + newFileName + "', '" + mType + "',1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(fileFrom) + "')";
+                        " VALUES ('" + newFileName + "', '" + mType + "',1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(mainFile) + "')";
                     db.Execute(query);
 
                     break;
@@ -934,7 +934,7 @@ namespace PrivaZo.ucWindows
                     mType = getMediaTypeId("video");
                     maxSort = getNextSort();
                     previewFile = folderPreviews + newFileName + ".png";
-                    fileFrom = folderMain + newFileName + FileExtension;
+                    mainFile = folderMain + newFileName + FileExtension;
                     query = "INSERT INTO media_elements (id, barcode, media_type_id, chapter_id, teacher_id, sort, is_deactivated, is_hidden, is_queued_for_creation, is_queued_for_deletion, is_deleted, created_at, updated_at) VALUES " +
                           "(" +
                           "'" + newFileName + "'" + "," +
@@ -947,7 +947,7 @@ namespace PrivaZo.ucWindows
                     db.Execute(query);
 
                     query = "INSERT INTO media_element_versions (media_element_id, media_type_id, major, minor, title_de, is_flagged_as_new, is_archived, is_published, created_at, updated_at, processed, preview_image_de, file_path_de)" +
-                        " VALUES ('" + newFileName + "', '" + mType + "', 1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(fileFrom) + "')";
+                        " VALUES ('" + newFileName + "', '" + mType + "', 1, 0, '" + escapeSql(FileName) + "', 0, 0, 1, datetime('now'), datetime('now'), 1, '" + escapeSql(previewFile) + "', '" + escapeSql(mainFile) + "')";
                     db.Execute(query);
                     break;
             }
