@@ -1087,10 +1087,10 @@ namespace PrivaZo.ucWindows
             new Thread(new ThreadStart(() =>
             {
                 string query = "SELECT * FROM media_element_versions WHERE media_element_id IN(SELECT id FROM media_elements WHERE teacher_id = " + Globals.teacherID + ")";
-                List<Dictionary<string, string>> l = Globals.db.Execute(query);
-                for (int i = 0; i < l.Count; i++)
+                List<Dictionary<string, string>> versionRows = Globals.db.Execute(query);
+                for (int i = 0; i < versionRows.Count; i++)
                 {
-                    Dictionary<string, string> drItem = l[i];
+                    Dictionary<string, string> drItem = versionRows[i];
                     string mId = drItem["media_element_id"];
                     string id = drItem["id"];
                     string ElementPreviewPath = drItem["preview_image_de"];
@@ -1114,11 +1114,11 @@ namespace PrivaZo.ucWindows
                     string filePreview = Path.Combine(Globals.cachePath, @"teachers", Globals.teacherID, "previews", file);
                     string fileToCheck = Path.GetFileNameWithoutExtension(file);
                     query = "SELECT * FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE me.id='" + fileToCheck + "' AND me.teacher_id=" + Globals.teacherID;
-                    List<Dictionary<string, string>> l2 = Globals.db.Execute(query);
+                    List<Dictionary<string, string>> elementRows = Globals.db.Execute(query);
 
                     // No matching element means the preview is orphaned. Deletion errors are
                     // ignored so one locked file does not stop the loop.
-                    if (l2.Count == 0)
+                    if (elementRows.Count == 0)
                     {
                         try
                         {
