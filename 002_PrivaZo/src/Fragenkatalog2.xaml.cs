@@ -163,11 +163,11 @@ namespace PrivaZo
 
         private void CbPrevNextQuestion_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ucColoredButtonWithIcon uwc = (ucColoredButtonWithIcon)sender;
+            ucColoredButtonWithIcon clickedButton = (ucColoredButtonWithIcon)sender;
 
             dataContext.signalOwner = "second";
 
-            if (uwc.Name == "cbNextQuestion")
+            if (clickedButton.Name == "cbNextQuestion")
             {
                 dataContext.NotifyPropertyChanged("moveToNextQuestion");
             }
