@@ -197,7 +197,7 @@ namespace PrivaZo
             dataContext.NotifyPropertyChanged("showBigImage");
         }
 
-        private void Image_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void IBigQuestionImage_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             showHideBigImage(false);
 
