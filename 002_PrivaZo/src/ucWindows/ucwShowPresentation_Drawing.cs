@@ -91,21 +91,21 @@ namespace PrivaZo.ucWindows
             if(_isScrolled)
                 return;
 
-            Brush tempColor;
+            Brush buttonBrush;
 
             if (dragButtonGreen)
             {
-                bAllowDragDrop.NormalBorder = tempColor = new SolidColorBrush(Color.FromRgb(174, 3, 40));
-                bAllowDragDrop.NormalBackground = tempColor; ;
-                bAllowDragDrop.MouseOverBorder = tempColor = new SolidColorBrush(Color.FromRgb(182, 11, 48));
-                bAllowDragDrop.MouseOverBackground = tempColor; ;
+                bAllowDragDrop.NormalBorder = buttonBrush = new SolidColorBrush(Color.FromRgb(174, 3, 40));
+                bAllowDragDrop.NormalBackground = buttonBrush;
+                bAllowDragDrop.MouseOverBorder = buttonBrush = new SolidColorBrush(Color.FromRgb(182, 11, 48));
+                bAllowDragDrop.MouseOverBackground = buttonBrush;
             }
             else
             {
-                bAllowDragDrop.NormalBorder = tempColor = new SolidColorBrush(Color.FromRgb(33, 186, 69));
-                bAllowDragDrop.NormalBackground = tempColor; ;
-                bAllowDragDrop.MouseOverBorder = tempColor = new SolidColorBrush(Color.FromRgb(22, 171, 57));
-                bAllowDragDrop.MouseOverBackground = tempColor; ;
+                bAllowDragDrop.NormalBorder = buttonBrush = new SolidColorBrush(Color.FromRgb(33, 186, 69));
+                bAllowDragDrop.NormalBackground = buttonBrush;
+                bAllowDragDrop.MouseOverBorder = buttonBrush = new SolidColorBrush(Color.FromRgb(22, 171, 57));
+                bAllowDragDrop.MouseOverBackground = buttonBrush;
             }
             dragButtonGreen = !dragButtonGreen;
 
@@ -149,9 +149,9 @@ namespace PrivaZo.ucWindows
 
         private void TbDC_TextChanged(object sender, TextChangedEventArgs e) {
             TextBox tb = sender as TextBox;
-            int max0 = findMaxStringLength(tb);
-            if (max0 != TextBoxLastLongestLength) {
-                TextBoxLastLongestLength = max0;
+            int longestLength = findMaxStringLength(tb);
+            if (longestLength != TextBoxLastLongestLength) {
+                TextBoxLastLongestLength = longestLength;
                 lastControlSelected.Width = TextBoxLastLongestLength * ContentControlWidthStep;
             }
             lastControlSelected.Height = tb.LineCount * ContentControlHeightStep;
@@ -174,9 +174,7 @@ namespace PrivaZo.ucWindows
                                               orderby n.Length
                                               select n;
             // Split always returns at least one element, so LastOrDefault here is never null.
-            int TextBoxLongestLength = line.LastOrDefault().Length;
-
-            return TextBoxLongestLength;
+            return line.LastOrDefault().Length;
         }
 
         private void StartEditText(ContentControl cc) {
@@ -259,8 +257,7 @@ namespace PrivaZo.ucWindows
             #endregion
         }
 
-        private bool EndTextEdit(TextBox tb, bool fromContext) {
-            TextBox textBox = tb as TextBox;
+        private bool EndTextEdit(TextBox textBox, bool fromContext) {
 
             // These names belong to text boxes outside the drawing canvas; they are skipped so
             // focus changes in them never turn them into canvas objects.
@@ -628,16 +625,16 @@ namespace PrivaZo.ucWindows
 
             try {
                 Point position = e.MouseDevice.GetPosition(drawCanvas);
-                // sizeX and sizeY are the top-left corner of the box spanned by the anchor and the
+                // left and top are the top-left corner of the box spanned by the anchor and the
                 // cursor, so dragging up or left still gives a positive size. Example: anchor
                 // (100,50), cursor (40,80) gives left 40, top 50, horizontal extent 60, vertical
                 // extent 30.
-                double sizeX = Math.Min(position.X, anchorPoint.X);
-                double sizeY = Math.Min(position.Y, anchorPoint.Y);
+                double left = Math.Min(position.X, anchorPoint.X);
+                double top = Math.Min(position.Y, anchorPoint.Y);
                 double right = Math.Max(position.X, anchorPoint.X);
                 double bottom = Math.Max(position.Y, anchorPoint.Y);
-                double width = bottom - sizeY;
-                double length = right - sizeX;
+                double height = bottom - top;
+                double width = right - left;
 
                 // вот здесь начинается та самая инициализация
                 switch (lastSelectedBrush.Name) {
@@ -646,7 +643,7 @@ namespace PrivaZo.ucWindows
                         // so a plain click leaves no empty ellipse on the canvas. Contains is
                         // false both for a null field and for a shape removed by Trash or Erase,
                         // so each new drag after those starts a fresh ellipse.
-                        if (!drawCanvas.Children.Contains(elip) && (width > 6 || length > 6)) {
+                        if (!drawCanvas.Children.Contains(elip) && (height > 6 || width > 6)) {
                             elip = new Ellipse() {
                                 Stroke = new SolidColorBrush(lastSelectedColor),
                                 StrokeThickness = 6,
@@ -656,11 +653,11 @@ namespace PrivaZo.ucWindows
                             drawCanvas.Children.Add(elip);
                             Classes.Globals.elipID++;
                         }
-                        if (elip != null && (width > 6 || length > 6)) {
-                            Canvas.SetTop(elip, sizeY);
-                            Canvas.SetLeft(elip, sizeX);
-                            elip.Height = Math.Abs(width);
-                            elip.Width = Math.Abs(length);
+                        if (elip != null && (height > 6 || width > 6)) {
+                            Canvas.SetTop(elip, top);
+                            Canvas.SetLeft(elip, left);
+                            elip.Height = Math.Abs(height);
+                            elip.Width = Math.Abs(width);
 
                             #region  инициализация и отдача необходимого на сервер
                             dataContext.signalOwner = "main";
@@ -671,7 +668,7 @@ namespace PrivaZo.ucWindows
                     case "drwRectangle":
                         // Unlike the ellipse and the arrow, rectID is not incremented here, so
                         // successive rectangles share the same name.
-                        if (!drawCanvas.Children.Contains(rect) && (width > 6 || length > 6)) {
+                        if (!drawCanvas.Children.Contains(rect) && (height > 6 || width > 6)) {
                             rect = new Rectangle() {
                                 Stroke = new SolidColorBrush(lastSelectedColor),
                                 StrokeThickness = 6,
@@ -680,11 +677,11 @@ namespace PrivaZo.ucWindows
                             };
                             drawCanvas.Children.Add(rect);
                         }
-                        if (rect != null && (width > 6 || length > 6)) {
-                            Canvas.SetTop(rect, sizeY);
-                            Canvas.SetLeft(rect, sizeX);
-                            rect.Height = Math.Abs(width);
-                            rect.Width = Math.Abs(length);
+                        if (rect != null && (height > 6 || width > 6)) {
+                            Canvas.SetTop(rect, top);
+                            Canvas.SetLeft(rect, left);
+                            rect.Height = Math.Abs(height);
+                            rect.Width = Math.Abs(width);
 
                             #region  инициализация и отдача необходимого на сервер
                             dataContext.signalOwner = "main";
@@ -693,7 +690,7 @@ namespace PrivaZo.ucWindows
                         }
                         break;
                     case "drwArrow":
-                        if (!drawCanvas.Children.Contains(arrow) && (width > 6 || length > 6)) {
+                        if (!drawCanvas.Children.Contains(arrow) && (height > 6 || width > 6)) {
                             arrow = new ArrowLine() {
                                 Stroke = new SolidColorBrush(lastSelectedColor),
                                 StrokeThickness = 6,
@@ -702,7 +699,7 @@ namespace PrivaZo.ucWindows
                             drawCanvas.Children.Add(arrow);
                             Classes.Globals.arrowID++;
                         }
-                        if (arrow != null && (width > 6 || length > 6)) {
+                        if (arrow != null && (height > 6 || width > 6)) {
                             // The arrow keeps its direction from the press point to the cursor, so
                             // it is set from the raw points rather than from the normalised box.
                             arrow.X1 = anchorPoint.X;
@@ -720,7 +717,7 @@ namespace PrivaZo.ucWindows
                         // currentPath is normally already on the canvas from StartFigure, so this
                         // branch runs only when the path was removed mid-stroke; brushID then
                         // advances a second time for the same stroke.
-                        if (!drawCanvas.Children.Contains(currentPath) && (width > 2 || length > 2)) {
+                        if (!drawCanvas.Children.Contains(currentPath) && (height > 2 || width > 2)) {
                             AddFigurePoint(e.GetPosition(drawCanvas));
                             Classes.Globals.brushID++;
                         }
