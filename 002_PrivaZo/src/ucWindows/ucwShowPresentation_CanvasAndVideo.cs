@@ -90,17 +90,17 @@ namespace PrivaZo.ucWindows
                             drawCanvas.Children.Remove(currentPath);
 
                             ConvertPathToImage convert = new ConvertPathToImage(currentPath, currentFigure) { cnvs = drawCanvas };
-                            var img = convert.Convert();
+                            var bitmap = convert.Convert();
 
                             // EndFigure runs after Convert because the converter takes
                             // currentFigure, which has to be complete when the conversion happens.
                             EndFigure();
 
-                            ccObject.Width = img.Width;
-                            ccObject.Height = img.Height;
+                            ccObject.Width = bitmap.Width;
+                            ccObject.Height = bitmap.Height;
 
                             var image = new Image();
-                            image.Source = img;
+                            image.Source = bitmap;
                             image.IsHitTestVisible = false;
                             image.Width = double.NaN;
                             image.Height = double.NaN;
@@ -210,7 +210,7 @@ namespace PrivaZo.ucWindows
                 }
                 // The click handler is attached before the empty-content check. For a discarded
                 // wrapper this does no harm, because that wrapper never stays on the canvas.
-                ccObject.PreviewMouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(CanvasObject_PreviewMouseLeftButtonDown); ;
+                ccObject.PreviewMouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(CanvasObject_PreviewMouseLeftButtonDown);
 
                 // Content is still null when no case matched or when the brush case broke out
                 // early. Such a wrapper is not kept, and the drawing state below is left
@@ -506,8 +506,7 @@ namespace PrivaZo.ucWindows
         private void setVideoProgressPosition(double MousePosition)
         {
             double percent = MousePosition / VideoProgress.ActualWidth;
-            var _VideoProgressValue = percent * VideoProgress.Maximum;
-            VideoProgress.Value = _VideoProgressValue;
+            VideoProgress.Value = percent * VideoProgress.Maximum;
         }
 
         private void VideoProgress_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -668,11 +667,11 @@ namespace PrivaZo.ucWindows
 
             if (e.OriginalSource.GetType() == typeof(MediaElement))
             {
-                MediaElement currentImage = (MediaElement)e.OriginalSource;
-                if (currentImage.Name == "meVideoPlayer")
+                MediaElement currentVideo = (MediaElement)e.OriginalSource;
+                if (currentVideo.Name == "meVideoPlayer")
                 {
-                    double HalfimageWith = currentImage.ActualWidth / 2;
-                    double mouseXPosition = e.GetPosition(currentImage).X;
+                    double HalfimageWith = currentVideo.ActualWidth / 2;
+                    double mouseXPosition = e.GetPosition(currentVideo).X;
                     if (mouseXPosition < HalfimageWith)
                         ChangeActiveCardByDirection("left");
                     else
