@@ -149,29 +149,29 @@ namespace PrivaZo.ucWindows
         }
 
         #region HelperFunctions
-        private void ActivateCard(ref CardActivation b)
+        private void ActivateCard(ref CardActivation activation)
         {
-            b.pcTmp.imagesCollectionPointer = 0;
-            foreach (var itemTmp in CardList.Children.OfType<PresentationCard>())
+            activation.card.imagesCollectionPointer = 0;
+            foreach (var pc in CardList.Children.OfType<PresentationCard>())
             {
-                itemTmp.setInactive();
+                pc.setInactive();
             }
-            cardCurrentActiveIndex = b.newIndex;
-            if (CardList.Children[b.newIndex].GetType().Name == "ucMyBorder")
+            cardCurrentActiveIndex = activation.newIndex;
+            if (CardList.Children[activation.newIndex].GetType().Name == "ucMyBorder")
             {
-                var tmp1 = CardList.Children[b.newIndex] as ucMyBorder;
-                b.pcTmp = getPresentationCard(dCardList[tmp1.cardID]);
-                CardList.Children.Remove(tmp1);
-                CardList.Children.Insert(b.newIndex, b.pcTmp);
+                var placeholder = CardList.Children[activation.newIndex] as ucMyBorder;
+                activation.card = getPresentationCard(dCardList[placeholder.cardID]);
+                CardList.Children.Remove(placeholder);
+                CardList.Children.Insert(activation.newIndex, activation.card);
                 CardList.UpdateLayout();
             }
             else
-                b.pcTmp = CardList.Children[b.newIndex] as PresentationCard;
-            b.pcTmp.setActive();
-            b.pcTmp.imagesCollectionPointer = 0;
-            fillNotesAndSheetsheet(b.pcTmp.cardID);
-            centerCardInCardList(ref b.pcTmp);
-            if (File.Exists((Globals.cachePath) + @"dbcache\" + Globals.teacherID + @"\saved\" + b.pcTmp.cardID + ".xml"))
+                activation.card = CardList.Children[activation.newIndex] as PresentationCard;
+            activation.card.setActive();
+            activation.card.imagesCollectionPointer = 0;
+            fillNotesAndSheetsheet(activation.card.cardID);
+            centerCardInCardList(ref activation.card);
+            if (File.Exists((Globals.cachePath) + @"dbcache\" + Globals.teacherID + @"\saved\" + activation.card.cardID + ".xml"))
             {
                 drwLoad.IconColor = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF21BA45"));
             }
@@ -184,7 +184,7 @@ namespace PrivaZo.ucWindows
 
         private struct CardActivation
         {
-            public PresentationCard pcTmp;
+            public PresentationCard card;
             public ucwShowPresentation owner;
             public int newIndex;
         }

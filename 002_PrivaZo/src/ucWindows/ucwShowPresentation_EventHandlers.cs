@@ -31,15 +31,14 @@ namespace PrivaZo.ucWindows
             // soundOn.
             soundOn = !soundOn;
             meVideoPlayer.IsMuted = !soundOn;
-            Brush br;
             if (soundOn)
             {
-                bSoundOnOff.NormalBackground = bSoundOnOff.MouseOverBackground = bSoundOnOff.MouseOverBorder = bSoundOnOff.NormalBorder = br = soundOnBrush;
+                bSoundOnOff.NormalBackground = bSoundOnOff.MouseOverBackground = bSoundOnOff.MouseOverBorder = bSoundOnOff.NormalBorder = soundOnBrush;
                 bSoundOnOff.VectorIcon = Geometry.Parse(soundOnIcon);
             }
             else
             {
-                bSoundOnOff.NormalBackground = bSoundOnOff.MouseOverBackground = bSoundOnOff.MouseOverBorder = bSoundOnOff.NormalBorder = br = soundOffBrush;
+                bSoundOnOff.NormalBackground = bSoundOnOff.MouseOverBackground = bSoundOnOff.MouseOverBorder = bSoundOnOff.NormalBorder = soundOffBrush;
                 bSoundOnOff.VectorIcon = Geometry.Parse(soundOffIcon);
             }
         }
@@ -221,13 +220,13 @@ namespace PrivaZo.ucWindows
                 newPC.isInfoButtonVisible = true;
                 newPC.isDeleteButtonVisible = false;
                 newPC.isImagesCircleVisible = (newPC.imagesCollection.Count > 0) ? Visibility.Visible : Visibility.Collapsed;
-                PresentationCard pcTmp1 = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
+                PresentationCard previousCard = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
 
-                pcTmp1.setInactive();
+                previousCard.setInactive();
 
                 // The dropped card is inserted right after the current one and becomes the new
                 // active index. CardList.Children[cardCurrentActiveIndex] must be a
-                // PresentationCard before this point, or pcTmp1 is null.
+                // PresentationCard before this point, or previousCard is null.
                 cardCurrentActiveIndex = cardCurrentActiveIndex + 1;
 
                 newPC.PreviewMouseLeftButtonUp += PresentationCard_Click;
@@ -408,16 +407,15 @@ namespace PrivaZo.ucWindows
         { //pcTmp - current active card 
             // Layout is forced first so TranslatePoint returns the card's current position.
             CardList.UpdateLayout();
-            PresentationCard sourceVisual = pcTmp;
-            double x, wa, wb;
+            double x, halfCardWidth, halfViewportWidth;
             Point relativePoint = new Point();
-            relativePoint = sourceVisual.TranslatePoint(relativePoint, CardList);
+            relativePoint = pcTmp.TranslatePoint(relativePoint, CardList);
             x = relativePoint.X;
-            wa = pcTmp.ActualWidth / 2;
-            wb = svCardList.ActualWidth / 2;
+            halfCardWidth = pcTmp.ActualWidth / 2;
+            halfViewportWidth = svCardList.ActualWidth / 2;
             // This centres the card in the viewport. Example: card at x=600, width 190, viewport
             // 800 gives a scroll offset of 600-(400-95)=305.
-            x = x - (wb - wa);
+            x = x - (halfViewportWidth - halfCardWidth);
             svCardList.ScrollToHorizontalOffset(x);
             // _isScrolled is cleared only after the scroll has been processed.
             Dispatcher.BeginInvoke((Action)(() =>
@@ -456,7 +454,7 @@ namespace PrivaZo.ucWindows
                 // isCardClicked = true to the second display.
                 if (isClickCard)
                 {
-                    hl(ref newIndex);
+                    activateCardAt(ref newIndex);
 
                     MainImage.Focus();
                     showViewZone(ref pcTmp);
@@ -474,16 +472,16 @@ namespace PrivaZo.ucWindows
                     // set. Any larger jump, or a click, goes straight to another card. The | is a
                     // non-short-circuit OR, so both sides are always evaluated.
                     if (!(Math.Abs(newIndex - prevIndex) == 1) | isClickCard)
-                        hl(ref newIndex);
+                        activateCardAt(ref newIndex);
                     else
                     {
                         // Example: with 3 images and pointer 2, pressing right makes the pointer
-                        // 3. That is out of range, so hl moves to the next card. Otherwise
+                        // 3. That is out of range, so activateCardAt moves to the next card. Otherwise
                         // newIndex is reset to prevIndex so the same card stays active.
                         pcTmp.imagesCollectionPointer += newIndex - prevIndex;
-                        // When hl switches cards, ActivateCard resets the pointer to 0.
+                        // When activateCardAt switches cards, ActivateCard resets the pointer to 0.
                         if (pcTmp.imagesCollectionPointer < 0 || pcTmp.imagesCollectionPointer > pcTmp.imagesCollection.Count - 1)
-                            hl(ref newIndex);
+                            activateCardAt(ref newIndex);
                         else
                             newIndex = prevIndex;
                     }
@@ -492,7 +490,7 @@ namespace PrivaZo.ucWindows
                 {
                     // If there is no next card, nothing is shown or signalled.
                     if (!(newIndex < CardList.Children.Count)) return;
-                    hl(ref newIndex);
+                    activateCardAt(ref newIndex);
                 }
             }
             catch (Exception ex)
@@ -510,11 +508,11 @@ namespace PrivaZo.ucWindows
             dataContext.cardActiveIndex = newIndex;
 
             // Activates the card at newIndex and takes it as pcTmp.
-            void hl(ref int newIndex)
+            void activateCardAt(ref int newIndex)
             {
-                var activation = new CardActivation { pcTmp = pcTmp, owner = this, newIndex = newIndex };
+                var activation = new CardActivation { card = pcTmp, owner = this, newIndex = newIndex };
                 ActivateCard(ref activation);
-                pcTmp = activation.pcTmp;
+                pcTmp = activation.card;
             }
         }
 
@@ -610,7 +608,7 @@ namespace PrivaZo.ucWindows
                 else
                     pcImageTmp = new BitmapImage(new Uri(mev.preview_image_de));
                 pcTmp.CardImage = pcImageTmp;
-                bool pcTmpShow = false;
+                bool showImagesCircle = false;
                 if (mev.file_path_de != "")
                 {
                     if (mev.preview_image_de.StartsWith("modules"))
@@ -654,7 +652,7 @@ namespace PrivaZo.ucWindows
                             // the single file path above.
                             pcTmp.imagesCollection.Add(AppDomain.CurrentDomain.BaseDirectory + "\\" + ht["file_path"].ToString());
                         }
-                        pcTmpShow = true; // collection not null (at least 1 image to show) show button images
+                        showImagesCircle = true; // collection not null (at least 1 image to show) show button images
                     }
                     catch { }
                 }
@@ -664,7 +662,7 @@ namespace PrivaZo.ucWindows
                 pcTmp.isCheckBoxVisible = Visibility.Collapsed;
                 pcTmp.isDownArrowVisible = Visibility.Collapsed;
                 pcTmp.isRedLineVisible = Visibility.Collapsed;
-                pcTmp.isImagesCircleVisible = (pcTmpShow) ? Visibility.Visible : Visibility.Collapsed;
+                pcTmp.isImagesCircleVisible = (showImagesCircle) ? Visibility.Visible : Visibility.Collapsed;
                 pcTmp.isInfoButtonVisible = true;
                 pcTmp.isInfoButtonAlwaysVisible = true;
                 pcTmp.isSmallRedLineVisible = Visibility.Collapsed;
@@ -736,7 +734,7 @@ namespace PrivaZo.ucWindows
             if (cb.Name == "ButtonRunPrograms")
             {
                 ContextMenu cm = this.FindResource(@"CMRunPrograms") as ContextMenu;
-                cm.PlacementTarget = (sender as ucCircleButton);
+                cm.PlacementTarget = cb;
                 cm.Placement = System.Windows.Controls.Primitives.PlacementMode.Right;
                 cm.VerticalOffset = 0;
                 cm.HorizontalOffset = 16;
