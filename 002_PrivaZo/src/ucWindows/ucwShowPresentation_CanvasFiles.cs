@@ -67,7 +67,7 @@ namespace PrivaZo.ucWindows
                 // 3, index 1 is chosen.
                 secondScreen = System.Windows.Forms.Screen.AllScreens.Length - 1 < studentMonitor ? System.Windows.Forms.Screen.AllScreens[1] : System.Windows.Forms.Screen.AllScreens[studentMonitor];
             }
-            var rec2 = secondScreen.WorkingArea;
+            var studentArea = secondScreen.WorkingArea;
             Globals.windowShowPresentation2.SourceInitialized += (object snd, EventArgs arg) =>
             {
                 // The window may already have been closed and the global cleared by the time this
@@ -79,7 +79,7 @@ namespace PrivaZo.ucWindows
                 // device-independent units; TransformFromDevice converts between them. At 150%
                 // scaling a monitor edge at 1920 pixels becomes 1280 units.
                 var matrix = hwndSource.CompositionTarget.TransformFromDevice;
-                var pnt = matrix.Transform(new Point(rec2.Left, rec2.Top));
+                var pnt = matrix.Transform(new Point(studentArea.Left, studentArea.Top));
                 Globals.windowShowPresentation2.Left = pnt.X;
                 Globals.windowShowPresentation2.Top = pnt.Y;
                 Globals.windowShowPresentation2.setMainImage = null;
@@ -170,10 +170,10 @@ namespace PrivaZo.ucWindows
                             brushImage.Source = new BitmapImage(new Uri(Globals.cachePath + @"\Temp\" + tmpFileName));
                         }
                     }
-                    string strXmal = System.Windows.Markup.XamlWriter.Save(drawCanvas);
+                    string strXaml = System.Windows.Markup.XamlWriter.Save(drawCanvas);
 
                     XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(strXmal);
+                    doc.LoadXml(strXaml);
                     XmlElement root = doc.DocumentElement;
                     XmlAttribute xmlAttWidth = doc.CreateAttribute("Width");
                     xmlAttWidth.Value = drawCanvas.ActualWidth.ToString();
@@ -181,10 +181,10 @@ namespace PrivaZo.ucWindows
                     xmlAttHeight.Value = drawCanvas.ActualHeight.ToString();
                     root.Attributes.Append(xmlAttWidth);
                     root.Attributes.Append(xmlAttHeight);
-                    strXmal = doc.OuterXml;
+                    strXaml = doc.OuterXml;
                     FileStream fileStream = File.Create(Path);
                     StreamWriter streamWriter = new StreamWriter(fileStream);
-                    streamWriter.Write(strXmal);
+                    streamWriter.Write(strXaml);
                     streamWriter.Close();
                     fileStream.Close();
                     fileStream = null;
@@ -422,14 +422,14 @@ namespace PrivaZo.ucWindows
                 }
 
                 // Get the Images
-                pathList = root.SelectNodes("//smc:ContentControl/smc:Image", Manager);
-                for (int i = 0; i < pathList.Count; i++)
+                XmlNodeList imageList = root.SelectNodes("//smc:ContentControl/smc:Image", Manager);
+                for (int i = 0; i < imageList.Count; i++)
                 {
-                    XmlNode ucb = pathList[i].ParentNode;
+                    XmlNode ucb = imageList[i].ParentNode;
                     ContentControl controlControl = new ContentControl();
                     anchorPoint = new Point(Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture), Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture));
                     Image brushImage = new Image();
-                    brushImage.Source = new BitmapImage(new Uri(pathList[i].Attributes["Source"].Value));
+                    brushImage.Source = new BitmapImage(new Uri(imageList[i].Attributes["Source"].Value));
                     brushImage.Name = "brush_" + Globals.brushID.ToString();
                     Canvas.SetTop(controlControl, Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
                     Canvas.SetLeft(controlControl, Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
