@@ -270,11 +270,11 @@ namespace PrivaZo.ucWindows
                         Name = "rect_" + Globals.rectID.ToString()
                     };
                     XmlNode uc = rectList[i].ParentNode;
-                    ContentControl controlControl = new ContentControl();
-                    Canvas.SetTop(controlControl, Convert.ToDouble(uc.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
-                    Canvas.SetLeft(controlControl, Convert.ToDouble(uc.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
-                    controlControl.Width = Convert.ToDouble(uc.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
-                    controlControl.Height = Convert.ToDouble(uc.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
+                    ContentControl wrapper = new ContentControl();
+                    Canvas.SetTop(wrapper, Convert.ToDouble(uc.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
+                    Canvas.SetLeft(wrapper, Convert.ToDouble(uc.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
+                    wrapper.Width = Convert.ToDouble(uc.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
+                    wrapper.Height = Convert.ToDouble(uc.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
 
                     // NaN here means Auto, so the shape fills its wrapper and resizing the wrapper
                     // resizes the shape.
@@ -284,12 +284,12 @@ namespace PrivaZo.ucWindows
                     // ContentControl, which handles selection.
                     rect.IsHitTestVisible = false;
 
-                    controlControl.Content = rect;
-                    controlControl.Name = "uc_" + rect.Name;
+                    wrapper.Content = rect;
+                    wrapper.Name = "uc_" + rect.Name;
 
-                    drawCanvas.Children.Add(controlControl);
+                    drawCanvas.Children.Add(wrapper);
 
-                    controlControl.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
+                    wrapper.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
                     {
                         deselectAllContentControls();
                         System.Windows.Controls.Primitives.Selector.SetIsSelected(cc as ContentControl, true);
@@ -311,22 +311,22 @@ namespace PrivaZo.ucWindows
                         Name = "elip_" + Globals.elipID.ToString()
                     };
                     XmlNode uce = elipList[i].ParentNode;
-                    ContentControl controlControl = new ContentControl();
-                    Canvas.SetTop(controlControl, Convert.ToDouble(uce.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
-                    Canvas.SetLeft(controlControl, Convert.ToDouble(uce.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
-                    controlControl.Width = Convert.ToDouble(uce.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
-                    controlControl.Height = Convert.ToDouble(uce.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
+                    ContentControl wrapper = new ContentControl();
+                    Canvas.SetTop(wrapper, Convert.ToDouble(uce.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
+                    Canvas.SetLeft(wrapper, Convert.ToDouble(uce.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
+                    wrapper.Width = Convert.ToDouble(uce.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
+                    wrapper.Height = Convert.ToDouble(uce.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
 
                     elip.Width = double.NaN;
                     elip.Height = double.NaN;
                     elip.IsHitTestVisible = false;
 
-                    controlControl.Content = elip;
-                    controlControl.Name = "uc_" + elip.Name;
+                    wrapper.Content = elip;
+                    wrapper.Name = "uc_" + elip.Name;
 
-                    drawCanvas.Children.Add(controlControl);
+                    drawCanvas.Children.Add(wrapper);
 
-                    controlControl.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
+                    wrapper.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
                     {
                         deselectAllContentControls();
                         System.Windows.Controls.Primitives.Selector.SetIsSelected(cc as ContentControl, true);
@@ -347,11 +347,11 @@ namespace PrivaZo.ucWindows
                         Name = "arrow_" + Globals.arrowID.ToString()
                     };
                     XmlNode ucr = arrowList[i].ParentNode;
-                    ContentControl controlControl = new ContentControl();
-                    Canvas.SetTop(controlControl, Convert.ToDouble(ucr.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
-                    Canvas.SetLeft(controlControl, Convert.ToDouble(ucr.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
-                    controlControl.Width = Convert.ToDouble(ucr.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
-                    controlControl.Height = Convert.ToDouble(ucr.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
+                    ContentControl wrapper = new ContentControl();
+                    Canvas.SetTop(wrapper, Convert.ToDouble(ucr.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
+                    Canvas.SetLeft(wrapper, Convert.ToDouble(ucr.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
+                    wrapper.Width = Convert.ToDouble(ucr.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
+                    wrapper.Height = Convert.ToDouble(ucr.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
 
                     // Stretch.Fill scales the stored X1/Y1/X2/Y2 into the rescaled wrapper, so the
                     // line coordinates themselves are not divided by the zoom.
@@ -362,12 +362,12 @@ namespace PrivaZo.ucWindows
                     arrow.Y1 = Convert.ToDouble(arrowList[i].Attributes["Y1"].Value, CultureInfo.InvariantCulture);
                     arrow.Y2 = Convert.ToDouble(arrowList[i].Attributes["Y2"].Value, CultureInfo.InvariantCulture);
 
-                    controlControl.Content = arrow;
-                    controlControl.Name = "uc_" + arrow.Name;
+                    wrapper.Content = arrow;
+                    wrapper.Name = "uc_" + arrow.Name;
 
-                    drawCanvas.Children.Add(controlControl);
+                    drawCanvas.Children.Add(wrapper);
 
-                    controlControl.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
+                    wrapper.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
                     {
                         deselectAllContentControls();
                         System.Windows.Controls.Primitives.Selector.SetIsSelected(cc as ContentControl, true);
@@ -382,7 +382,7 @@ namespace PrivaZo.ucWindows
                 for (int i = 0; i < pathList.Count; i++)
                 {
                     XmlNode ucb = pathList[i].ParentNode;
-                    ContentControl controlControl = new ContentControl();
+                    ContentControl wrapper = new ContentControl();
                     anchorPoint = new Point(Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture), Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture));
                     brush = new System.Windows.Media.PathFigure
                     {
@@ -398,20 +398,20 @@ namespace PrivaZo.ucWindows
                         Data = Geometry.Parse(pathData),
                         Name = "brush_" + Globals.brushID.ToString()
                     };
-                    Canvas.SetTop(controlControl, Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
-                    Canvas.SetLeft(controlControl, Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
-                    controlControl.Width = Convert.ToDouble(ucb.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
-                    controlControl.Height = Convert.ToDouble(ucb.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
+                    Canvas.SetTop(wrapper, Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
+                    Canvas.SetLeft(wrapper, Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
+                    wrapper.Width = Convert.ToDouble(ucb.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
+                    wrapper.Height = Convert.ToDouble(ucb.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
 
                     currentPath.IsHitTestVisible = false;
                     currentPath.Stretch = Stretch.Fill;
 
-                    controlControl.Content = currentPath;
-                    controlControl.Name = "uc_" + currentPath.Name;
+                    wrapper.Content = currentPath;
+                    wrapper.Name = "uc_" + currentPath.Name;
 
-                    drawCanvas.Children.Add(controlControl);
+                    drawCanvas.Children.Add(wrapper);
 
-                    controlControl.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
+                    wrapper.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
                     {
                         deselectAllContentControls();
                         System.Windows.Controls.Primitives.Selector.SetIsSelected(cc as ContentControl, true);
@@ -426,25 +426,25 @@ namespace PrivaZo.ucWindows
                 for (int i = 0; i < imageList.Count; i++)
                 {
                     XmlNode ucb = imageList[i].ParentNode;
-                    ContentControl controlControl = new ContentControl();
+                    ContentControl wrapper = new ContentControl();
                     anchorPoint = new Point(Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture), Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture));
                     Image brushImage = new Image();
                     brushImage.Source = new BitmapImage(new Uri(imageList[i].Attributes["Source"].Value));
                     brushImage.Name = "brush_" + Globals.brushID.ToString();
-                    Canvas.SetTop(controlControl, Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
-                    Canvas.SetLeft(controlControl, Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
-                    controlControl.Width = Convert.ToDouble(ucb.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
-                    controlControl.Height = Convert.ToDouble(ucb.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
+                    Canvas.SetTop(wrapper, Convert.ToDouble(ucb.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
+                    Canvas.SetLeft(wrapper, Convert.ToDouble(ucb.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
+                    wrapper.Width = Convert.ToDouble(ucb.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
+                    wrapper.Height = Convert.ToDouble(ucb.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
 
                     brushImage.IsHitTestVisible = false;
                     brushImage.Stretch = Stretch.Fill;
 
-                    controlControl.Content = brushImage;
-                    controlControl.Name = "uc_" + brushImage.Name;
+                    wrapper.Content = brushImage;
+                    wrapper.Name = "uc_" + brushImage.Name;
 
-                    drawCanvas.Children.Add(controlControl);
+                    drawCanvas.Children.Add(wrapper);
 
-                    controlControl.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
+                    wrapper.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
                     {
                         deselectAllContentControls();
                         System.Windows.Controls.Primitives.Selector.SetIsSelected(cc as ContentControl, true);
@@ -459,7 +459,7 @@ namespace PrivaZo.ucWindows
                 for (int i = 0; i < viewBoxList.Count; i++)
                 {
                     XmlNode ucv = viewBoxList[i].ParentNode;
-                    ContentControl controlControl = new ContentControl();
+                    ContentControl wrapper = new ContentControl();
                     XmlNode contentTextBox = viewBoxList[i].FirstChild;
                     TextBox tb = new TextBox();
                     tb.FontSize = Convert.ToDouble(contentTextBox.Attributes["FontSize"].Value, CultureInfo.InvariantCulture);
@@ -475,10 +475,10 @@ namespace PrivaZo.ucWindows
                     tb.Name = contentTextBox.Attributes["Name"].Value as string;
                     tb.Text = contentTextBox.InnerText;
                     tb.LostFocus += textBox_LostFocus;
-                    Canvas.SetTop(controlControl, Convert.ToDouble(ucv.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
-                    Canvas.SetLeft(controlControl, Convert.ToDouble(ucv.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
-                    controlControl.Width = Convert.ToDouble(ucv.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
-                    controlControl.Height = Convert.ToDouble(ucv.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
+                    Canvas.SetTop(wrapper, Convert.ToDouble(ucv.Attributes["Canvas.Top"].Value, CultureInfo.InvariantCulture) / zoomGridY);
+                    Canvas.SetLeft(wrapper, Convert.ToDouble(ucv.Attributes["Canvas.Left"].Value, CultureInfo.InvariantCulture) / zoomGridX);
+                    wrapper.Width = Convert.ToDouble(ucv.Attributes["Width"].Value, CultureInfo.InvariantCulture) / zoomGridX;
+                    wrapper.Height = Convert.ToDouble(ucv.Attributes["Height"].Value, CultureInfo.InvariantCulture) / zoomGridY;
 
                     Viewbox boxText = new Viewbox();
                     boxText.Margin = new Thickness(0);
@@ -490,18 +490,18 @@ namespace PrivaZo.ucWindows
                     tb.IsHitTestVisible = false;
                     boxText.IsHitTestVisible = false;
 
-                    controlControl.Content = boxText;
-                    controlControl.Name = "uc_" + tb.Name;
-                    drawCanvas.Children.Add(controlControl);
+                    wrapper.Content = boxText;
+                    wrapper.Name = "uc_" + tb.Name;
+                    drawCanvas.Children.Add(wrapper);
 
-                    controlControl.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
+                    wrapper.PreviewMouseLeftButtonDown += delegate (object cc, MouseButtonEventArgs args)
                     {
                         deselectAllContentControls();
                         System.Windows.Controls.Primitives.Selector.SetIsSelected(cc as ContentControl, true);
                         lastControlSelected = (cc as ContentControl);
                         drwErase.IsDisabled = false;
                     };
-                    controlControl.PreviewMouseDoubleClick += textBoxStartEdit;
+                    wrapper.PreviewMouseDoubleClick += textBoxStartEdit;
                 }  
             }
 	        catch (Exception e)
