@@ -1334,20 +1334,19 @@ namespace PrivaZo
                 // These names belong to text boxes elsewhere in the application; focus leaving
                 // them must not turn them into canvas items.
                 if (tb.Name == "H1Text" || tb.Name == "H2Text" || tb.Name == "tbPresentationScreenSearch" || tb.Name == "PSText") return false;
-                TextBox obj = tb as TextBox;
                 Keyboard.ClearFocus();
                 drawCanvas.Focus();
                 if (!fromContext)
                     initObjectsSelection();
-                if (obj.Parent is Viewbox && !fromContext)
+                if (tb.Parent is Viewbox && !fromContext)
                 {
 
-                    obj.TextChanged -= TbDC_TextChanged;
-                    Viewbox parent = obj.Parent as Viewbox;
-                    obj.IsHitTestVisible = false;
+                    tb.TextChanged -= TbDC_TextChanged;
+                    Viewbox parent = tb.Parent as Viewbox;
+                    tb.IsHitTestVisible = false;
                     parent.IsHitTestVisible = false;
-                    obj.Cursor = (lastSelectedBrush.Name != "drwSelect") ? Cursors.Arrow : Cursors.SizeAll;
-                    obj.IsReadOnly = true;
+                    tb.Cursor = (lastSelectedBrush.Name != "drwSelect") ? Cursors.Arrow : Cursors.SizeAll;
+                    tb.IsReadOnly = true;
                     parent.Focus();
                     ContentControl cc;
                     // This undoes the edit-time Grid wrapper, putting the Viewbox back as the
@@ -1369,8 +1368,8 @@ namespace PrivaZo
                     initObjectsSelection();
                     return true;
                 }
-                obj.Cursor = (lastSelectedBrush.Name != "drwSelect") ? Cursors.Arrow : Cursors.SizeAll;
-                obj.IsReadOnly = true;
+                tb.Cursor = (lastSelectedBrush.Name != "drwSelect") ? Cursors.Arrow : Cursors.SizeAll;
+                tb.IsReadOnly = true;
 
                 // A new, unwrapped text box is moved into a Viewbox inside a ContentControl, which
                 // makes it scale with the container like the other shapes.
@@ -1378,12 +1377,12 @@ namespace PrivaZo
                 if (!fromContext)
                     c.Style = (Style)FindResource("DesignerItemStyle");
 
-                Canvas.SetTop(c, Canvas.GetTop(obj));
-                Canvas.SetLeft(c, Canvas.GetLeft(obj));
-                c.Width = obj.ActualWidth;
-                c.Height = obj.ActualHeight;
+                Canvas.SetTop(c, Canvas.GetTop(tb));
+                Canvas.SetLeft(c, Canvas.GetLeft(tb));
+                c.Width = tb.ActualWidth;
+                c.Height = tb.ActualHeight;
 
-                drawCanvas.Children.Remove(obj);
+                drawCanvas.Children.Remove(tb);
 
                 Viewbox v = new Viewbox();
 
@@ -1392,12 +1391,12 @@ namespace PrivaZo
                 v.Width = double.NaN;
                 v.Height = double.NaN;
                 v.Child = null;
-                v.Child = (UIElement)obj;
+                v.Child = tb;
 
-                obj.IsHitTestVisible = false;
+                tb.IsHitTestVisible = false;
                 v.IsHitTestVisible = false;
 
-                c.Name = "uc_" + obj.Name;
+                c.Name = "uc_" + tb.Name;
                 c.Content = v;
 
                 drawCanvas.Children.Add(c);
@@ -1411,7 +1410,7 @@ namespace PrivaZo
                 lastControlSelected = c; drwErase.IsDisabled = false;
                 // A text that is empty or only whitespace is dropped, not kept as an invisible
                 // item.
-                if (obj.Text.Trim() == "") drawCanvas.Children.Remove(c);
+                if (tb.Text.Trim() == "") drawCanvas.Children.Remove(c);
             }
             catch (Exception ex)
             {
