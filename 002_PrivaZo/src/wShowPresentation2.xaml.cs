@@ -450,7 +450,7 @@ namespace PrivaZo
             ContentControl cc = new ContentControl();
             if (lastSelectedBrush == drwSelect)
                 cc.Style = (Style)FindResource("DesignerItemStyle");
-            ContentControl ccClone = dataContext.lastObjectSelected as ContentControl;
+            ContentControl ccLastSelected = dataContext.lastObjectSelected as ContentControl;
             try
 
             {
@@ -614,10 +614,10 @@ namespace PrivaZo
 
                             // The newly active slot may still hold a placeholder; it is swapped
                             // for a real card before being activated.
-                            object obc = CardList.Children[cardCurrentActiveIndex];
-                            if (obc.GetType() == typeof(ucMyBorder))
+                            object activeSlot = CardList.Children[cardCurrentActiveIndex];
+                            if (activeSlot.GetType() == typeof(ucMyBorder))
                             {
-                                ucMyBorder umb = obc as ucMyBorder;
+                                ucMyBorder umb = activeSlot as ucMyBorder;
 
                                 pcTmpPrev = getPresentationCard(Globals.windowMainScreen.showPresentation.dCardList[umb.cardID]);
                                 pcTmpPrev.MouseLeftButtonUp += PresentationCard_Click;
@@ -949,10 +949,10 @@ namespace PrivaZo
                             ContentControl cc1 = (ContentControl)drawCanvas.Children[i];
                             if (cc1.Name == dataContext.lastControlName)
                             {
-                                cc1.Width = ccClone.ActualWidth / deltaX;
-                                cc1.Height = ccClone.ActualHeight / deltaY;
-                                Canvas.SetTop(cc1, Canvas.GetTop(ccClone) / deltaY);
-                                Canvas.SetLeft(cc1, Canvas.GetLeft(ccClone) / deltaX);
+                                cc1.Width = ccLastSelected.ActualWidth / deltaX;
+                                cc1.Height = ccLastSelected.ActualHeight / deltaY;
+                                Canvas.SetTop(cc1, Canvas.GetTop(ccLastSelected) / deltaY);
+                                Canvas.SetLeft(cc1, Canvas.GetLeft(ccLastSelected) / deltaX);
                                 break;
                             }
                         }
@@ -967,8 +967,8 @@ namespace PrivaZo
                                 ContentControl cc1 = (ContentControl)drawCanvas.Children[i];
                                 if (cc1.Name == dataContext.lastControlName)
                                 {
-                                    Canvas.SetTop(cc1, Canvas.GetTop(ccClone) / deltaY);
-                                    Canvas.SetLeft(cc1, Canvas.GetLeft(ccClone) / deltaX);
+                                    Canvas.SetTop(cc1, Canvas.GetTop(ccLastSelected) / deltaY);
+                                    Canvas.SetLeft(cc1, Canvas.GetLeft(ccLastSelected) / deltaX);
                                     break;
                                 }
                             }
@@ -985,7 +985,7 @@ namespace PrivaZo
                                 ContentControl cc1 = (ContentControl)drawCanvas.Children[i];
                                 if (cc1.Name == dataContext.lastControlName)
                                 {
-                                    cc1.RenderTransform = ccClone.RenderTransform;
+                                    cc1.RenderTransform = ccLastSelected.RenderTransform;
                                     cc1.InvalidateMeasure();
                                     break;
                                 }
