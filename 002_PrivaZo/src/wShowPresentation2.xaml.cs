@@ -1236,15 +1236,15 @@ namespace PrivaZo
 
         private void TbDC_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TextBox tbTmp = sender as TextBox;
-            int maxStrLength = findMaxStringLength(tbTmp);
+            TextBox editedTextBox = sender as TextBox;
+            int maxStrLength = findMaxStringLength(editedTextBox);
             if (maxStrLength != TextBoxLastLongestLength)
             {
                 TextBoxLastLongestLength = maxStrLength;
                 lastControlSelected.Width = TextBoxLastLongestLength * ContentControlWidthStep;
             }
-            lastControlSelected.Height = tbTmp.LineCount * ContentControlHeightStep;
-            dataContext.tb = tbTmp as TextBox;
+            lastControlSelected.Height = editedTextBox.LineCount * ContentControlHeightStep;
+            dataContext.tb = editedTextBox;
             dataContext.signalOwner = "second";
             dataContext.NotifyPropertyChanged("DrawText");
         }
@@ -1254,10 +1254,9 @@ namespace PrivaZo
         /// </summary>
         private int findMaxStringLength(TextBox tb)
         {
-            string[] a = tb.Text.Split('\n');
-            var b = a.OrderBy(n => n.Length);
-            int maxStrLength = b.LastOrDefault().Length;
-            return maxStrLength;
+            string[] lines = tb.Text.Split('\n');
+            var linesByLength = lines.OrderBy(n => n.Length);
+            return linesByLength.LastOrDefault().Length;
         }
         private void StartEditText(ContentControl cc)
         {
@@ -3203,12 +3202,12 @@ namespace PrivaZo
             IInputElement element = Keyboard.FocusedElement;
             if (element is TextBox)
             {
-                TextBox obj = element as TextBox;
+                TextBox focusedTextBox = element as TextBox;
                 // A Grid-wrapped text box is being edited; the keys belong to it and must not move
                 // to another card.
-                if (obj.Parent is Viewbox)
+                if (focusedTextBox.Parent is Viewbox)
                 {
-                    Viewbox parent = obj.Parent as Viewbox;
+                    Viewbox parent = focusedTextBox.Parent as Viewbox;
                     if (parent.Parent is Grid)
                     {
                         e.Handled = true;
