@@ -2232,14 +2232,13 @@ namespace PrivaZo
         /// example, a card at X 1000 and 190 wide in a viewport 800 wide gives an offset of 1000 -
         /// (400 - 95) = 695.
         /// </summary>
-        private void centerCardInCardList(ref PresentationCard pcTmp)
+        private void centerCardInCardList(ref PresentationCard pc)
         {
             CardList.UpdateLayout();
-            PresentationCard child = pcTmp;
             System.Windows.Point p; p = new System.Windows.Point();
-            p = child.TranslatePoint(p, CardList);
+            p = pc.TranslatePoint(p, CardList);
             double pointOfElement = p.X;
-            double pointOfCenterIE = pcTmp.ActualWidth / 2;
+            double pointOfCenterIE = pc.ActualWidth / 2;
             double pointOfCenterParent = this.svCardList.ActualWidth / 2;
             pointOfElement -= pointOfCenterParent - pointOfCenterIE;
             this.svCardList.ScrollToHorizontalOffset(pointOfElement);
@@ -2484,10 +2483,10 @@ namespace PrivaZo
                     if (mt.type == "html") pc.cardIsHTML = true;
                 }
                 bSound.Visibility = bJump.Visibility = Visibility.Collapsed;
-                PresentationCard pcTmp = pc.Clone();
+                PresentationCard pcJumpTo = pc.Clone();
                 showViewZone(ref pc);
                 dataContext.signalOwner = "second";
-                dataContext.jumpTo = pcTmp;
+                dataContext.jumpTo = pcJumpTo;
                 return;
             }
 
@@ -2543,8 +2542,8 @@ namespace PrivaZo
         /// </summary>
         void LazyLoadPresentationCard()
         {
-            var lst = FindVisualChildren<ucMyBorder>(CardList);
-            foreach (ucMyBorder umb in lst)
+            var placeholders = FindVisualChildren<ucMyBorder>(CardList);
+            foreach (ucMyBorder umb in placeholders)
             {
                 if (!IsUserVisible(umb, svCardList)) continue;
                 int itemIndex = CardList.Children.IndexOf(umb);
@@ -2562,8 +2561,8 @@ namespace PrivaZo
 
             int firstVisibleIndex = -1;
             {
-                var lst1 = FindVisualChildren<PresentationCard>(CardList);
-                foreach (PresentationCard pc in lst1)
+                var cards = FindVisualChildren<PresentationCard>(CardList);
+                foreach (PresentationCard pc in cards)
                 {
                     if (IsUserVisible(pc, svCardList))
                     {
@@ -2606,14 +2605,14 @@ namespace PrivaZo
             LazyLoadPresentationCard();
             CardList.Children.OfType<PresentationCard>().ToList().ForEach(b => b.setInactive());
             // The active slot must hold a real card so it can be highlighted and centred.
-            var ownbc = CardList.Children[cardCurrentActiveIndex];
-            if (ownbc.GetType() == typeof(PresentationCard))
+            var activeSlot = CardList.Children[cardCurrentActiveIndex];
+            if (activeSlot.GetType() == typeof(PresentationCard))
             {
-                (ownbc as PresentationCard).setActive();
+                (activeSlot as PresentationCard).setActive();
             }
             else
             {
-                ucMyBorder umb = ownbc as ucMyBorder;
+                ucMyBorder umb = activeSlot as ucMyBorder;
                 PresentationCard pcb = getPresentationCard(Globals.windowMainScreen.showPresentation.dCardList[umb.cardID]);
                 pcb.MouseLeftButtonUp += PresentationCard_Click;
                 CardList.Children.Remove(umb);
@@ -2736,11 +2735,11 @@ namespace PrivaZo
                 if (e.Data.GetDataPresent("PresentationCard"))
                 {
                     e.Effects = DragDropEffects.Copy;
-                    PresentationCard data = e.Source as PresentationCard;
+                    PresentationCard pcUnderCursor = e.Source as PresentationCard;
                     int idxTarget = -1, idx = 0;
-                    foreach (object i in CardList.Children)
+                    foreach (object child in CardList.Children)
                     {
-                        if (i.Equals(data))
+                        if (child.Equals(pcUnderCursor))
                         {
                             idxTarget = idx;
                             break;
