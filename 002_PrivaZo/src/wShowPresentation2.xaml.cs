@@ -2804,16 +2804,14 @@ namespace PrivaZo
 
         private void setVideoProgressPosition(double MousePosition)
         {
-            double pb1Width = MousePosition;
-            double widthPerc = pb1Width / VideoProgress.ActualWidth;
-            double pb1Value = widthPerc * VideoProgress.Maximum;
+            double widthPerc = MousePosition / VideoProgress.ActualWidth;
 
-            VideoProgress.Value = pb1Value;
+            VideoProgress.Value = widthPerc * VideoProgress.Maximum;
         }
         private void VideoProgress_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            double pb1Width = e.GetPosition(VideoProgress).X;
-            setVideoProgressPosition(pb1Width);
+            double mouseX = e.GetPosition(VideoProgress).X;
+            setVideoProgressPosition(mouseX);
             pbIsDragging = true;
 
         }
@@ -2821,8 +2819,8 @@ namespace PrivaZo
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                double pb1Width = e.GetPosition(VideoProgress).X;
-                setVideoProgressPosition(pb1Width);
+                double mouseX = e.GetPosition(VideoProgress).X;
+                setVideoProgressPosition(mouseX);
             }
         }
         private void VideoProgress_MouseUp(object sender, MouseButtonEventArgs e)
