@@ -2875,7 +2875,7 @@ namespace PrivaZo
         /// The canvas's current size is stored as Width and Height, so loading can rescale to
         /// another size.
         /// </summary>
-        private void bSaveCanvas(string Path)
+        private void bSaveCanvas(string filePath)
         {
             try
             {
@@ -2883,9 +2883,9 @@ namespace PrivaZo
                 {
                     for (int i = 0; i < drawCanvas.Children.Count; i++)
                     {
-                        ContentControl a = drawCanvas.Children[i] as ContentControl;
+                        ContentControl cc = drawCanvas.Children[i] as ContentControl;
                         // Strokes loaded as vector paths are written as they are.
-                        if (a != null && a.Name.Contains("brush") && a.Content is Image img)
+                        if (cc != null && cc.Name.Contains("brush") && cc.Content is Image img)
                         {
                             BitmapImage imgsource = img.Source as BitmapImage;
                             string fn = Guid.NewGuid().ToString() + ".png";
@@ -2897,16 +2897,16 @@ namespace PrivaZo
                     XmlDocument originalCanvas = new XmlDocument();
                     originalCanvas.LoadXml(stringContentCanvas);
                     XmlElement root = originalCanvas.DocumentElement;
-                    double dx = drawCanvas.ActualWidth;
-                    double dy = drawCanvas.ActualHeight;
+                    double canvasWidth = drawCanvas.ActualWidth;
+                    double canvasHeight = drawCanvas.ActualHeight;
                     var xw = originalCanvas.CreateAttribute("Width");
-                    xw.Value = dx.ToString();
+                    xw.Value = canvasWidth.ToString();
                     var xh = originalCanvas.CreateAttribute("Height");
-                    xh.Value = dy.ToString();
+                    xh.Value = canvasHeight.ToString();
                     root.Attributes.Append(xw);
                     root.Attributes.Append(xh);
                     stringContentCanvas = originalCanvas.OuterXml;
-                    FileStream fs = System.IO.File.Create(Path);
+                    FileStream fs = System.IO.File.Create(filePath);
                     StreamWriter sWriter = new StreamWriter(fs);
                     sWriter.Write(stringContentCanvas);
                     sWriter.Close();
@@ -2917,8 +2917,8 @@ namespace PrivaZo
                 else
                 {
                     // Saving an empty canvas deletes any earlier file for the card.
-                    if (File.Exists(Path))
-                        File.Delete(Path);
+                    if (File.Exists(filePath))
+                        File.Delete(filePath);
                     drwLoad.IconColor = new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString("#99000000"));
                     drwLoad.IsDisabled = true;
                 }
@@ -2935,9 +2935,9 @@ namespace PrivaZo
             dataContext.signalOwner = "second";
             dataContext.NotifyPropertyChanged("CanvasSaved");
         }
-        private void bLoadCanvas(string Path)
+        private void bLoadCanvas(string filePath)
         {
-            if (!System.IO.File.Exists(Path))
+            if (!System.IO.File.Exists(filePath))
                 return;
             drawCanvas.Children.Clear();
             Globals.rectID = 0;
@@ -2951,7 +2951,7 @@ namespace PrivaZo
             try
             {
                 XmlDocument originalCanvas = new XmlDocument();
-                originalCanvas.Load(Path);
+                originalCanvas.Load(filePath);
                 XmlNamespaceManager nsMgr = new XmlNamespaceManager(originalCanvas.NameTable);
                 nsMgr.AddNamespace("st", "clr-namespace:PrivaZo;assembly=PrivaZo");
                 nsMgr.AddNamespace("s", "clr-namespace:System;assembly=mscorlib");
@@ -3066,12 +3066,12 @@ namespace PrivaZo
 
                     // The path geometry may be stored as a Data attribute or as nested Figures
                     // markup.
-                    string Data = nodeList[i].Attributes["Data"] != null ? nodeList[i].Attributes["Data"].Value : nodeList[i].FirstChild.FirstChild.Attributes["Figures"].Value;
+                    string pathData = nodeList[i].Attributes["Data"] != null ? nodeList[i].Attributes["Data"].Value : nodeList[i].FirstChild.FirstChild.Attributes["Figures"].Value;
                     currentPath = new Path
                     {
                         Stroke = new SolidColorBrush((System.Windows.Media.Color)ColorConverter.ConvertFromString(nodeList[i].Attributes["Stroke"].Value)),
                         StrokeThickness = Convert.ToDouble(nodeList[i].Attributes["StrokeThickness"].Value, System.Globalization.CultureInfo.InvariantCulture),
-                        Data = System.Windows.Media.Geometry.Parse(Data),
+                        Data = System.Windows.Media.Geometry.Parse(pathData),
                         Name = "brush_" + Globals.brushID.ToString()
                     };
 
@@ -3155,7 +3155,7 @@ namespace PrivaZo
                     vb.Height = double.NaN;
 
                     vb.Child = null;
-                    vb.Child = (UIElement)tb;
+                    vb.Child = tb;
                     tb.IsHitTestVisible = false;
                     vb.IsHitTestVisible = false;
 
