@@ -1601,7 +1601,6 @@ namespace PrivaZo
             {
                 if (uie is ContentControl)
                 {
-                    ContentControl cc = (ContentControl)uie;
                     Selector.SetIsSelected(uie, false);
                 }
 
@@ -1860,7 +1859,7 @@ namespace PrivaZo
                         cc.Width = rect.ActualWidth;
                         cc.Height = rect.ActualHeight;
 
-                        drawCanvas.Children.Remove(rect as System.Windows.Shapes.Rectangle);
+                        drawCanvas.Children.Remove(rect);
                         rect.Width = double.NaN;
                         rect.Height = double.NaN;
                         rect.IsHitTestVisible = false;
@@ -2532,8 +2531,8 @@ namespace PrivaZo
                 return false;
 
             Rect bounds = element.TransformToAncestor(container).TransformBounds(new Rect(0.0, 0.0, element.ActualWidth, element.ActualHeight));
-            Rect rect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
-            return rect.Contains(bounds.TopLeft) || rect.Contains(bounds.BottomRight);
+            Rect containerRect = new Rect(0.0, 0.0, container.ActualWidth, container.ActualHeight);
+            return containerRect.Contains(bounds.TopLeft) || containerRect.Contains(bounds.BottomRight);
         }
 
         /// <summary>
