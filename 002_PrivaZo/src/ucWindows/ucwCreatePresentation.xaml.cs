@@ -1909,15 +1909,15 @@ namespace PrivaZo.ucWindows
             int presentationID = int.Parse(mresult[0]["maxid"]);
             presentationID++;
             UserControls.ucComboBoxItem cbi = (UserControls.ucComboBoxItem)wSavePresentation.ComboCategories.SelectedItem;
-            string module_id = cbi.Tag.ToString();
-            string chapter_id = "MainMedia";
-            if (module_id != "MainMedia")
+            string chapterID = cbi.Tag.ToString();
+            string moduleID = "MainMedia";
+            if (chapterID != "MainMedia")
             {
-                var sresult = db.Execute("SELECT * FROM chapters WHERE id='" + module_id + "'");
-                chapter_id = sresult[0]["module_id"];
+                var chapterRows = db.Execute("SELECT * FROM chapters WHERE id='" + chapterID + "'");
+                moduleID = chapterRows[0]["module_id"];
             }
             string s = "INSERT INTO presentations (id, teacher_id, name, module_id, is_temporary, created_at, updated_at)" +
-                "VALUES (" + presentationID + ", " + Globals.teacherID + ", '" + name.Replace("'", "''") + "', '" + chapter_id + "', 0, datetime('now'), datetime('now'))";
+                "VALUES (" + presentationID + ", " + Globals.teacherID + ", '" + name.Replace("'", "''") + "', '" + moduleID + "', 0, datetime('now'), datetime('now'))";
             db.Execute(s);
             for (int i = 0; i < this.PresentationContent.Children.Count; i++)
             {
