@@ -1977,11 +1977,11 @@ namespace PrivaZo.ucWindows
 
         private void MenuItem_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            MenuItem cm = (MenuItem)sender;
+            MenuItem mi = (MenuItem)sender;
             string s = "";
             wSavePresentation.OkClick -= WRenamePresentation_OkClick;
             wSavePresentation.OkClick -= WSavePresentation_OkClick;
-            switch (cm.Name)
+            switch (mi.Name)
             {
                 case "miNewPresentation":
                     this.PresentationContent.Children.Clear();
@@ -2001,7 +2001,7 @@ namespace PrivaZo.ucWindows
                         return;
                     }
                     s = "SELECT * FROM presentations WHERE id=" + this.loadedPresentationID;
-                    List<Dictionary<string, string>> question3 = db.Execute(s);
+                    List<Dictionary<string, string>> presentationRows = db.Execute(s);
                     wSavePresentation.ComboCategories.Items.Clear();
                     foreach (ucComboBoxItem cbi in ComboCategories.Items)
                     {
@@ -2011,7 +2011,7 @@ namespace PrivaZo.ucWindows
                         cbi1.IsSelected = cbi.IsSelected;
                         wSavePresentation.ComboCategories.Items.Add(cbi1);
                     }
-                    wSavePresentation.nameContent = question3[0]["name"];
+                    wSavePresentation.nameContent = presentationRows[0]["name"];
                     wSavePresentation.OkClick -= WSavePresentation_OkClick;
                     wSavePresentation.OkClick += WRenamePresentation_OkClick;
                     wSavePresentation.Visibility = Visibility.Visible;
@@ -2022,18 +2022,18 @@ namespace PrivaZo.ucWindows
                         return;
                     }
                     s = "SELECT * FROM presentations WHERE id=" + this.loadedPresentationID;
-                    List<Dictionary<string, string>> question2 = db.Execute(s);
-                    List<Dictionary<string, string>> question5 = db.Execute("SELECT MAX(id) AS maxid FROM presentations");
-                    int checkPresentationID = int.Parse(question5[0]["maxid"]);
-                    checkPresentationID++;
+                    List<Dictionary<string, string>> sourceRows = db.Execute(s);
+                    List<Dictionary<string, string>> maxIdRows = db.Execute("SELECT MAX(id) AS maxid FROM presentations");
+                    int copyPresentationID = int.Parse(maxIdRows[0]["maxid"]);
+                    copyPresentationID++;
                     s = "INSERT INTO presentations (id, teacher_id, name, module_id, is_temporary, created_at, updated_at)" +
-                    "VALUES (" + checkPresentationID + ", " + question2[0]["teacher_id"] + ", '" + question2[0]["name"].Replace("'", "''") + " - 1', '" + question2[0]["module_id"] + "', 0, datetime('now'), datetime('now'))";
+                    "VALUES (" + copyPresentationID + ", " + sourceRows[0]["teacher_id"] + ", '" + sourceRows[0]["name"].Replace("'", "''") + " - 1', '" + sourceRows[0]["module_id"] + "', 0, datetime('now'), datetime('now'))";
                     db.Execute(s);
                     s = "INSERT INTO presentation_media (presentation_id, media_element_id, sort) SELECT " +
-                        checkPresentationID + ", media_element_id, sort FROM presentation_media WHERE presentation_id=" + this.loadedPresentationID;
+                        copyPresentationID + ", media_element_id, sort FROM presentation_media WHERE presentation_id=" + this.loadedPresentationID;
                     db.Execute(s);
-                    lPresentationName.Content = question2[0]["name"] + " - 1";
-                    this.loadedPresentationID = checkPresentationID.ToString();
+                    lPresentationName.Content = sourceRows[0]["name"] + " - 1";
+                    this.loadedPresentationID = copyPresentationID.ToString();
                     fillLoadMenuItemSubitems();
                     break;
                 case "miDeletePresentation":
@@ -2198,10 +2198,10 @@ namespace PrivaZo.ucWindows
         {
             miLoadPresentation.Items.Clear();
             string q = "SELECT p.id, p.name, m.caption, p.module_id FROM presentations AS p LEFT JOIN modules AS m ON p.module_id=m.id WHERE p.teacher_id=" + Globals.teacherID + " ORDER BY p.created_at DESC";
-            List<Dictionary<string, string>> check_rows = db.Execute(q);
-            for (int i = 0; i < check_rows.Count; i++)
+            List<Dictionary<string, string>> presentationRows = db.Execute(q);
+            for (int i = 0; i < presentationRows.Count; i++)
             {
-                Dictionary<string, string> row = check_rows[i];
+                Dictionary<string, string> row = presentationRows[i];
                 MenuItem mi = new MenuItem();
                 mi.Header = row["name"];
                 if (row["caption"] == "")
