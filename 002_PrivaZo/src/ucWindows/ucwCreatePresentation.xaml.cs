@@ -305,7 +305,7 @@ namespace PrivaZo.ucWindows
             }
         }
 
-        private void blpFilter_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void ContextMenuButton_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             var Sender = sender as FrameworkElement;
             if (Sender != null)
@@ -773,7 +773,7 @@ namespace PrivaZo.ucWindows
             GC.Collect();
         }
 
-        private void playButtonLeft_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void playButton_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.lSelectedCards.Clear();
             Button playButton = sender as Button;
