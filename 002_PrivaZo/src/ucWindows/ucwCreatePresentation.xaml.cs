@@ -243,7 +243,7 @@ namespace PrivaZo.ucWindows
 
             fillTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
             EventHandler eh = null;
-            eh = (object myExpanderSender, EventArgs args) => {
+            eh = (object timerSender, EventArgs args) => {
                 LazyLoadPresentationCard();
             };
             fillTimer.Tick += eh;
@@ -255,7 +255,7 @@ namespace PrivaZo.ucWindows
 
             fillContentTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
             EventHandler eh = null;
-            eh = (object myPanelSender, EventArgs args) => {
+            eh = (object timerSender, EventArgs args) => {
                 LazyLoadPresentationContent();
             };
             fillContentTimer.Tick += eh;
@@ -470,7 +470,7 @@ namespace PrivaZo.ucWindows
 
             dTimeout.Interval = new TimeSpan(0, 0, 0, 0, 750);
             EventHandler eh = null;
-            eh = (object myExpanderSender, EventArgs args) => {
+            eh = (object timerSender, EventArgs args) => {
                 dTimeout.Tick -= eh;
                 dTimeout.Stop();
                 gProgress.Visibility = Visibility.Visible;
