@@ -852,24 +852,24 @@ namespace PrivaZo.ucWindows
         private bool isCardSerialized(string sArray)
         {
             if (sArray == "") return false;
-            Serializer x = new Serializer();
-            ArrayList ar = (ArrayList)x.Deserialize(sArray);
+            Serializer serializer = new Serializer();
+            ArrayList ar = (ArrayList)serializer.Deserialize(sArray);
             if (ar.Count > 0) return true; else return false;
         }
 
         private bool isCardSerialized(string sArray, string sAltArray)
         {
             if (sArray == "") return false;
-            Serializer x = new Serializer();
+            Serializer serializer = new Serializer();
             ArrayList ar;
             try
             {
-                ar = (ArrayList)x.Deserialize(sArray);
+                ar = (ArrayList)serializer.Deserialize(sArray);
             }
             catch
             {
                 if (sAltArray == "") return false;
-                ar = (ArrayList)x.Deserialize(sAltArray);
+                ar = (ArrayList)serializer.Deserialize(sAltArray);
             }
             if (ar.Count > 0) return true; else return false;
         }
@@ -879,8 +879,7 @@ namespace PrivaZo.ucWindows
                     " mev.related_primary_id = '" + cardID + "' AND is_published=1 AND me.is_queued_for_deletion=0" +
                     " AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 " +
                     " GROUP BY media_element_id  order by me.sort";
-            List<Dictionary<string, string>> rows = db.Execute(q);
-            return rows;
+            return db.Execute(q);
         }
         private void cardArrowDown_MouseLeftButtonUp(object sender, RoutedEventArgs e)
         {
