@@ -1481,17 +1481,17 @@ namespace PrivaZo.ucWindows
             int counter = 0;
             for (var j = 0; j < selectedChapters.Count; j++)
             {
-                Dictionary<string, string> categories = selectedChapters[j];
+                Dictionary<string, string> chapterRow = selectedChapters[j];
                 Expander subCategoriesTitle = new Expander();
-                subCategoriesTitle.Tag = getColorAttribute(categories["color"]);
-                subCategoriesTitle.Header = categories["sort_long"] + " " + categories["title_de"];
+                subCategoriesTitle.Tag = getColorAttribute(chapterRow["color"]);
+                subCategoriesTitle.Header = chapterRow["sort_long"] + " " + chapterRow["title_de"];
                 subCategoriesTitle.Margin = new Thickness(0);
                 subCategoriesTitle.IsExpanded = true;
                 subCategoriesTitle.Template = this.Resources["RevealExpander"] as ControlTemplate;
                 WrapPanel wp = new WrapPanel();
                 wp.Margin = new Thickness(0, 10, 1, 10);
 
-                List<Dictionary<string, string>> rows = allCards.Where(card => card.ContainsKey("chapter_id") && card["chapter_id"] == categories["id"]).ToList();
+                List<Dictionary<string, string>> rows = allCards.Where(card => card.ContainsKey("chapter_id") && card["chapter_id"] == chapterRow["id"]).ToList();
 
                 foreach (Dictionary<string, string> card in rows)
                 {
@@ -1707,8 +1707,8 @@ namespace PrivaZo.ucWindows
             "   WHERE idx > 0\r\n" +
             "   GROUP BY id\r\n" +
             ") SELECT f.* FROM filtered f JOIN norm n ON n.id = f.id ORDER BY f.sort, n.sort_key";
-            List<Dictionary<string, string>> cbRows = db.Execute(s);
-            selectedChapters.Add(cbRows[0]);
+            List<Dictionary<string, string>> chapterRows = db.Execute(s);
+            selectedChapters.Add(chapterRows[0]);
             
             FillSelectedChapters(id);
 
@@ -1720,10 +1720,10 @@ namespace PrivaZo.ucWindows
             int counter = 0;
             for (var j = 0; j < selectedChapters.Count; j++)
             {
-                Dictionary<string, string> categories = selectedChapters[j];
+                Dictionary<string, string> chapterRow = selectedChapters[j];
                 Expander subCategoriesTitle = new Expander();
-                subCategoriesTitle.Tag = getColorAttribute(categories["color"]);
-                subCategoriesTitle.Header = categories["sort_long"] + " " + categories["title_de"];
+                subCategoriesTitle.Tag = getColorAttribute(chapterRow["color"]);
+                subCategoriesTitle.Header = chapterRow["sort_long"] + " " + chapterRow["title_de"];
                 subCategoriesTitle.Margin = new Thickness(0);
                 subCategoriesTitle.IsExpanded = true;
                 subCategoriesTitle.Template = this.Resources["RevealExpander"] as ControlTemplate;
@@ -1731,7 +1731,7 @@ namespace PrivaZo.ucWindows
                 wp.Margin = new Thickness(0, 10, 1, 10);
 
                 string q = "SELECT mev.*, me.sort, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE " +
-                        " me.chapter_id = '" + categories["id"] + "' AND is_published=1 AND me.is_queued_for_deletion=0" +
+                        " me.chapter_id = '" + chapterRow["id"] + "' AND is_published=1 AND me.is_queued_for_deletion=0" +
                         " AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 " +
                         " GROUP BY media_element_id  order by mev.related_primary_id, me.sort";
                 List<Dictionary<string, string>> rows = db.Execute(q);
@@ -1839,10 +1839,10 @@ namespace PrivaZo.ucWindows
                 this.UpdateLayout();
             }
             //check for related cards
-            Dictionary<string, bool> lTPCards = new Dictionary<string, bool>();
+            Dictionary<string, bool> orderedCards = new Dictionary<string, bool>();
             foreach (Dictionary<string,string> oneCard in allCards) {
-                if (lTPCards.ContainsKey(oneCard["media_element_id"])) continue;
-                lTPCards.Add(oneCard["media_element_id"], lPreparedCards[oneCard["media_element_id"]]);
+                if (orderedCards.ContainsKey(oneCard["media_element_id"])) continue;
+                orderedCards.Add(oneCard["media_element_id"], lPreparedCards[oneCard["media_element_id"]]);
                 //check for children
                 var childArray = allCards.Where(card => card.ContainsKey("related_primary_id") && card["related_primary_id"] == oneCard["media_element_id"])
                     .OrderBy(card => int.Parse(card["sort"])).ThenBy(card => DateTime.Parse(card["updated_at"]))
@@ -1851,12 +1851,12 @@ namespace PrivaZo.ucWindows
 
                 foreach (Dictionary<string, string> childCard in childArray)
                 {
-                    if (lTPCards.ContainsKey(childCard["media_element_id"])) continue;
-                    lTPCards.Add(childCard["media_element_id"], lPreparedCards[childCard["media_element_id"]]);
+                    if (orderedCards.ContainsKey(childCard["media_element_id"])) continue;
+                    orderedCards.Add(childCard["media_element_id"], lPreparedCards[childCard["media_element_id"]]);
                 }
             }
             lPreparedCards.Clear();
-            lPreparedCards = lTPCards;
+            lPreparedCards = orderedCards;
             fillTimer.Start();
         }
                 
