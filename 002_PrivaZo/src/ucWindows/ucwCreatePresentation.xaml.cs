@@ -704,15 +704,15 @@ namespace PrivaZo.ucWindows
         private void miCheckUncheckAll_Click(object sender, MouseButtonEventArgs e)
         {
             MenuItem mi = (MenuItem)sender;
-            bool b = true;
-            if (mi.Name == "miUncheckAll") b = false;
+            bool isFirstLevelChecked = true;
+            if (mi.Name == "miUncheckAll") isFirstLevelChecked = false;
             if (mi.Name == "miCheckFirst") isChildChecked = false;
-            else isChildChecked = b;
+            else isChildChecked = isFirstLevelChecked;
             foreach (string key in lPreparedCards.Keys.ToList<string>())
             {
                 if (relatedCards.Values.Any(list => list.Contains(key)))
                     lPreparedCards[key] = isChildChecked;
-                else lPreparedCards[key] = b;
+                else lPreparedCards[key] = isFirstLevelChecked;
             }
 
             try
@@ -787,7 +787,7 @@ namespace PrivaZo.ucWindows
             }
             else
             {
-                var list = new Dictionary<int, string>();
+                var cardIDsByOrder = new Dictionary<int, string>();
                 for (int i = 0; i < this.PresentationContent.Children.Count; i++)
                 {
                     string cardID = "";
@@ -795,15 +795,15 @@ namespace PrivaZo.ucWindows
                     if (nextElement.GetType() == typeof(PresentationCard))
                         cardID = ((PresentationCard)nextElement).cardID;
                     else cardID = ((ucMyBorder)nextElement).cardID;
-                    list.Add(ArrangePanel.GetOrder(nextElement), cardID);
+                    cardIDsByOrder.Add(ArrangePanel.GetOrder(nextElement), cardID);
                 }
                 lPreparedCards.Clear();
-                foreach (var lKey in list.OrderBy(key => key.Key))
+                foreach (var entry in cardIDsByOrder.OrderBy(key => key.Key))
                 {
-                    string key = lKey.Value;
+                    string key = entry.Value;
                     if (key.Contains(","))
                     {
-                        key = lKey.Value.Split(',')[0];
+                        key = entry.Value.Split(',')[0];
                     }
                     lPreparedCards[key] = true;                    
                 }
@@ -811,12 +811,12 @@ namespace PrivaZo.ucWindows
                 {
                     Globals.loadedPresentationID = loadedPresentationID;
                     List<string> lSelectedCards = new List<string>();
-                    foreach (var lKey in list.OrderBy(key => key.Key))
+                    foreach (var entry in cardIDsByOrder.OrderBy(key => key.Key))
                     {
-                        string key = lKey.Value;
+                        string key = entry.Value;
                         if (key.Contains(","))
                         {
-                            key = lKey.Value.Split(',')[0];
+                            key = entry.Value.Split(',')[0];
                         }
                         lSelectedCards.Add(key);
                     }
