@@ -2403,9 +2403,9 @@ namespace PrivaZo.ucWindows
         {
             return (Rect)obj.GetValue(PositionProperty);
         }
-        private PresentationCard GetMyChildOfUiElement(UIElement e)
+        private PresentationCard GetMyChildOfUiElement(UIElement element)
         {
-            UIElement parent = e;
+            UIElement parent = element;
             StackPanel container = (StackPanel)VisualTreeHelper.GetParent(parent);
             while (container != null && container != spPresentationSource)
             {
