@@ -198,11 +198,11 @@ namespace PrivaZo.ucWindows
                 t.Foreground = (SolidColorBrush)new BrushConverter().ConvertFromString("#DD000000");
             }
 
-            TextBlock b = (TextBlock)sender;
-            b.Background = (SolidColorBrush)new BrushConverter().ConvertFromString("#343a40");
-            b.Foreground = (SolidColorBrush)new BrushConverter().ConvertFromString("#FFFFFF");
-            lastTopicClicked = b.Tag.ToString();
-            string sqlQuestions = "SELECT q.*, qt.question as qt_question, qt.answers_heading, qt.answer_1 as qt_answer_1, qt.answer_2 as qt_answer_2, qt.answer_3 as qt_answer_3, qt.text_before_answers, qt.number_answer_1 as qt_number_answer_1, qt.number_answer_2 as qt_number_answer_2 FROM questions AS q INNER JOIN question_texts AS qt ON q.id=qt.question_id WHERE qt.fragen_language_id='" + Globals.langID.ToUpper() + "' AND question_status_id=4 AND q.id IN (SELECT question_id FROM sylevex_subtopic_question WHERE sylevex_subtopic_id IN (SELECT id FROM sylevex_subtopics WHERE sylevex_topic_id=" + b.Tag?.ToString() + "))";
+            TextBlock tbTopic = (TextBlock)sender;
+            tbTopic.Background = (SolidColorBrush)new BrushConverter().ConvertFromString("#343a40");
+            tbTopic.Foreground = (SolidColorBrush)new BrushConverter().ConvertFromString("#FFFFFF");
+            lastTopicClicked = tbTopic.Tag.ToString();
+            string sqlQuestions = "SELECT q.*, qt.question as qt_question, qt.answers_heading, qt.answer_1 as qt_answer_1, qt.answer_2 as qt_answer_2, qt.answer_3 as qt_answer_3, qt.text_before_answers, qt.number_answer_1 as qt_number_answer_1, qt.number_answer_2 as qt_number_answer_2 FROM questions AS q INNER JOIN question_texts AS qt ON q.id=qt.question_id WHERE qt.fragen_language_id='" + Globals.langID.ToUpper() + "' AND question_status_id=4 AND q.id IN (SELECT question_id FROM sylevex_subtopic_question WHERE sylevex_subtopic_id IN (SELECT id FROM sylevex_subtopics WHERE sylevex_topic_id=" + tbTopic.Tag?.ToString() + "))";
             // Add the chapters
             if (selectedChapters.Count > 0) {
                 sqlQuestions += " AND (";
@@ -214,7 +214,7 @@ namespace PrivaZo.ucWindows
                 sqlQuestions += ")";
             } else
             {
-                List<Dictionary<string, string>> modules = db.Execute("SELECT * FROM fragen_modules WHERE id=(SELECT fragen_module_id FROM sylevex_topics WHERE id=" + b.Tag?.ToString() + ")");
+                List<Dictionary<string, string>> modules = db.Execute("SELECT * FROM fragen_modules WHERE id=(SELECT fragen_module_id FROM sylevex_topics WHERE id=" + tbTopic.Tag?.ToString() + ")");
                 sqlQuestions += " AND q.modules LIKE '%;" + modules[0]["title"] + ";%'";
             }
 
@@ -222,7 +222,7 @@ namespace PrivaZo.ucWindows
             spSubTopicList.Children.Clear();
             questionSet = new List<ucQuestionContainer>();
             for (int i = 0; i < questions.Count; i++) {
-                string strI = (i + 1).ToString();
+                string questionNumber = (i + 1).ToString();
                 Dictionary<string, string> question = questions[i];
 
                 dQuestion dquestion = new dQuestion();
@@ -258,7 +258,7 @@ namespace PrivaZo.ucWindows
 
                 ucQuestionContainer qc = new ucQuestionContainer();
                 qc.FocusVisualStyle = null;
-                qc.HeaderText = strI + ". Frage " + question["id"];
+                qc.HeaderText = questionNumber + ". Frage " + question["id"];
                 qc.DescriptionText = question["qt_question"];
                 if (question["image"] != "") qc.ImageIconVisibility = System.Windows.Visibility.Visible;
                 if (question["video"] != "")
@@ -783,7 +783,7 @@ namespace PrivaZo.ucWindows
             questionSet = new List<ucQuestionContainer>();
             for (int i = 0; i < questions.Count; i++)
             {
-                string strI = (i + 1).ToString();
+                string questionNumber = (i + 1).ToString();
                 Dictionary<string, string> question = questions[i];
 
                 dQuestion dquestion = new dQuestion();
@@ -817,7 +817,7 @@ namespace PrivaZo.ucWindows
                 dquestion.modules = question["modules"];
 
                 ucQuestionContainer qc = new ucQuestionContainer();
-                qc.HeaderText = strI + ". Frage " + question["id"];
+                qc.HeaderText = questionNumber + ". Frage " + question["id"];
                 qc.DescriptionText = question["qt_question"];
                 if (question["image"] != "") qc.ImageIconVisibility = System.Windows.Visibility.Visible;
                 if (question["video"] != "")
