@@ -459,8 +459,8 @@ namespace PrivaZo.ucWindows
 
         private void CbPrevNextQuestion_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ucColoredButtonWithIcon bContent = (ucColoredButtonWithIcon)sender;
-            if (bContent.Name == "cbNextQuestion")
+            ucColoredButtonWithIcon button = (ucColoredButtonWithIcon)sender;
+            if (button.Name == "cbNextQuestion")
             {
                 PrevNextAnswer(true);
             }
@@ -771,10 +771,10 @@ namespace PrivaZo.ucWindows
             OpenSecondWindow();
         }
 
-        private void TextBlock_PreviewKeyUp(object sender, KeyEventArgs e)
+        private void TbQuestionSearch_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            TextBox t = sender as TextBox;
-            string Searchstring = t.Text.Replace("'", "''");
+            TextBox tb = sender as TextBox;
+            string Searchstring = tb.Text.Replace("'", "''");
             string sqlQuestions;
             if (Searchstring == "") sqlQuestions = "SELECT q.*, qt.question as qt_question, qt.answers_heading, qt.answer_1 as qt_answer_1, qt.answer_2 as qt_answer_2, qt.answer_3 as qt_answer_3, qt.text_before_answers, qt.number_answer_1 as qt_number_answer_1, qt.number_answer_2 as qt_number_answer_2 FROM questions AS q INNER JOIN question_texts AS qt ON q.id=qt.question_id WHERE qt.fragen_language_id='" + Globals.langID.ToUpper() + "' AND question_status_id=4 AND q.id IN (SELECT question_id FROM sylevex_subtopic_question WHERE sylevex_subtopic_id IN (SELECT id FROM sylevex_subtopics WHERE sylevex_topic_id=" + lastTopicClicked + "))";
             else sqlQuestions = "SELECT q.*, qt.question as qt_question, qt.answers_heading, qt.answer_1 as qt_answer_1, qt.answer_2 as qt_answer_2, qt.answer_3 as qt_answer_3, qt.text_before_answers, qt.number_answer_1 as qt_number_answer_1, qt.number_answer_2 as qt_number_answer_2 FROM questions AS q INNER JOIN question_texts AS qt ON q.id=qt.question_id WHERE qt.fragen_language_id='" + Globals.langID.ToUpper() + "'  AND question_status_id=4 AND (sylevex_nr LIKE '%" + Searchstring + "%' OR amtl_nr LIKE '%" + Searchstring + "%' OR question LIKE '%" + Searchstring + "%' OR id LIKE '%" + Searchstring + "%') LIMIT 0, 100";
