@@ -743,7 +743,7 @@ namespace PrivaZo.ucWindows
                 else selectedMonitor = System.Windows.Forms.Screen.AllScreens[selectedMonitorNumber];
 
             }
-            System.Drawing.Rectangle rec = selectedMonitor.WorkingArea;
+            System.Drawing.Rectangle workingArea = selectedMonitor.WorkingArea;
 
             // event handler to assign monitor details after the window received its handle from the operating system
             w2.SourceInitialized += (snd, arg) => {
@@ -753,9 +753,9 @@ namespace PrivaZo.ucWindows
 
                 Matrix m = h.CompositionTarget.TransformFromDevice;
                 // with TransformFromDevice we convert the device-independent pixel to WPFs system-independent units
-                Point mousePosition = m.Transform(new Point(rec.Left, rec.Top));
-                w2.Left = mousePosition.X;
-                w2.Top = mousePosition.Y;
+                Point windowTopLeft = m.Transform(new Point(workingArea.Left, workingArea.Top));
+                w2.Left = windowTopLeft.X;
+                w2.Top = windowTopLeft.Y;
                 w2.WindowState = System.Windows.WindowState.Maximized;
                 w2.Opacity = 1;
             };
