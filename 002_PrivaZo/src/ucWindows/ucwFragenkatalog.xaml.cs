@@ -542,22 +542,22 @@ namespace PrivaZo.ucWindows
             else
             {
                 // Fill topic list with topics from selected modules.
-                List<dTopic> tempTopicList = new List<dTopic>();
+                List<dTopic> selectedModuleTopics = new List<dTopic>();
                 for (int i = 0; i < ids.Count; i++)
                 {
-                    tempTopicList.AddRange(topicList.FindAll(t => t.moduleid == ids[i]));
+                    selectedModuleTopics.AddRange(topicList.FindAll(t => t.moduleid == ids[i]));
                 }
-                tempTopicList = tempTopicList.Distinct().ToList();
-                FillTopicList(tempTopicList);
+                selectedModuleTopics = selectedModuleTopics.Distinct().ToList();
+                FillTopicList(selectedModuleTopics);
 
                 // Fill subtopic list with questions of selected chapter.
-                List<ucQuestionContainer> tempQuestionList = new List<ucQuestionContainer>();
+                List<ucQuestionContainer> selectedChapterQuestions = new List<ucQuestionContainer>();
                 for (int i = 0; i < selectedChapters.Count; i++)
                 {
                     List<ucQuestionContainer> questions = questionSet.FindAll(t => t.Modules.Contains(selectedChapters[i]));
-                    if (questions.Count > 0) tempQuestionList.AddRange(questions);
+                    if (questions.Count > 0) selectedChapterQuestions.AddRange(questions);
                 }
-                FillSuptopicList(tempQuestionList);
+                FillSuptopicList(selectedChapterQuestions);
             }
             if (spTopicList.Children.Count > 0) TopicItem_PreviewMouseLeftButtonUp(spTopicList.Children[0], new MouseButtonEventArgs(Mouse.PrimaryDevice, new TimeSpan(DateTime.Now.Ticks).Milliseconds, MouseButton.Left));
         }
