@@ -57,7 +57,7 @@ namespace PrivaZo.ucWindows
 
         private Alert exitAlert = null;
 
-        private Fragenkatalog2 w2;
+        private Fragenkatalog2 secondWindow;
 
         public ucwFragenkatalog()
         {
@@ -723,11 +723,11 @@ namespace PrivaZo.ucWindows
             int uid = Convert.ToInt16(Globals.teacherID);
             var teacherSettings = Globals.dbcontext.teacher_settings.Where(ts => ts.teacher_id == uid).FirstOrDefault() ?? new teacher_settings();
 
-            w2 = new Fragenkatalog2();
-            w2.DataContext = this.DataContext;
-            w2.Closed += (sender1, e1) => {
-                w2.DataContext = null;
-                w2 = null;
+            secondWindow = new Fragenkatalog2();
+            secondWindow.DataContext = this.DataContext;
+            secondWindow.Closed += (sender1, e1) => {
+                secondWindow.DataContext = null;
+                secondWindow = null;
             };
 
             // get monitor settings and details
@@ -746,28 +746,28 @@ namespace PrivaZo.ucWindows
             System.Drawing.Rectangle workingArea = selectedMonitor.WorkingArea;
 
             // event handler to assign monitor details after the window received its handle from the operating system
-            w2.SourceInitialized += (snd, arg) => {
-                var h = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual(w2);
+            secondWindow.SourceInitialized += (snd, arg) => {
+                var h = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual(secondWindow);
                 if (h == null)
                     return;
 
                 Matrix m = h.CompositionTarget.TransformFromDevice;
                 // with TransformFromDevice we convert the device-independent pixel to WPFs system-independent units
                 Point windowTopLeft = m.Transform(new Point(workingArea.Left, workingArea.Top));
-                w2.Left = windowTopLeft.X;
-                w2.Top = windowTopLeft.Y;
-                w2.WindowState = System.Windows.WindowState.Maximized;
-                w2.Opacity = 1;
+                secondWindow.Left = windowTopLeft.X;
+                secondWindow.Top = windowTopLeft.Y;
+                secondWindow.WindowState = System.Windows.WindowState.Maximized;
+                secondWindow.Opacity = 1;
             };
 
-            w2.Opacity = 0;
-            w2.Show();
+            secondWindow.Opacity = 0;
+            secondWindow.Show();
             isSecondScreenOpened = true;
         }
 
         private void BSecondScreen_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (w2 != null) return;
+            if (secondWindow != null) return;
             OpenSecondWindow();
         }
 
@@ -1063,17 +1063,17 @@ namespace PrivaZo.ucWindows
             this.RaiseEvent(new NavigateEventArgs("ShowPresentation"));
 
             // Close question window.
-            if (w2 != null)
+            if (secondWindow != null)
             {
                 if (Globals.windowShowPresentation2 == null)
                 {
-                    Globals.windowMainScreen.showPresentation.OpenSecondScreen(w2.Top, w2.Left, w2.Width, w2.Height, w2.WindowState, w2.WindowStyle, w2.ResizeMode, w2.Topmost);
+                    Globals.windowMainScreen.showPresentation.OpenSecondScreen(secondWindow.Top, secondWindow.Left, secondWindow.Width, secondWindow.Height, secondWindow.WindowState, secondWindow.WindowStyle, secondWindow.ResizeMode, secondWindow.Topmost);
                 }
                 else
                 {
                     Globals.windowShowPresentation2.Show();
                 }
-                w2.Close();
+                secondWindow.Close();
             }
         }
 
@@ -1088,17 +1088,17 @@ namespace PrivaZo.ucWindows
             Globals.windowMainScreen.showPresentation.afterFragen = true;
 
             // Close question window.
-            if (w2 != null)
+            if (secondWindow != null)
             {
                 if (Globals.windowShowPresentation2 == null)
                 {
-                    Globals.windowMainScreen.showPresentation.OpenSecondScreen(w2.Top, w2.Left, w2.Width, w2.Height, w2.WindowState, w2.WindowStyle, w2.ResizeMode, w2.Topmost);
+                    Globals.windowMainScreen.showPresentation.OpenSecondScreen(secondWindow.Top, secondWindow.Left, secondWindow.Width, secondWindow.Height, secondWindow.WindowState, secondWindow.WindowStyle, secondWindow.ResizeMode, secondWindow.Topmost);
                 }
                 else
                 {
                     Globals.windowShowPresentation2.Show();
                 }
-                w2.Close();
+                secondWindow.Close();
             }
         }
 
