@@ -103,7 +103,7 @@ namespace PrivaZo.ucWindows
             modules = db.Execute(sql);
             spTopicList.Children.Clear();
 
-            string[] twoCharModules = new string[] { "27", "28", "29", "30", "31", "32", "33", "34", "35", "36", "37", "38" };
+            string[] gPrefixTopicIDs = new string[] { "27", "28", "29", "30", "31", "32", "33", "34", "35", "36", "37", "38" };
             for (int iModules = 0; iModules < modules.Count; iModules++)
             {
                 Dictionary<string, string> module = modules[iModules];
@@ -125,7 +125,7 @@ namespace PrivaZo.ucWindows
                     dTopic dtopic = new dTopic();
                     dtopic.topicid = Convert.ToInt32(topic["id"]);
                     dtopic.moduleid = dmodule.moduleid;
-                    if (twoCharModules.Contains<string>(topic["id"])) dtopic.title = "G - " + topic["sort"] + ". " + topic["title"];
+                    if (gPrefixTopicIDs.Contains<string>(topic["id"])) dtopic.title = "G - " + topic["sort"] + ". " + topic["title"];
                     else dtopic.title = module["title"] + " - " + topic["sort"] + ". " + topic["title"];
                     topicList.Add(dtopic);
                     // Display topics
