@@ -307,23 +307,23 @@ namespace PrivaZo.ucWindows
 
         private void ContextMenuButton_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var Sender = sender as FrameworkElement;
-            if (Sender != null)
+            var button = sender as FrameworkElement;
+            if (button != null)
             {
-                Sender.ContextMenu.Placement = PlacementMode.Bottom;
-                Sender.ContextMenu.PlacementTarget = Sender;
-                Sender.ContextMenu.IsOpen = true;
+                button.ContextMenu.Placement = PlacementMode.Bottom;
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.IsOpen = true;
             }
         }
 
         private void bSearchBoxFilter_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var Sender = sender as FrameworkElement;
-            if (Sender != null)
+            var button = sender as FrameworkElement;
+            if (button != null)
             {
-                Sender.ContextMenu.Placement = PlacementMode.Left;
-                Sender.ContextMenu.PlacementTarget = Sender;
-                Sender.ContextMenu.IsOpen = true;
+                button.ContextMenu.Placement = PlacementMode.Left;
+                button.ContextMenu.PlacementTarget = button;
+                button.ContextMenu.IsOpen = true;
             }
         }
 
