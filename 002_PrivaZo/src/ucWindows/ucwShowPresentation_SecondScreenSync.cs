@@ -33,9 +33,9 @@ namespace PrivaZo.ucWindows
             {
                 CategoryConteiner.Children.Clear();
 
-                Separator sp = new Separator();
-                sp.Style = (Style)FindResource(ToolBar.SeparatorStyleKey);
-                CategoryConteiner.Children.Add(sp);
+                Separator topSeparator = new Separator();
+                topSeparator.Style = (Style)FindResource(ToolBar.SeparatorStyleKey);
+                CategoryConteiner.Children.Add(topSeparator);
 
                 StackPanel spAdded = new StackPanel();
 
@@ -71,11 +71,11 @@ namespace PrivaZo.ucWindows
 
                 CategoryConteiner.Children.Add(spAdded);
 
-                List<Dictionary<String, String>> dic = db.Execute("SELECT m.image, m.caption, c.id, m.id as mid FROM modules m INNER JOIN chapters c ON m.id=c.module_id WHERE c.parent_id IS NULL AND m.id IN (" + Globals.sAccessedIDS + ") ORDER BY c.sort");
+                List<Dictionary<String, String>> modules = db.Execute("SELECT m.image, m.caption, c.id, m.id as mid FROM modules m INNER JOIN chapters c ON m.id=c.module_id WHERE c.parent_id IS NULL AND m.id IN (" + Globals.sAccessedIDS + ") ORDER BY c.sort");
 
-                for (int i = 0; i < dic.Count; i++)
+                for (int i = 0; i < modules.Count; i++)
                 {
-                    Dictionary<String, String> module = dic[i];
+                    Dictionary<String, String> module = modules[i];
 
                     Separator seperator = new Separator();
                     seperator.Style = (Style)FindResource(ToolBar.SeparatorStyleKey);
@@ -263,15 +263,15 @@ namespace PrivaZo.ucWindows
 
                         cardPrev.setInactive();
 
-                        var cardInactivVar = CardList.Children[cardCurrentActiveIndex];
+                        var controlAtIndex = CardList.Children[cardCurrentActiveIndex];
                         // The target slot may hold a ucMyBorder placeholder; it is swapped for a
                         // real PresentationCard built from dCardList at the same index before the
                         // cast below, which would otherwise yield null.
-                        if (cardInactivVar.GetType() == typeof(ucMyBorder))
+                        if (controlAtIndex.GetType() == typeof(ucMyBorder))
                         {
-                            ucMyBorder ucCardInactive = (ucMyBorder)cardInactivVar;
-                            cardPrev = getPresentationCard(dCardList[ucCardInactive.cardID]);
-                            CardList.Children.Remove(ucCardInactive);
+                            ucMyBorder fakeCard = (ucMyBorder)controlAtIndex;
+                            cardPrev = getPresentationCard(dCardList[fakeCard.cardID]);
+                            CardList.Children.Remove(fakeCard);
 
                             CardList.Children.Insert(cardCurrentActiveIndex, cardPrev);
                         }
@@ -289,9 +289,9 @@ namespace PrivaZo.ucWindows
 
                         break;
                     case "JumpTo":
-                        PresentationCard cardJL = this.dataContext.jumpTo;
+                        PresentationCard jumpCard = this.dataContext.jumpTo;
 
-                        showViewZone(ref cardJL);
+                        showViewZone(ref jumpCard);
                         break;
                     case "ReorderCards":
 
@@ -361,7 +361,7 @@ namespace PrivaZo.ucWindows
                             segment.Point = new Point(segment.Point.X / tw, segment.Point.Y / th);
                         }
 
-                        currentPath.Data = new PathGeometry { Figures = { brush } }; ;
+                        currentPath.Data = new PathGeometry { Figures = { brush } };
                         // Kept so that BrushDone can rasterize the last figure.
                         currentFigure = brush;
 
@@ -371,11 +371,11 @@ namespace PrivaZo.ucWindows
                         break;
                     case "StartTextEdit":
 
-                        foreach (ContentControl object0 in FindVisualChildren<ContentControl>(drawCanvas))
+                        foreach (ContentControl wrapper in FindVisualChildren<ContentControl>(drawCanvas))
                         {
-                            if (object0.Name == dataContext.ccForTb.Name)
+                            if (wrapper.Name == dataContext.ccForTb.Name)
                             {
-                                StartEditText(object0);
+                                StartEditText(wrapper);
                                 break;
                             }
                         }
@@ -391,12 +391,12 @@ namespace PrivaZo.ucWindows
                         // A text box with this Name may already sit on the canvas inside a
                         // Viewbox; if so, that instance is reused rather than adding a second one.
                         bool bControlAlreadyAdded = false;
-                        foreach (TextBox object0 in FindVisualChildren<TextBox>(drawCanvas))
+                        foreach (TextBox addedTb in FindVisualChildren<TextBox>(drawCanvas))
                         {
-                            if (object0.Name == tb.Name)
+                            if (addedTb.Name == tb.Name)
                             {
                                 bControlAlreadyAdded = true;
-                                tb = object0;
+                                tb = addedTb;
                                 break;
                             }
                         }
@@ -577,24 +577,24 @@ namespace PrivaZo.ucWindows
                         ConvertPathToImage convPath = new ConvertPathToImage(currentPath, currentFigure);
                         convPath.cnvs = drawCanvas;
 
-                        BitmapImage yy;
+                        BitmapImage strokeImage;
 
                         // If rasterizing fails the stroke is dropped: it has already been removed
                         // from the canvas and no wrapper is added.
                         try
                         {
-                            yy = convPath.Convert();
+                            strokeImage = convPath.Convert();
                         }
                         catch
                         {
                             return;
                         }
 
-                        cc.Width = yy.Width;
-                        cc.Height = yy.Height;
+                        cc.Width = strokeImage.Width;
+                        cc.Height = strokeImage.Height;
 
                         Image image = new Image();
-                        image.Source = yy;
+                        image.Source = strokeImage;
                         image.IsHitTestVisible = false;
 
                         image.Width = double.NaN;
@@ -647,15 +647,15 @@ namespace PrivaZo.ucWindows
 
                         for (int i = 0; i < drawCanvas.Children.Count; i++)
                         {
-                            ContentControl delete = (ContentControl)drawCanvas.Children[i];
-                            if (delete.Name == this.dataContext.lastControlName)
+                            ContentControl wrapper = (ContentControl)drawCanvas.Children[i];
+                            if (wrapper.Name == this.dataContext.lastControlName)
                             {
                                 // The resized size and position are scaled from second-monitor
                                 // units into local ones, just like the shapes above.
-                                delete.Width = selectedElement.ActualWidth / tw;
-                                delete.Height = selectedElement.ActualHeight / th;
-                                Canvas.SetTop(delete, Canvas.GetTop(selectedElement) / th);
-                                Canvas.SetLeft(delete, Canvas.GetLeft(selectedElement) / tw);
+                                wrapper.Width = selectedElement.ActualWidth / tw;
+                                wrapper.Height = selectedElement.ActualHeight / th;
+                                Canvas.SetTop(wrapper, Canvas.GetTop(selectedElement) / th);
+                                Canvas.SetLeft(wrapper, Canvas.GetLeft(selectedElement) / tw);
                                 break;
                             }
                         }
@@ -669,11 +669,11 @@ namespace PrivaZo.ucWindows
                             // and keeps searching.
                             try
                             {
-                                ContentControl delete = (ContentControl)drawCanvas.Children[i];
-                                if (delete.Name == this.dataContext.lastControlName)
+                                ContentControl wrapper = (ContentControl)drawCanvas.Children[i];
+                                if (wrapper.Name == this.dataContext.lastControlName)
                                 {
-                                    Canvas.SetTop(delete, Canvas.GetTop(selectedElement) / th);
-                                    Canvas.SetLeft(delete, Canvas.GetLeft(selectedElement) / tw);
+                                    Canvas.SetTop(wrapper, Canvas.GetTop(selectedElement) / th);
+                                    Canvas.SetLeft(wrapper, Canvas.GetLeft(selectedElement) / tw);
                                     break;
                                 }
                             }
@@ -687,13 +687,13 @@ namespace PrivaZo.ucWindows
                         {
                             try
                             {
-                                ContentControl delete = (ContentControl)drawCanvas.Children[i];
-                                if (delete.Name == this.dataContext.lastControlName)
+                                ContentControl wrapper = (ContentControl)drawCanvas.Children[i];
+                                if (wrapper.Name == this.dataContext.lastControlName)
                                 {
                                     // The transform object is shared with the remote element
                                     // rather than copied.
-                                    delete.RenderTransform = selectedElement.RenderTransform;
-                                    delete.InvalidateMeasure();
+                                    wrapper.RenderTransform = selectedElement.RenderTransform;
+                                    wrapper.InvalidateMeasure();
                                     break;
                                 }
                             }
