@@ -57,10 +57,10 @@ namespace PrivaZo.ucWindows
 
                         meVideoPlayer.Stop();
                         svMainImage.Visibility = MainImage.Visibility = Visibility.Visible;
-                        BitmapImage imgTmp = LoadImage(data);
-                        MainImage.Source = imgTmp;
+                        BitmapImage pushedImage = LoadImage(data);
+                        MainImage.Source = pushedImage;
                         dataContext.signalOwner = "main";
-                        dataContext.externalImage = imgTmp;
+                        dataContext.externalImage = pushedImage;
                     }));
                 },
                 OnMessageSendHandler = (EzSocket socket, byte[] data) =>
@@ -287,28 +287,28 @@ namespace PrivaZo.ucWindows
                 {
                     if (ac.GetType() == typeof(Image))
                     {
-                        Image aux = (Image)((object)ac);
+                        Image image = (Image)ac;
                         // Creates a ContentControl to fix the messed positions
                         ContentControl wrapper = new ContentControl();
-                        wrapper.Width = aux.Width;
-                        wrapper.Height = aux.Height;
-                        Canvas.SetTop(wrapper, Canvas.GetTop(aux));
-                        Canvas.SetLeft(wrapper, Canvas.GetLeft(aux));
-                        drawCanvas.Children.Remove(aux);
-                        aux.IsHitTestVisible = false;
-                        aux.Width = double.NaN;
-                        aux.Height = double.NaN;
-                        aux.Stretch = System.Windows.Media.Stretch.Fill;
-                        wrapper.Content = aux;
-                        wrapper.Name = "uc_" + aux.Name;
+                        wrapper.Width = image.Width;
+                        wrapper.Height = image.Height;
+                        Canvas.SetTop(wrapper, Canvas.GetTop(image));
+                        Canvas.SetLeft(wrapper, Canvas.GetLeft(image));
+                        drawCanvas.Children.Remove(image);
+                        image.IsHitTestVisible = false;
+                        image.Width = double.NaN;
+                        image.Height = double.NaN;
+                        image.Stretch = System.Windows.Media.Stretch.Fill;
+                        wrapper.Content = image;
+                        wrapper.Name = "uc_" + image.Name;
 
                         drawCanvas.Children.Add(wrapper);
                     }
                     if (ac.GetType() == typeof(Path)) // Resize the scaled lines and shadow
                     {
-                        Path aux = ((object)ac as Path);
-                        aux.Width = aux.Width * multiplicationValueWidth;
-                        aux.Height = aux.Height * multiplicationValueHeight;
+                        Path path = ac as Path;
+                        path.Width = path.Width * multiplicationValueWidth;
+                        path.Height = path.Height * multiplicationValueHeight;
 
                         double oldTop = Canvas.GetTop(ac);
                         double oldLeft = Canvas.GetLeft(ac);
@@ -317,10 +317,10 @@ namespace PrivaZo.ucWindows
                     }
                     else
                     {
-                        ContentControl aux = ((object)ac as ContentControl);
+                        ContentControl cc = ac as ContentControl;
 
-                        aux.Width = aux.Width * multiplicationValueWidth;
-                        aux.Height = aux.Height * multiplicationValueHeight;
+                        cc.Width = cc.Width * multiplicationValueWidth;
+                        cc.Height = cc.Height * multiplicationValueHeight;
 
                         double oldTop = Canvas.GetTop(ac);
                         double oldLeft = Canvas.GetLeft(ac);
@@ -423,8 +423,7 @@ namespace PrivaZo.ucWindows
 
             try
             {
-                var uriImage = new BitmapImage(new Uri(card.imagePath));
-                pc.CardImage = uriImage;
+                pc.CardImage = new BitmapImage(new Uri(card.imagePath));
             }
             catch (Exception)
             {
@@ -478,13 +477,13 @@ namespace PrivaZo.ucWindows
 
         private ucMyBorder getFakeCard(string cardID)
         {
-            ucMyBorder mybor = new ucMyBorder();
-            mybor.cardID = cardID;
-            mybor.Height = CardList.ActualHeight - 24;
-            mybor.Width = mybor.Height * 1.759259259259259d;
-            mybor.Margin = new Thickness(5, 12, 5, 10);
+            ucMyBorder fakeCard = new ucMyBorder();
+            fakeCard.cardID = cardID;
+            fakeCard.Height = CardList.ActualHeight - 24;
+            fakeCard.Width = fakeCard.Height * 1.759259259259259d;
+            fakeCard.Margin = new Thickness(5, 12, 5, 10);
 
-            return mybor;
+            return fakeCard;
         }
 
         public void fillCardList(List<pCard> selectedCards)
@@ -505,8 +504,8 @@ namespace PrivaZo.ucWindows
                 //Faz o lazy-load para exibir apenas os primeiros cards na slide, o restante é fake
                 if (cont > 10)
                 {
-                    ucMyBorder mybor = getFakeCard(pc.cardID);
-                    CardList.Children.Add(mybor);
+                    ucMyBorder fakeCard = getFakeCard(pc.cardID);
+                    CardList.Children.Add(fakeCard);
                     continue;
                 }
                 else
@@ -545,11 +544,11 @@ namespace PrivaZo.ucWindows
                 CardList.Children.Insert(cardCurrentActiveIndex, pc2Fill);
             }
 
-            PresentationCard pcTmp = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
+            PresentationCard activeCard = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
 
-            pcTmp.setActive();
-            showViewZone(ref pcTmp);
-            fillNotesAndSheetsheet(pcTmp.cardID);
+            activeCard.setActive();
+            showViewZone(ref activeCard);
+            fillNotesAndSheetsheet(activeCard.cardID);
             drwLoad.IconColor = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#99000000"));
             setSlidesClick();
 
@@ -568,15 +567,15 @@ namespace PrivaZo.ucWindows
 
             gProgress.Visibility = Visibility.Collapsed;
 
-            Action timeOutFillCategory = delegate ()
+            Action centerActiveCard = delegate ()
             {
                 this.Dispatcher.Invoke(() =>
                 {
-                    centerCardInCardList(ref pcTmp);
+                    centerCardInCardList(ref activeCard);
                 });
             };
 
-            setTimeout(timeOutFillCategory, 10);
+            setTimeout(centerActiveCard, 10);
         }
 
     }
