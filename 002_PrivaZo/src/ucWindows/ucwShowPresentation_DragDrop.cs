@@ -191,8 +191,7 @@ namespace PrivaZo.ucWindows
                             if (pc.TranslatePoint(new Point(0, 0), svCardList).X > sx)
                             {
                                 lastDropTarget = pc;
-                                int di1 = indexOfCard = CardList.Children.IndexOf(lastDropTarget);
-                                di = di1;
+                                di = indexOfCard = CardList.Children.IndexOf(lastDropTarget);
                                 isbeforeLastPC = false;
                                 break;
                             }
@@ -205,8 +204,7 @@ namespace PrivaZo.ucWindows
                         lastDropTarget = CardList.Children.OfType<PresentationCard>().Last<PresentationCard>();
                         // One past the last card, so the marker and a later drop go to the end of
                         // the strip.
-                        int di1 = indexOfCard = CardList.Children.IndexOf(lastDropTarget) + 1;
-                        di = di1;
+                        di = indexOfCard = CardList.Children.IndexOf(lastDropTarget) + 1;
                         lastBorderIndex = di;
                         // erase all the borders contained in the CardList
                         CardList.Children.OfType<Border>().ToList().ForEach(b => CardList.Children.Remove(b));
@@ -240,8 +238,8 @@ namespace PrivaZo.ucWindows
             {
                 // An effect that app can appy to cursor during drop operation, we want copy
                 e.Effects = DragDropEffects.Copy;
-                // Sender1 is the PresentationCard where the drag is
-                PresentationCard sender1 = e.Source as PresentationCard;
+                // targetCard is the PresentationCard where the drag is
+                PresentationCard targetCard = e.Source as PresentationCard;
                 // find the index of the target inside the CardList
                 int index = -1;
                 // This index is a raw child position, so markers and borders before the card shift
@@ -249,7 +247,7 @@ namespace PrivaZo.ucWindows
                 int fakeIndex = 0;
                 foreach (var c in CardList.Children)
                 {
-                    if (c.Equals(sender1))
+                    if (c.Equals(targetCard))
                     {
                         index = fakeIndex;
                         break;
@@ -431,7 +429,7 @@ namespace PrivaZo.ucWindows
         }
         private void CardDropArea_DragLeave(object sender, DragEventArgs e)
         {
-            isCardDropAreaDropEnter = false; ;
+            isCardDropAreaDropEnter = false;
         }
         private void PresentationContent_QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
         {
@@ -470,7 +468,7 @@ namespace PrivaZo.ucWindows
                         // if the target is a PC, but not a border 
                         if (c.GetType() == typeof(PresentationCard))
                         {
-                            PresentationCard pc = (PresentationCard)c;
+                            PresentationCard pc = c;
                             // Uses >= where sp_DragEnter uses >, so a cursor placed exactly on a
                             // card edge picks that card here.
                             if (pc.TranslatePoint(new Point(0, 0), svCardList).X >= sx)
@@ -479,8 +477,7 @@ namespace PrivaZo.ucWindows
                                 // The result counts ucMyBorder slots but also the old marker
                                 // Border, which is removed just below, so the saved index can sit
                                 // one slot past the intended gap.
-                                int di1 = indexOfCard = findPCFakeIndex(lastDropTarget);
-                                di = di1;
+                                di = indexOfCard = findPCFakeIndex(lastDropTarget);
                                 isbeforeLastPC = false;
 
                                 break;
@@ -496,8 +493,7 @@ namespace PrivaZo.ucWindows
                         // update lastDropTarget
                         lastDropTarget = CardList.Children.OfType<PresentationCard>().Last<PresentationCard>();
                         // now create a Fake Border at the end of the CardList
-                        int di1 = indexOfCard = CardList.Children.IndexOf(lastDropTarget) + 1;
-                        di = di1;
+                        di = indexOfCard = CardList.Children.IndexOf(lastDropTarget) + 1;
                         lastBorderIndex = di;
                         // erase all the borders contained in the CardList
                         CardList.Children.OfType<Border>().ToList().ForEach(b1 => CardList.Children.Remove(b1));
@@ -514,13 +510,13 @@ namespace PrivaZo.ucWindows
                 }
                 else if (e.Source.GetType() == typeof(PresentationCard))
                 {
-                    PresentationCard sender1 = e.Source as PresentationCard;
-                    sender1.AllowDrop = true;
+                    PresentationCard targetCard = e.Source as PresentationCard;
+                    targetCard.AllowDrop = true;
                     // try to understand if the Source is from the cardlist
-                    di = findPCFakeIndex(sender1);
+                    di = findPCFakeIndex(targetCard);
                     // The right half of a card puts the marker after it and the left half puts it
                     // before it.
-                    if (e.GetPosition(sender1).X >= (sender1.ActualWidth / 2))
+                    if (e.GetPosition(targetCard).X >= (targetCard.ActualWidth / 2))
                         di++;
 
                     // if we have to really insert the target
@@ -692,11 +688,11 @@ namespace PrivaZo.ucWindows
         private void ucColorButton_MouseClick(object sender, RoutedEventArgs e)
         {
             textBoxEndEdit();
-            ucColorButton sen = (ucColorButton)sender;
+            ucColorButton colorButton = (ucColorButton)sender;
             // The Tag must hold a colour string that ColorConverter can parse, or this throws
             // before either value is set.
-            BrushColor.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(sen.Tag.ToString()));
-            lastSelectedColor = (Color)ColorConverter.ConvertFromString(sen.Tag.ToString());
+            BrushColor.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorButton.Tag.ToString()));
+            lastSelectedColor = (Color)ColorConverter.ConvertFromString(colorButton.Tag.ToString());
         }
 
         private void CategoryClick(object sender, MouseButtonEventArgs e)
