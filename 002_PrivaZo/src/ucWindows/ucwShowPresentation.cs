@@ -293,23 +293,23 @@ namespace PrivaZo.ucWindows
 
             // activate PresentationCard:
             UIElement controlAtIndex = CardList.Children[cardCurrentActiveIndex];
-            PresentationCard pcTmp;
+            PresentationCard activeCard;
             if (controlAtIndex.GetType() == typeof(ucMyBorder))
             {
                 // If the active slot holds a placeholder, it is replaced at the same index by a
                 // full card built from dCardList, so it can be activated and shown.
-                ucMyBorder tmpUMB = controlAtIndex as ucMyBorder;
-                pcTmp = getPresentationCard(dCardList[tmpUMB.cardID]);
+                ucMyBorder fakeCard = controlAtIndex as ucMyBorder;
+                activeCard = getPresentationCard(dCardList[fakeCard.cardID]);
                 CardList.Children.Remove(controlAtIndex);
-                CardList.Children.Insert(cardCurrentActiveIndex, pcTmp);
+                CardList.Children.Insert(cardCurrentActiveIndex, activeCard);
             }
-            pcTmp = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
-            pcTmp.setActive();
-            this.showViewZone(ref pcTmp);
-            this.fillNotesAndSheetsheet(pcTmp.cardID);
+            activeCard = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
+            activeCard.setActive();
+            this.showViewZone(ref activeCard);
+            this.fillNotesAndSheetsheet(activeCard.cardID);
 
             // Save! Icon handling:
-            String fileSaved = Globals.cachePath + "dbcache\\" + Globals.teacherID + "\\saved\\" + pcTmp.cardID + ".xml";
+            String fileSaved = Globals.cachePath + "dbcache\\" + Globals.teacherID + "\\saved\\" + activeCard.cardID + ".xml";
             // A saved drawing for this card colours the load icon green; otherwise the icon is a
             // translucent black.
             if (File.Exists(fileSaved))
@@ -342,7 +342,7 @@ namespace PrivaZo.ucWindows
             {
                 this.Dispatcher.Invoke(delegate ()
                 {
-                    centerCardInCardList(ref pcTmp);
+                    centerCardInCardList(ref activeCard);
                     gProgress.Visibility = Visibility.Collapsed;
                 });
             };
@@ -438,9 +438,7 @@ namespace PrivaZo.ucWindows
             // sheet text, grouped to one row per element and capped at 60. The newest version is
             // the one with the highest major, then minor, compared as numbers.
             var cardsQuery = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id IN (SELECT chapter_id FROM modules WHERE id IN (" + Globals.sAccessedIDS + ")) AND is_published=1 AND me.is_queued_for_deletion=0 AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0 AND (me.barcode LIKE '%" + searchstring + "%' OR mev.cheat_sheet_de LIKE '%" + searchstring + "%' )  GROUP BY media_element_id  order by me.sort LIMIT 0, 60";
-            var mediaEls = db.Execute(cardsQuery);
-
-            return mediaEls;
+            return db.Execute(cardsQuery);
         }
         private void TbPresentationScreenSearch_PreviewKeyUp(object sender, KeyEventArgs e)
         {
@@ -470,7 +468,7 @@ namespace PrivaZo.ucWindows
                 dTimeout = new DispatcherTimer();
                 dTimeout.Interval = new TimeSpan(days: 0, hours: 0, minutes: 0, seconds: 0, milliseconds: 750);
                 EventHandler dTimeout_Tick = null;
-                dTimeout_Tick = async delegate (object myExpanderSender, EventArgs args)
+                dTimeout_Tick = async delegate (object sender1, EventArgs args)
                 {
                     // The tick handler unsubscribes itself, so each timer fires only once.
                     dTimeout.Tick -= dTimeout_Tick;
@@ -523,42 +521,42 @@ namespace PrivaZo.ucWindows
                         else
                         {
                             Serializer serializer = new Serializer();
-                            ArrayList dopEls;
+                            ArrayList items;
                             try
                             {
-                                dopEls = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
+                                items = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
                             }
                             catch
                             {
                                 // Unlike the other repair paths, this one does not write the
                                 // repaired string back to the database.
                                 card[0]["collection_items_de"] = Globals.repairSerializedString(card[0]["collection_items_de"]);
-                                dopEls = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
+                                items = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
                             }
 
-                            Hashtable oneElement = (Hashtable)dopEls[0];
+                            Hashtable oneElement = (Hashtable)items[0];
                             pc.fullImageURL = AppDomain.CurrentDomain.BaseDirectory + "\\" + oneElement["file_path"].ToString();
                         }
 
                         if (card[0]["collection_items_de"] != "")
                         {
                             Serializer serializer = new Serializer();
-                            ArrayList dopEls = new ArrayList();
+                            ArrayList items = new ArrayList();
                             try
                             {
-                                dopEls = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
+                                items = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
                             }
                             catch
                             {
                                 card[0]["collection_items_de"] = Globals.repairSerializedString(card[0]["collection_items_de"]);
                                 string query = "UPDATE media_element_versions SET collection_items_de='" + card[0]["collection_items_de"].Replace("'", "''") + "' WHERE id='" + card[0]["id"] + "'";
                                 db.Execute(query);
-                                dopEls = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
+                                items = (ArrayList)serializer.Deserialize(card[0]["collection_items_de"]);
                             }
 
-                            for (int zz = 0; zz < dopEls.Count; zz++)
+                            for (int zz = 0; zz < items.Count; zz++)
                             {
-                                Hashtable oneElement = (Hashtable)dopEls[zz];
+                                Hashtable oneElement = (Hashtable)items[zz];
                                 pc.imagesCollection.Add(AppDomain.CurrentDomain.BaseDirectory + "\\" + oneElement["file_path"].ToString());
                             }
                         }
