@@ -31,14 +31,14 @@ namespace PrivaZo.ucWindows
             double iMainSlideNewWidth = iMainSlideWidth / 3;
             double iMainSlideNewHeight = iMainSlideNewWidth / 1.759259259259259;
 
-            var newList =
+            var favoriteElements =
                 from me in Globals.dbcontext.media_elements.AsNoTracking()
                 where (from f in favorites select f.media_element_id)
                     .Contains(me.id)
                 orderby me.sort
                 select me;
 
-            foreach (media_elements el in newList)
+            foreach (media_elements el in favoriteElements)
             {
                 // Uses the newest version of each favourite by major, then minor. First throws
                 // when an element has no version row.
@@ -203,9 +203,9 @@ namespace PrivaZo.ucWindows
                 default:
                     int FolderID = Convert.ToInt16(id.Replace("folder", ""));
 
-                    var fName = Globals.dbcontext.teacher_folders.Where(f => f.id == FolderID && f.teacher_id == teacherID)
+                    var folder = Globals.dbcontext.teacher_folders.Where(f => f.id == FolderID && f.teacher_id == teacherID)
                         .First();
-                    mainItem = fName.folder_name;
+                    mainItem = folder.folder_name;
                     break;
             }
 
@@ -214,13 +214,13 @@ namespace PrivaZo.ucWindows
             l.Content = mainItem;
             wpSlides.Children.Add(l);
 
-            string cbEA;
+            string query;
             // Picks each media element's newest version by the highest major, then minor, compared
             // as numbers; the other columns come from the row SQLite chooses for that MAX. The
             // folder id is put into chapter_id, so folder media share the chapter_id column with
             // chapters.
-            cbEA = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + id.Replace("'", "''") + "' AND is_published=1 AND me.teacher_id=" + teacherID + "  GROUP BY media_element_id  order by me.sort";
-            List<Dictionary<string, string>> queryRows = db.Execute(cbEA);
+            query = "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + id.Replace("'", "''") + "' AND is_published=1 AND me.teacher_id=" + teacherID + "  GROUP BY media_element_id  order by me.sort";
+            List<Dictionary<string, string>> queryRows = db.Execute(query);
 
             if (queryRows.Count == 0)
             {
@@ -496,7 +496,7 @@ namespace PrivaZo.ucWindows
             // to ten digits. For example 1.10 gives ...0001.0000000010, which sorts after 1.2
             // instead of before it. Chapters whose sort_long is null produce no key and are
             // dropped by the join.
-            string htmlSource2 =
+            string query =
                 $@"WITH RECURSIVE filtered AS (
                    SELECT * FROM chapters
                    WHERE parent_id='{id.Replace("'", "''")}' 
@@ -525,8 +525,8 @@ namespace PrivaZo.ucWindows
                 JOIN norm n ON n.id = f.id
                 ORDER BY f.sort, n.sort_key";
 
-            List<Dictionary<string, string>> halpters = db.Execute(htmlSource2);
-            foreach (Dictionary<string, string> item in halpters)
+            List<Dictionary<string, string>> chapters = db.Execute(query);
+            foreach (Dictionary<string, string> item in chapters)
             {
                 selectedChapters.Add(item);
                 // Depth first, so each chapter is followed by all of its descendants before its
@@ -547,7 +547,7 @@ namespace PrivaZo.ucWindows
             selectedChapters.Clear();
             try
             {
-                string htmlSource =
+                string query =
                     $@"WITH RECURSIVE filtered AS (
                        SELECT * FROM chapters
                        WHERE id='{chapterID.Replace("'", "''")}' 
@@ -576,11 +576,11 @@ namespace PrivaZo.ucWindows
                     JOIN norm n ON n.id = f.id
                     ORDER BY f.sort, n.sort_key";
 
-                List<Dictionary<string, string>> halpters = db.Execute(htmlSource);
+                List<Dictionary<string, string>> chapters = db.Execute(query);
 
                 // The selected chapter itself comes first. Indexing [0] throws if it is hidden or
                 // deactivated, and the catch below then logs the error and leaves the panel empty.
-                selectedChapters.Add(halpters[0]);
+                selectedChapters.Add(chapters[0]);
                 FillSelectedChapters(chapterID);
                 svWPSlides.ScrollToTop();
 
@@ -592,9 +592,9 @@ namespace PrivaZo.ucWindows
                 for (int iElementCounter = 0, k = 0; k < selectedChapters.Count; k++)
                 {
                     Dictionary<string, string> chapter = selectedChapters[k];
-                    htmlSource =
+                    query =
                                 "SELECT mev.*, MAX(CAST(major AS integer) * 1000000 + CAST(minor AS integer)) AS Version, me.chapter_id FROM media_element_versions AS mev INNER JOIN media_elements AS me ON me.id=mev.media_element_id WHERE  me.chapter_id = '" + chapter["id"].Replace("'", "''") + "' AND is_published=1 AND me.is_queued_for_deletion=0 AND (me.is_deactivated=0 OR me.is_deactivated IS NULL) AND me.is_deleted=0 AND me.is_hidden=0 AND me.is_queued_for_creation=0  GROUP BY media_element_id  order by me.sort";
-                    List<Dictionary<string, string>> rows = db.Execute(htmlSource);
+                    List<Dictionary<string, string>> rows = db.Execute(query);
 
                     if (rows.Count > 0)
                     {
@@ -649,8 +649,8 @@ namespace PrivaZo.ucWindows
             if (isPrimary != "" && short.Parse(isPrimary) == 1)
                 result[0] = true;
 
-            string htmlSource = "SELECT * FROM media_element_versions WHERE related_primary_id='" + id.Replace("'", "''") + "'";
-            List<Dictionary<string, string>> list = db.Execute(htmlSource);
+            string query = "SELECT * FROM media_element_versions WHERE related_primary_id='" + id.Replace("'", "''") + "'";
+            List<Dictionary<string, string>> list = db.Execute(query);
             if (list.Count > 0)
             {
                 result[0] = true;
@@ -664,8 +664,8 @@ namespace PrivaZo.ucWindows
         {
             try
             {
-                string htmlSource = "SELECT * FROM notes WHERE media_element_id='" + cardID.Replace("'", "''") + "' AND teacher_id=" + teacherID;
-                List<Dictionary<string, string>> result = db.Execute(htmlSource);
+                string query = "SELECT * FROM notes WHERE media_element_id='" + cardID.Replace("'", "''") + "' AND teacher_id=" + teacherID;
+                List<Dictionary<string, string>> result = db.Execute(query);
 
                 H1Text.Text = "";
                 if (result.Count > 0)
@@ -675,8 +675,8 @@ namespace PrivaZo.ucWindows
 
                 // The cheat sheet comes from the newest published version. If there is none,
                 // versions[0] throws and the catch logs the error.
-                htmlSource = "SELECT * FROM media_element_versions WHERE media_element_id='" + cardID.Replace("'", "''") + "' AND is_published=1 ORDER BY major DESC, minor DESC LIMIT 0,1";
-                List<Dictionary<string, string>> versions = db.Execute(htmlSource);
+                query = "SELECT * FROM media_element_versions WHERE media_element_id='" + cardID.Replace("'", "''") + "' AND is_published=1 ORDER BY major DESC, minor DESC LIMIT 0,1";
+                List<Dictionary<string, string>> versions = db.Execute(query);
 
                 txtH2Text = versions[0]["cheat_sheet_de"];
                 H2Text.Text = "";
