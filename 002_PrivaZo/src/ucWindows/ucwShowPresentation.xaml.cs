@@ -290,33 +290,33 @@ namespace PrivaZo.ucWindows
 
             // remove unused pScreen
             int firstActiveCard = -1;
-            foreach (PresentationCard activenPC in FindVisualChildren<PresentationCard>(CardList))
+            foreach (PresentationCard realCard in FindVisualChildren<PresentationCard>(CardList))
             {
-                if (IsUserVisible(activenPC, svCardList))
+                if (IsUserVisible(realCard, svCardList))
                 {
                     if (firstActiveCard == -1)
-                        firstActiveCard = CardList.Children.IndexOf(activenPC);
+                        firstActiveCard = CardList.Children.IndexOf(realCard);
                     continue;
                 }
 
                 // A card that is active stays real even when it is out of view, so the current
                 // slide never turns into a placeholder.
-                if (activenPC.isActive)
+                if (realCard.isActive)
                 {
                     continue;
                 }
 
-                // change activenPC to fake card
+                // change realCard to fake card
                 
-                activenPC.MouseLeftButtonUp -= PresentationCard_Click;
-                activenPC.InfoButtonClick -= PresentationCard_InfoButtonClick;
-                activenPC.DeleteFromShowPresentation -= PresentationCard_DefFromButtonClick;
+                realCard.MouseLeftButtonUp -= PresentationCard_Click;
+                realCard.InfoButtonClick -= PresentationCard_InfoButtonClick;
+                realCard.DeleteFromShowPresentation -= PresentationCard_DefFromButtonClick;
 
-                int index = CardList.Children.IndexOf(activenPC);
-                ucMyBorder fakeStackPanel = getFakeCard(activenPC.cardID);
+                int index = CardList.Children.IndexOf(realCard);
+                ucMyBorder fakeCard = getFakeCard(realCard.cardID);
 
-                CardList.Children.Remove(activenPC);
-                CardList.Children.Insert(index, fakeStackPanel);
+                CardList.Children.Remove(realCard);
+                CardList.Children.Insert(index, fakeCard);
             }
             CardList.UpdateLayout();
         }
