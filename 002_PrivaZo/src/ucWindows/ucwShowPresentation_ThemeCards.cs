@@ -89,8 +89,8 @@ namespace PrivaZo.ucWindows
                         ht = (ArrayList)serializer.Deserialize(mev.collection_items_de);
                     }
 
-                    Hashtable imageList = (Hashtable) ht[0];
-                    imageURL = imageList["file_path"].ToString();
+                    Hashtable firstItem = (Hashtable) ht[0];
+                    imageURL = firstItem["file_path"].ToString();
                 }
                 // The collection is parsed again to fill the image list for the card. Any failure
                 // here is swallowed, so the card simply shows no collection images.
@@ -363,8 +363,8 @@ namespace PrivaZo.ucWindows
                 try
                 {
                     ArrayList ht = (ArrayList)serializer.Deserialize(card["collection_items_" + Globals.langID]);
-                    Hashtable imageList = (Hashtable)ht[0];
-                    imageURL = imageList["file_path"].ToString();
+                    Hashtable firstItem = (Hashtable)ht[0];
+                    imageURL = firstItem["file_path"].ToString();
                 }
                 catch
                 {
