@@ -89,30 +89,30 @@ namespace PrivaZo.UserControls
         {
             if (this.parentUC == null)
             {
-                var mu = Classes.Globals.windowMainScreen.mainMediaWindow;
+                var mediaWindow = Classes.Globals.windowMainScreen.mainMediaWindow;
 
-                mu.ucNewFolder.PHeader = "        Ordner umbenennen        ";
-                mu.ucNewFolder.EditID = this.FolderID;
+                mediaWindow.ucNewFolder.PHeader = "        Ordner umbenennen        ";
+                mediaWindow.ucNewFolder.EditID = this.FolderID;
                 // Removing before adding keeps exactly one update handler even after repeated
                 // clicks, and stops the prompt from creating a new folder.
-                mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickNewFolder;
-                mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickUpdateFolder;
-                mu.ucNewFolder.OkClick += mu.UcNewFolder_OkClickUpdateFolder;
-                mu.ucNewFolder.windowValue = this.FolderName;
+                mediaWindow.ucNewFolder.OkClick -= mediaWindow.UcNewFolder_OkClickNewFolder;
+                mediaWindow.ucNewFolder.OkClick -= mediaWindow.UcNewFolder_OkClickUpdateFolder;
+                mediaWindow.ucNewFolder.OkClick += mediaWindow.UcNewFolder_OkClickUpdateFolder;
+                mediaWindow.ucNewFolder.windowValue = this.FolderName;
 
-                mu.ucNewFolder.Visibility = Visibility.Visible;
+                mediaWindow.ucNewFolder.Visibility = Visibility.Visible;
             } else
             {
-                var mu = parentUC;
+                var mediaWindow = parentUC;
 
-                mu.ucNewFolder.PHeader = "        Ordner umbenennen        ";
-                mu.ucNewFolder.EditID = this.FolderID;
-                mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickNewFolder;
-                mu.ucNewFolder.OkClick -= mu.UcNewFolder_OkClickUpdateFolder;
-                mu.ucNewFolder.OkClick += mu.UcNewFolder_OkClickUpdateFolder;
-                mu.ucNewFolder.windowValue = this.FolderName;
+                mediaWindow.ucNewFolder.PHeader = "        Ordner umbenennen        ";
+                mediaWindow.ucNewFolder.EditID = this.FolderID;
+                mediaWindow.ucNewFolder.OkClick -= mediaWindow.UcNewFolder_OkClickNewFolder;
+                mediaWindow.ucNewFolder.OkClick -= mediaWindow.UcNewFolder_OkClickUpdateFolder;
+                mediaWindow.ucNewFolder.OkClick += mediaWindow.UcNewFolder_OkClickUpdateFolder;
+                mediaWindow.ucNewFolder.windowValue = this.FolderName;
 
-                mu.ucNewFolder.Visibility = Visibility.Visible;
+                mediaWindow.ucNewFolder.Visibility = Visibility.Visible;
             }
 
             // Keeps the click from bubbling to the tile, which would otherwise open the folder.
