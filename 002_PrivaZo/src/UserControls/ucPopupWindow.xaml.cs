@@ -71,7 +71,7 @@ namespace PrivaZo.UserControls
             List<Dictionary<string, string>> MediaTypes = db.Execute(sql);
 
             sql = "SELECT COUNT(*) AS cnt FROM presentation_media WHERE media_element_id='" + cardID + "'";
-            List<Dictionary<string, string>> Count = db.Execute(sql);
+            List<Dictionary<string, string>> CountInPresentations = db.Execute(sql);
 
             sql = "SELECT COUNT(*) as cnt FROM teacher_favorites WHERE media_element_id='" + cardID + "' AND teacher_id='" + sqlText(TeacherID) + "'";
             List<Dictionary<string, string>> CountFavorites = db.Execute(sql);
@@ -88,14 +88,14 @@ namespace PrivaZo.UserControls
 
 
             Serializer ser = new Serializer();
-            ArrayList arr;
-            // An empty string means no collection, so arr stays null and the single-file path is
+            ArrayList collectionItems;
+            // An empty string means no collection, so collectionItems stays null and the single-file path is
             // used.
             if (MediaElementVersion[0]["collection_items_de"] != "")
             {
                 try
                 {
-                    arr = (ArrayList)ser.Deserialize(MediaElementVersion[0]["collection_items_de"]);
+                    collectionItems = (ArrayList)ser.Deserialize(MediaElementVersion[0]["collection_items_de"]);
                 }
                 catch
                 {
@@ -105,14 +105,14 @@ namespace PrivaZo.UserControls
                     MediaElementVersion[0]["collection_items_de"] = Globals.repairSerializedString(MediaElementVersion[0]["collection_items_de"]);
                     sql = "UPDATE media_element_versions SET collection_items_de='" + sqlText(MediaElementVersion[0]["collection_items_de"]) + "' WHERE id='" + sqlText(MediaElementVersion[0]["id"]) + "'";
                     db.Execute(sql);
-                    arr = (ArrayList)ser.Deserialize(MediaElementVersion[0]["collection_items_de"]);
+                    collectionItems = (ArrayList)ser.Deserialize(MediaElementVersion[0]["collection_items_de"]);
                 }
             }
             else
-                arr = null;
+                collectionItems = null;
 
             lBarCode.Content = MediaElement[0]["barcode"];
-            tbCountInPresentations.Text = Count[0]["cnt"];
+            tbCountInPresentations.Text = CountInPresentations[0]["cnt"];
             if (NotesProperty.Count > 0)
                 tbTeacherNotes.Text = NotesProperty[0]["text"];
             tbMediaType.Text = MediaTypes[0]["caption"];
@@ -120,12 +120,12 @@ namespace PrivaZo.UserControls
             lMediaName.Content = MediaElementVersion[0]["title_de"];
            // The thumbnail strip appears only for two or more items; a single item shows nothing
            // to pick between.
-           if( arr != null && arr.Count > 1)
+           if( collectionItems != null && collectionItems.Count > 1)
            {
                wpCollectionItems.Children.Clear();
-               for( int i = 0; i < arr.Count; i++)
+               for( int i = 0; i < collectionItems.Count; i++)
                {
-                   Hashtable h = (Hashtable)arr[i];
+                   Hashtable h = (Hashtable)collectionItems[i];
                    Border b = new Border();
                    // The first item starts highlighted because it is the one shown in the main
                    // image below.
@@ -167,7 +167,7 @@ namespace PrivaZo.UserControls
                 }
                 if (MediaElementVersion[0]["file_path_de"] != "")
                 {
-                    if (arr == null)
+                    if (collectionItems == null)
                     {
                         // Paths starting with "modules" are relative to the program folder;
                         // anything else is used as an absolute URI.
@@ -177,7 +177,7 @@ namespace PrivaZo.UserControls
                     }
                     else
                     {
-                        Hashtable h = (Hashtable)arr[0];
+                        Hashtable h = (Hashtable)collectionItems[0];
                         if (h["file_path"].ToString().StartsWith("modules"))
                             this.iCardCurrentImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"].ToString()));
                         else
@@ -187,8 +187,8 @@ namespace PrivaZo.UserControls
                 else
                 {
                     // An empty file path means the image comes from the first collection item, so
-                    // arr must be non-null here.
-                    Hashtable h = (Hashtable)arr[0];
+                    // collectionItems must be non-null here.
+                    Hashtable h = (Hashtable)collectionItems[0];
                     if (h["file_path"].ToString().StartsWith("modules"))
                         iCardCurrentImage.Source = new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\" + h["file_path"]));
                     else iCardCurrentImage.Source = new BitmapImage(new Uri(h["file_path"].ToString()));
@@ -237,15 +237,15 @@ namespace PrivaZo.UserControls
         /// </summary>
         void img_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Image r = (Image)sender;
+            Image thumbnail = (Image)sender;
             for (int i = 0; i < wpCollectionItems.Children.Count; i++)
             {
                 Border b = (Border)(wpCollectionItems.Children[i]);
                 b.BorderBrush = new SolidColorBrush(Color.FromRgb(0, 0, 0));
             }
-            Border br = (Border)r.Parent;
-            br.BorderBrush = new SolidColorBrush(Color.FromRgb(43, 187, 255));
-            iCardCurrentImage.Source = r.Source;
+            Border thumbnailBorder = (Border)thumbnail.Parent;
+            thumbnailBorder.BorderBrush = new SolidColorBrush(Color.FromRgb(43, 187, 255));
+            iCardCurrentImage.Source = thumbnail.Source;
         }
         public ucPopupWindow()
         {
