@@ -125,7 +125,7 @@ namespace PrivaZo.UserControls
         }
 
         /// <summary>
-        /// When true, the next HideAllWinodws call leaves the Fragenkatalog2 window open; the flag
+        /// When true, the next HideAllWindows call leaves the Fragenkatalog2 window open; the flag
         /// is reset after every pass.
         /// </summary>
         private bool isFragenSecondOpened = false;
@@ -165,10 +165,9 @@ namespace PrivaZo.UserControls
         {
             foreach (Window window in Application.Current.Windows)
             {
-                Window win = window as Window;
-                if (win.GetType().Name == "Fragenkatalog2")
+                if (window.GetType().Name == "Fragenkatalog2")
                 {
-                    return (Fragenkatalog2)win;
+                    return (Fragenkatalog2)window;
                 }
             }
             return null;
@@ -178,10 +177,9 @@ namespace PrivaZo.UserControls
         {
             foreach (Window window in Application.Current.Windows)
             {
-                Window win = window as Window;
-                if (win.GetType().Name == "wShowPresentation2")
+                if (window.GetType().Name == "wShowPresentation2")
                 {
-                    return (wShowPresentation2)win;
+                    return (wShowPresentation2)window;
                 }
             }
             return null;
@@ -191,24 +189,23 @@ namespace PrivaZo.UserControls
         /// Globals.newWindow is skipped so the window just opened is not hidden; second-screen
         /// windows are closed rather than hidden so they do not linger on the other display.
         /// </summary>
-        private void HideAllWinodws()
+        private void HideAllWindows()
         {
             foreach (Window window in Application.Current.Windows)
             {
                 if (! window.Equals(Globals.newWindow))
                 {
-                    Window w = window as Window;
-                    if (w.GetType().Name == "Fragenkatalog2")
+                    if (window.GetType().Name == "Fragenkatalog2")
                     {
                         if (isFragenSecondOpened)
                         {
                             continue;
                         }
                     }
-                    if (w.GetType().Name != "wShowPresentation2" && w.GetType().Name != "Fragenkatalog2")
-                        w.Hide();
+                    if (window.GetType().Name != "wShowPresentation2" && window.GetType().Name != "Fragenkatalog2")
+                        window.Hide();
                     else
-                        w.Close();
+                        window.Close();
                 }
             }
             isFragenSecondOpened = false;
@@ -217,7 +214,7 @@ namespace PrivaZo.UserControls
         /// <summary>
         /// Shared handler for all menu buttons; the clicked button is identified by its XAML Name.
         /// </summary>
-        private void Startseite_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void MenuButton_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             foreach (ucMenuButton el in spMenuContainer.Children)
             {
@@ -303,17 +300,17 @@ namespace PrivaZo.UserControls
                 }
                 else
                 {
-                    string startupPath = System.IO.Directory.GetCurrentDirectory();
+                    string workingDir = System.IO.Directory.GetCurrentDirectory();
                     // The board program is expected in a Magnetic folder beside the current
                     // working directory, not the executable's folder.
-                    string programFilesDir = System.IO.Path.GetFullPath(System.IO.Path.Combine(startupPath, @"..\Magnetic\"));
+                    string magneticDir = System.IO.Path.GetFullPath(System.IO.Path.Combine(workingDir, @"..\Magnetic\"));
                     System.Diagnostics.Process Proc = new System.Diagnostics.Process();
                     // Required for Exited to fire, which disposes the export timer.
                     Proc.EnableRaisingEvents = true;
-                    Proc.StartInfo.FileName = programFilesDir + "MagneticBoard.exe";
+                    Proc.StartInfo.FileName = magneticDir + "MagneticBoard.exe";
                     Proc.StartInfo.UseShellExecute = true;
                     
-                    Proc.StartInfo.WorkingDirectory = programFilesDir;
+                    Proc.StartInfo.WorkingDirectory = magneticDir;
                     Proc.StartInfo.RedirectStandardOutput = false;
                     Proc.Exited += new EventHandler(Proc_Exited);
                     // Starts Globals.exportTimerWork immediately and repeats it every 3 seconds
@@ -339,9 +336,9 @@ namespace PrivaZo.UserControls
             Globals.teacherID = "1";
             Globals.teacherName = "";
             Globals.DbUserList.Clear();
-            MainWindow MainWindow = new WpfTest.MainWindow();
-            MainWindow.Show();
-            Globals.newWindow = MainWindow;
+            MainWindow loginWindow = new WpfTest.MainWindow();
+            loginWindow.Show();
+            Globals.newWindow = loginWindow;
             wExit w = new wExit();
             Globals.XExit = true;
         }
