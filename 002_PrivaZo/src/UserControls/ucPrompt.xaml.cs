@@ -27,7 +27,7 @@ namespace PrivaZo.UserControls
         public string PHeader { set { this.PromptHeader.Text = value; } }
         public string PlaceHolder { set { this.tbEnteredString.Tag = value; } }
         public string OkText { set { this.bOK.Content = value; } }
-        public string CancelText { set { this.bSavePresentationClose.Content = value; } }
+        public string CancelText { set { this.bCancel.Content = value; } }
 
         /// <summary>
         /// Holds the ID of the item being edited; 0 when no edit ID has been set.
