@@ -65,7 +65,7 @@ namespace CalteVik.UserControls
     /// itself as sender, so listeners can read ID and teacherName. With no subscriber the click
     /// does nothing.
     /// </summary>
-    private void BAddTeacher_Click(object sender, RoutedEventArgs e)
+    private void BEditTeacher_Click(object sender, RoutedEventArgs e)
     {
       if (ClickEditTeacher != null)
       {
