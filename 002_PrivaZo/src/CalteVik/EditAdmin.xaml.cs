@@ -50,7 +50,7 @@ namespace CalteVik
 
 
 
-		private void bAddTeacher_Click(object sender, RoutedEventArgs e)
+		private void BSave_Click(object sender, RoutedEventArgs e)
 		{
 
             string login = tbLogin.Text;
@@ -77,7 +77,7 @@ namespace CalteVik
 
                 if (tbLogin.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(tbLogin, "Login dürfen nur Buchstaben und Zahlen enthalte", (Window)this);
+                    tt = TooltipHelper.createToolTip(tbLogin, "Login dürfen nur Buchstaben und Zahlen enthalte", this);
 
 
                     tbLogin.ToolTip = tt;
@@ -114,7 +114,7 @@ namespace CalteVik
             {
                 if (this.tbLogin.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(this.tbLogin, "Login dürfen nur Buchstaben und Zahlen enthalte", (Window)this);
+                    tt = TooltipHelper.createToolTip(this.tbLogin, "Login dürfen nur Buchstaben und Zahlen enthalte", this);
 
 
                     this.tbLogin.ToolTip = tt;
@@ -140,7 +140,7 @@ namespace CalteVik
             {
                 if (this.tbPassword.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(this.tbPassword, "Passwort dürfen nur Buchstaben und Zahlen enthalten", (Window)this);
+                    tt = TooltipHelper.createToolTip(this.tbPassword, "Passwort dürfen nur Buchstaben und Zahlen enthalten", this);
 
 
                     this.tbPassword.ToolTip = tt;
@@ -175,7 +175,7 @@ namespace CalteVik
             {
                 if (this.tbPassword.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(this.tbPassword, "Passwort muss zwischen 6 und 25 Zeichen lang sein", (Window)this);
+                    tt = TooltipHelper.createToolTip(this.tbPassword, "Passwort muss zwischen 6 und 25 Zeichen lang sein", this);
 
 
                     this.tbPassword.ToolTip = tt;
@@ -199,7 +199,7 @@ namespace CalteVik
             {
                 if (this.tbLogin.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(this.tbLogin, "Benutzername muss zwischen 3 und 25 Zeichen lang sein", (Window)this);
+                    tt = TooltipHelper.createToolTip(this.tbLogin, "Benutzername muss zwischen 3 und 25 Zeichen lang sein", this);
 
 
                     this.tbLogin.ToolTip = tt;
@@ -228,7 +228,7 @@ namespace CalteVik
             {
                 if (this.tbPassword.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(this.tbPassword, "Die Passwörter stimmen nicht überein. Versuchen Sie es nochmal", (Window)this);
+                    tt = TooltipHelper.createToolTip(this.tbPassword, "Die Passwörter stimmen nicht überein. Versuchen Sie es nochmal", this);
 
 
                     this.tbPassword.ToolTip = tt;
@@ -282,7 +282,7 @@ namespace CalteVik
             this.Close();
 
 
-        }   //  bAddTeacher_Click
+        }   //  BSave_Click
 
 
 
