@@ -138,7 +138,7 @@ namespace CalteVik
 
                         if (tbLogin.ToolTip == null)
                         {
-                            tt = TooltipHelper.createToolTip(tbLogin, "Benutzername erforderlich", (Window)this);
+                            tt = TooltipHelper.createToolTip(tbLogin, "Benutzername erforderlich", this);
 
 
                             tbLogin.ToolTip = tt;
@@ -174,7 +174,7 @@ namespace CalteVik
 
                 if (tbLogin.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(tbLogin, "Benutzername erforderlich", (Window)this);
+                    tt = TooltipHelper.createToolTip(tbLogin, "Benutzername erforderlich", this);
 
 
                     tbLogin.ToolTip = tt;
@@ -202,7 +202,7 @@ namespace CalteVik
 
                 if (tbPassword.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(tbPassword, "Passwort erforderlich", (Window)this);
+                    tt = TooltipHelper.createToolTip(tbPassword, "Passwort erforderlich", this);
 
 
                     tbPassword.ToolTip = tt;
@@ -243,7 +243,7 @@ namespace CalteVik
             {
                 if (tbLogin.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(tbLogin, "Login und Passwort dürfen nur Buchstaben und Zahlen enthalten", (Window)this);
+                    tt = TooltipHelper.createToolTip(tbLogin, "Login und Passwort dürfen nur Buchstaben und Zahlen enthalten", this);
 
 
                     tbLogin.ToolTip = tt;
@@ -279,7 +279,7 @@ namespace CalteVik
             {
                 if (tbPassword.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(tbPassword, "Passwort muss zwischen 6 und 25 Zeichen lang sein", (Window)this);
+                    tt = TooltipHelper.createToolTip(tbPassword, "Passwort muss zwischen 6 und 25 Zeichen lang sein", this);
 
 
                     tbPassword.ToolTip = tt;
@@ -306,7 +306,7 @@ namespace CalteVik
             {
                 if (tbLogin.ToolTip == null)
                 {
-                    tt = TooltipHelper.createToolTip(tbLogin, "Login und Passwort dürfen nur Buchstaben und Zahlen enthalten", (Window)this);
+                    tt = TooltipHelper.createToolTip(tbLogin, "Login und Passwort dürfen nur Buchstaben und Zahlen enthalten", this);
 
 
                     tbLogin.ToolTip = tt;
@@ -407,8 +407,8 @@ namespace CalteVik
 
                 if (n.Attributes["lastname"] == null)
                 {
-                    XmlAttribute attF = Globals.xmlAccess.CreateAttribute("lastname");
-                    n.Attributes.Append(attF);
+                    XmlAttribute attL = Globals.xmlAccess.CreateAttribute("lastname");
+                    n.Attributes.Append(attL);
                 }
                 n.Attributes["lastname"].Value = lName;
 
