@@ -51,8 +51,8 @@ namespace CalteVik
         }
       }
 
-      System.Xml.XmlNode Response = Globals.xmlAccess.SelectSingleNode("//user[@id='" + userID + "']");
-      Globals.xmlAccess.DocumentElement.RemoveChild(Response);
+      System.Xml.XmlNode userNode = Globals.xmlAccess.SelectSingleNode("//user[@id='" + userID + "']");
+      Globals.xmlAccess.DocumentElement.RemoveChild(userNode);
 
       int id = Convert.ToInt16(userID);
 
