@@ -320,10 +320,10 @@ namespace PrivaZo.UserControls
                 buttonAnimation.To = 1;
                 buttonAnimation.Duration = TimeSpan.FromSeconds(0.1);
 
-                DoubleAnimation buttonAnimationTest = new DoubleAnimation();
-                buttonAnimationTest.From = -36;
-                buttonAnimationTest.To = 0;
-                buttonAnimationTest.Duration = new Duration(TimeSpan.FromSeconds(0.1));
+                DoubleAnimation buttonSlideAnimation = new DoubleAnimation();
+                buttonSlideAnimation.From = -36;
+                buttonSlideAnimation.To = 0;
+                buttonSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1));
 
                 TranslateTransform buttonTransform = new TranslateTransform();
                 buttonTransform.X = -36;
@@ -332,7 +332,7 @@ namespace PrivaZo.UserControls
                 this.bInfo.RenderTransform = buttonTransform;
 
                 this.bInfo.BeginAnimation(Button.OpacityProperty, buttonAnimation);
-                this.bInfo.RenderTransform.BeginAnimation(TranslateTransform.XProperty, buttonAnimationTest);
+                this.bInfo.RenderTransform.BeginAnimation(TranslateTransform.XProperty, buttonSlideAnimation);
             }
 
             if (this.mIsDeleteButtonVisible)
@@ -344,10 +344,10 @@ namespace PrivaZo.UserControls
                 deleteAnimation.To = 1;
                 deleteAnimation.Duration = TimeSpan.FromSeconds(0.1);
 
-                DoubleAnimation deleteAnimationTest = new DoubleAnimation();
-                deleteAnimationTest.From = 36;
-                deleteAnimationTest.To = 0;
-                deleteAnimationTest.Duration = new Duration(TimeSpan.FromSeconds(0.1));
+                DoubleAnimation deleteSlideAnimation = new DoubleAnimation();
+                deleteSlideAnimation.From = 36;
+                deleteSlideAnimation.To = 0;
+                deleteSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1));
 
                 TranslateTransform deleteTransform = new TranslateTransform();
                 deleteTransform.X = 36;
@@ -356,19 +356,19 @@ namespace PrivaZo.UserControls
                 this.bDelete.RenderTransform = deleteTransform;
 
                 this.bDelete.BeginAnimation(Button.OpacityProperty, deleteAnimation);
-                this.bDelete.RenderTransform.BeginAnimation(TranslateTransform.XProperty, deleteAnimationTest);
+                this.bDelete.RenderTransform.BeginAnimation(TranslateTransform.XProperty, deleteSlideAnimation);
             }
 
             // Bounces the arrows 4 px without end until MouseLeave clears the animation. An
             // expanded card turns the arrows to 180 while hovered.
             if (this.DownArrows.Visibility == Visibility.Visible)
             {
-                DoubleAnimation downArrowsAnimationTest = new DoubleAnimation();
-                downArrowsAnimationTest.From = 0;
-                downArrowsAnimationTest.To = 4;
-                downArrowsAnimationTest.AutoReverse = true;
-                downArrowsAnimationTest.RepeatBehavior = RepeatBehavior.Forever;
-                downArrowsAnimationTest.Duration = new Duration(TimeSpan.FromSeconds(0.25));
+                DoubleAnimation downArrowsBounceAnimation = new DoubleAnimation();
+                downArrowsBounceAnimation.From = 0;
+                downArrowsBounceAnimation.To = 4;
+                downArrowsBounceAnimation.AutoReverse = true;
+                downArrowsBounceAnimation.RepeatBehavior = RepeatBehavior.Forever;
+                downArrowsBounceAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.25));
 
                 TranslateTransform downArrowsTransform = new TranslateTransform();
                 downArrowsTransform.X = 0;
@@ -378,7 +378,7 @@ namespace PrivaZo.UserControls
                 if (this.cardIsExpanded)
                     this.DownArrows.LayoutTransform = new RotateTransform(180);
 
-                this.DownArrows.RenderTransform.BeginAnimation(TranslateTransform.YProperty, downArrowsAnimationTest);
+                this.DownArrows.RenderTransform.BeginAnimation(TranslateTransform.YProperty, downArrowsBounceAnimation);
             }
 
 
@@ -434,10 +434,10 @@ namespace PrivaZo.UserControls
                 buttonAnimation.To = 0;
                 buttonAnimation.Duration = TimeSpan.FromSeconds(0.1);
 
-                DoubleAnimation buttonAnimationTest = new DoubleAnimation();
-                buttonAnimationTest.From = 0;
-                buttonAnimationTest.To = -36;
-                buttonAnimationTest.Duration = new Duration(TimeSpan.FromSeconds(0.1));
+                DoubleAnimation buttonSlideAnimation = new DoubleAnimation();
+                buttonSlideAnimation.From = 0;
+                buttonSlideAnimation.To = -36;
+                buttonSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1));
 
                 TranslateTransform buttonTransform = new TranslateTransform();
                 buttonTransform.X = 0;
@@ -446,7 +446,7 @@ namespace PrivaZo.UserControls
                 this.bInfo.RenderTransform = buttonTransform;
 
                 this.bInfo.BeginAnimation(Button.OpacityProperty, buttonAnimation);
-                this.bInfo.RenderTransform.BeginAnimation(TranslateTransform.XProperty, buttonAnimationTest);
+                this.bInfo.RenderTransform.BeginAnimation(TranslateTransform.XProperty, buttonSlideAnimation);
             }
 
             if (this.mIsDeleteButtonVisible)
@@ -456,10 +456,10 @@ namespace PrivaZo.UserControls
                 deleteAnimation.To = 0;
                 deleteAnimation.Duration = TimeSpan.FromSeconds(0.1);
 
-                DoubleAnimation deleteAnimationTest = new DoubleAnimation();
-                deleteAnimationTest.From = 0;
-                deleteAnimationTest.To = 36;
-                deleteAnimationTest.Duration = new Duration(TimeSpan.FromSeconds(0.1));
+                DoubleAnimation deleteSlideAnimation = new DoubleAnimation();
+                deleteSlideAnimation.From = 0;
+                deleteSlideAnimation.To = 36;
+                deleteSlideAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.1));
 
                 TranslateTransform deleteTransform = new TranslateTransform();
                 deleteTransform.X = 0;
@@ -468,7 +468,7 @@ namespace PrivaZo.UserControls
                 this.bDelete.RenderTransform = deleteTransform;
 
                 this.bDelete.BeginAnimation(Button.OpacityProperty, deleteAnimation);
-                this.bDelete.RenderTransform.BeginAnimation(TranslateTransform.XProperty, deleteAnimationTest);
+                this.bDelete.RenderTransform.BeginAnimation(TranslateTransform.XProperty, deleteSlideAnimation);
             }
 
             if (this.DownArrows.Visibility == Visibility.Visible)
@@ -491,8 +491,7 @@ namespace PrivaZo.UserControls
             {
                 Image retVal = new Image();
                 IntPtr hBitmap = bmp.GetHbitmap();
-                ImageSource WpfBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                retVal.Source = WpfBitmap;
+                retVal.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                 return retVal;
             }
             catch (Exception ex)
