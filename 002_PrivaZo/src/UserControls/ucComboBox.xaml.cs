@@ -384,9 +384,7 @@ namespace PrivaZo.UserControls
             string xaml = System.Windows.Markup.XamlWriter.Save(sp);
             System.IO.StringReader stringReader = new System.IO.StringReader(xaml);
             System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(stringReader);
-            StackPanel csp = (StackPanel)System.Windows.Markup.XamlReader.Load(xmlReader);
-
-            return csp;
+            return (StackPanel)System.Windows.Markup.XamlReader.Load(xmlReader);
         }
         #endregion
         #region Internal methods
