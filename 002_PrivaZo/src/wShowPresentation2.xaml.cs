@@ -596,7 +596,7 @@ namespace PrivaZo
                         {
                             PresentationCard pcTmp = (Globals.windowMainScreen.showPresentation.CardList.Children[cardCurrentActiveIndex] as PresentationCard).Clone();
                             showViewZone(ref pcTmp);
-                            fillNotesAndSheetsheet(pcTmp.cardID);
+                            fillNotesAndCheatSheet(pcTmp.cardID);
                             return;
                         }
 
@@ -634,7 +634,7 @@ namespace PrivaZo
                             pc.setActive();
                             callFromContext = true;
                             showViewZone(ref pc);
-                            fillNotesAndSheetsheet(pc.cardID);
+                            fillNotesAndCheatSheet(pc.cardID);
                             centerCardInCardList(ref pc);
                         }
 
@@ -2162,7 +2162,7 @@ namespace PrivaZo
             dataContext.videoPlayPause = isVideoPlaying;
         }
 
-        private void fillNotesAndSheetsheet(string cardID)
+        private void fillNotesAndCheatSheet(string cardID)
         {
             MyDatabase db = Globals.db;
             try
@@ -2341,7 +2341,7 @@ namespace PrivaZo
                     pcTmp = CardList.Children[newIndex] as PresentationCard;
                     pcTmp.setActive();
                     pcTmp.imagesCollectionPointer = 0;
-                    fillNotesAndSheetsheet(pcTmp.cardID);
+                    fillNotesAndCheatSheet(pcTmp.cardID);
                     centerCardInCardList(ref pcTmp);
                     if (File.Exists(Globals.cachePath + "dbcache\\" + Globals.teacherID + "\\saved\\" + pcTmp.cardID + ".xml"))
                     {

@@ -87,7 +87,7 @@ namespace PrivaZo.ucWindows
         private ContentControl lastControlSelected = null;
         private bool pbIsDragging = false;
         private DispatcherTimer VideoProgressHider = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(3) };
-        private bool isLeftExpanedrDragged = false;
+        private bool isLeftExpanderDragged = false;
 
         #region Constructor
         public ucwShowPresentation(List<string> lCards)
@@ -306,7 +306,7 @@ namespace PrivaZo.ucWindows
             activeCard = CardList.Children[cardCurrentActiveIndex] as PresentationCard;
             activeCard.setActive();
             this.showViewZone(ref activeCard);
-            this.fillNotesAndSheetsheet(activeCard.cardID);
+            this.fillNotesAndCheatSheet(activeCard.cardID);
 
             // Save! Icon handling:
             String fileSaved = Globals.cachePath + "dbcache\\" + Globals.teacherID + "\\saved\\" + activeCard.cardID + ".xml";
@@ -602,7 +602,7 @@ namespace PrivaZo.ucWindows
 
         private void setSlidesClick()
         {
-            foreach (TextWithColorBox card in FindVisualChildren<TextWithColorBox>(CategoryConteiner))
+            foreach (TextWithColorBox card in FindVisualChildren<TextWithColorBox>(CategoryContainer))
             {
                 // The handler is removed and then added, so calling this repeatedly never attaches
                 // it twice.
@@ -644,7 +644,7 @@ namespace PrivaZo.ucWindows
 
         private void removeSlidesClick()
         {
-            foreach (TextWithColorBox card in FindVisualChildren<TextWithColorBox>(CategoryConteiner))
+            foreach (TextWithColorBox card in FindVisualChildren<TextWithColorBox>(CategoryContainer))
             {
                 card.PreviewMouseLeftButtonUp -= TextWithColorBox_PreviewMouseLeftButtonUp;
             }

@@ -169,7 +169,7 @@ namespace PrivaZo.ucWindows
                 activation.card = CardList.Children[activation.newIndex] as PresentationCard;
             activation.card.setActive();
             activation.card.imagesCollectionPointer = 0;
-            fillNotesAndSheetsheet(activation.card.cardID);
+            fillNotesAndCheatSheet(activation.card.cardID);
             centerCardInCardList(ref activation.card);
             if (File.Exists((Globals.cachePath) + @"dbcache\" + Globals.teacherID + @"\saved\" + activation.card.cardID + ".xml"))
             {

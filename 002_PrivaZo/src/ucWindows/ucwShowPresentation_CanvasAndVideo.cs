@@ -587,7 +587,7 @@ namespace PrivaZo.ucWindows
         {
             // A release that ends a drag must not collapse the panel. Only a plain click on the
             // splitter collapses it.
-            if (isLeftExpanedrDragged)
+            if (isLeftExpanderDragged)
                 return;
 
             PanelsContainer.Width = new System.Windows.GridLength(0);
@@ -601,7 +601,7 @@ namespace PrivaZo.ucWindows
         private void GsLeftExpander_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
         {
             if(e.HorizontalChange != 0)
-                isLeftExpanedrDragged = true;
+                isLeftExpanderDragged = true;
         }
         private void GsLeftExpander_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
@@ -628,7 +628,7 @@ namespace PrivaZo.ucWindows
             teacher_settings.sp_leftpanel_width = leftPanelStartWidth;
             // The save is not awaited, so the UI does not block while it runs.
             Globals.dbcontext.SaveChangesAsync();
-            isLeftExpanedrDragged = false;
+            isLeftExpanderDragged = false;
         }
 
         private void GsBottomExpander_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
@@ -825,7 +825,7 @@ namespace PrivaZo.ucWindows
                 VideoProgress.Visibility = System.Windows.Visibility.Hidden;
                 clearInterface();
                 lCardsIDS.Clear();
-                CategoryConteiner.Children.Clear();
+                CategoryContainer.Children.Clear();
                 wpSlides.Children.Clear();
 
                 gChapters.Visibility = System.Windows.Visibility.Visible;

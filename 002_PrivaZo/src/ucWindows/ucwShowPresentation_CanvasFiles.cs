@@ -196,16 +196,16 @@ namespace PrivaZo.ucWindows
                 {
                     if (System.IO.File.Exists(Path))
                     {
-                        Confirm.Visibility = Visibility.Visible;
-                        Confirm.NegativeClick -= deleteDrawingNegativeClick;
-                        Confirm.PositiveClick -= deleteDrawingPositiveClick;
-                        Confirm.NegativeClick += deleteDrawingNegativeClick = delegate (object sender, RoutedEventArgs e) {
-                            Confirm.Visibility = Visibility.Collapsed;
+                        ConfirmDeleteDrawing.Visibility = Visibility.Visible;
+                        ConfirmDeleteDrawing.NegativeClick -= deleteDrawingNegativeClick;
+                        ConfirmDeleteDrawing.PositiveClick -= deleteDrawingPositiveClick;
+                        ConfirmDeleteDrawing.NegativeClick += deleteDrawingNegativeClick = delegate (object sender, RoutedEventArgs e) {
+                            ConfirmDeleteDrawing.Visibility = Visibility.Collapsed;
                         };
 
-                        Confirm.PositiveClick += deleteDrawingPositiveClick = delegate (object sender, RoutedEventArgs e) {
+                        ConfirmDeleteDrawing.PositiveClick += deleteDrawingPositiveClick = delegate (object sender, RoutedEventArgs e) {
                             System.IO.File.Delete(Path);
-                            Confirm.Visibility = Visibility.Collapsed;
+                            ConfirmDeleteDrawing.Visibility = Visibility.Collapsed;
                             drwLoad.IconColor = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString("#99000000")); //Grey button
                             drwLoad.IsDisabled = true;
                         };
@@ -548,7 +548,7 @@ namespace PrivaZo.ucWindows
             // With unsaved changes, navigation waits for the second confirmation dialog.
             if (isPresentationChanged)
             {
-                Confirm2.Visibility = Visibility.Visible;
+                ConfirmSaveLesson.Visibility = Visibility.Visible;
             }
             else
             {

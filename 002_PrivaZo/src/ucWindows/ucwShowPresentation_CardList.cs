@@ -135,11 +135,11 @@ namespace PrivaZo.ucWindows
 
             drawCanvas.SizeChanged += DrawCanvas_SizeChanged;
 
-            Confirm2.NegativeClick += (object sender2, RoutedEventArgs e2) =>
+            ConfirmSaveLesson.NegativeClick += (object sender2, RoutedEventArgs e2) =>
             {
                 this.RaiseEvent(new NavigateEventArgs("CreatePresentation"));
                 Globals.windowMainScreen.createPresentation.refillPresentationSource();
-                Confirm2.Visibility = Visibility.Hidden;
+                ConfirmSaveLesson.Visibility = Visibility.Hidden;
                 CardList.Children.Clear();
 
                 if (Globals.windowShowPresentation2 != null)
@@ -149,9 +149,9 @@ namespace PrivaZo.ucWindows
                 }
             };
 
-            Confirm2.PositiveClick += (object sender2, RoutedEventArgs e2) =>
+            ConfirmSaveLesson.PositiveClick += (object sender2, RoutedEventArgs e2) =>
             {
-                Confirm2.Visibility = Visibility.Collapsed;
+                ConfirmSaveLesson.Visibility = Visibility.Collapsed;
                 int cont = 0;
                 if (Globals.loadedPresentationID == null)
                 {
@@ -199,7 +199,7 @@ namespace PrivaZo.ucWindows
 
                         this.RaiseEvent(new NavigateEventArgs("CreatePresentation"));
                         Globals.windowMainScreen.createPresentation.refillPresentationSource();
-                        Confirm2.Visibility = Visibility.Collapsed;
+                        ConfirmSaveLesson.Visibility = Visibility.Collapsed;
                         SavePresentation.Visibility = Visibility.Collapsed;
                         CardList.Children.Clear();
 
@@ -219,7 +219,7 @@ namespace PrivaZo.ucWindows
                             Globals.windowShowPresentation2 = null;
                         }
                         Globals.windowMainScreen.createPresentation.refillPresentationSource();
-                        Confirm2.Visibility = Visibility.Collapsed;
+                        ConfirmSaveLesson.Visibility = Visibility.Collapsed;
                         SavePresentation.Visibility = Visibility.Collapsed;
                         CardList.Children.Clear();
                     };
@@ -247,7 +247,7 @@ namespace PrivaZo.ucWindows
 
                     this.RaiseEvent(new NavigateEventArgs("CreatePresentation"));
                     Globals.windowMainScreen.createPresentation.refillPresentationSource();
-                    Confirm2.Visibility = Visibility.Collapsed;
+                    ConfirmSaveLesson.Visibility = Visibility.Collapsed;
                     SavePresentation.Visibility = Visibility.Collapsed;
                     CardList.Children.Clear();
                 }
@@ -548,7 +548,7 @@ namespace PrivaZo.ucWindows
 
             activeCard.setActive();
             showViewZone(ref activeCard);
-            fillNotesAndSheetsheet(activeCard.cardID);
+            fillNotesAndCheatSheet(activeCard.cardID);
             drwLoad.IconColor = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#99000000"));
             setSlidesClick();
 

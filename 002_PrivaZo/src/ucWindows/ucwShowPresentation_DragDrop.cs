@@ -352,7 +352,7 @@ namespace PrivaZo.ucWindows
                 CardDropArea.Visibility = Visibility.Hidden;
                 isSmallCardDropped = true;
                 // Load the cardId, so using the unique number Id of the card it will be  able to find the correct Notes and Sheets, from db, corresponding to the card
-                fillNotesAndSheetsheet(newPC.cardID);
+                fillNotesAndCheatSheet(newPC.cardID);
                 // create a newPCard object to communicate to parent what is the new PresentationCard to add
                 newPCard newCard1 = new newPCard(newPC, cardCurrentActiveIndex);
                 // the DataContext is the coordination object between main and secondary windows

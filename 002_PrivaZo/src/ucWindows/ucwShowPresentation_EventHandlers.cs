@@ -73,7 +73,7 @@ namespace PrivaZo.ucWindows
                 bNeedToClearUI = true;
 
                 LeftExpander.Visibility = Visibility.Hidden;
-                cdLeftExpandel.Width = new GridLength(0);
+                cdToolBar.Width = new GridLength(0);
 
                 gsLeftExpander.Visibility = Visibility.Hidden;
                 cdRightExpander.Width = new GridLength(0);
@@ -103,7 +103,7 @@ namespace PrivaZo.ucWindows
                 parent.Topmost = false;
 
                 LeftExpander.Visibility = Visibility.Visible;
-                cdLeftExpandel.Width = new GridLength(64);
+                cdToolBar.Width = new GridLength(64);
 
                 gsLeftExpander.Visibility = Visibility.Hidden;
                 cdRightExpander.Width = new GridLength(15);
@@ -268,7 +268,7 @@ namespace PrivaZo.ucWindows
             dataContext.NewPresentationCard = np;
 
             centerCardInCardList(ref pc);
-            fillNotesAndSheetsheet(pc.cardID);
+            fillNotesAndCheatSheet(pc.cardID);
             CardDropArea.Visibility = System.Windows.Visibility.Hidden;
             dataContext.signalOwner = "main";
             dataContext.cardActiveIndex = cardCurrentActiveIndex;

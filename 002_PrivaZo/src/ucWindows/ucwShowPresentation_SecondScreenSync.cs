@@ -31,11 +31,11 @@ namespace PrivaZo.ucWindows
         {
             try
             {
-                CategoryConteiner.Children.Clear();
+                CategoryContainer.Children.Clear();
 
                 Separator topSeparator = new Separator();
                 topSeparator.Style = (Style)FindResource(ToolBar.SeparatorStyleKey);
-                CategoryConteiner.Children.Add(topSeparator);
+                CategoryContainer.Children.Add(topSeparator);
 
                 StackPanel spAdded = new StackPanel();
 
@@ -69,7 +69,7 @@ namespace PrivaZo.ucWindows
                 spAdded.Children.Add(lAdded);
                 spAdded.Children.Add(spAddedSub);
 
-                CategoryConteiner.Children.Add(spAdded);
+                CategoryContainer.Children.Add(spAdded);
 
                 List<Dictionary<String, String>> modules = db.Execute("SELECT m.image, m.caption, c.id, m.id as mid FROM modules m INNER JOIN chapters c ON m.id=c.module_id WHERE c.parent_id IS NULL AND m.id IN (" + Globals.sAccessedIDS + ") ORDER BY c.sort");
 
@@ -79,7 +79,7 @@ namespace PrivaZo.ucWindows
 
                     Separator seperator = new Separator();
                     seperator.Style = (Style)FindResource(ToolBar.SeparatorStyleKey);
-                    CategoryConteiner.Children.Add(seperator);
+                    CategoryContainer.Children.Add(seperator);
 
                     StackPanel sp1 = new StackPanel();
 
@@ -114,7 +114,7 @@ namespace PrivaZo.ucWindows
                     sp1.Children.Add(label1);
                     sp1.Children.Add(sp2);
 
-                    CategoryConteiner.Children.Add(sp1);
+                    CategoryContainer.Children.Add(sp1);
                 }
             }
             catch (Exception eee)
@@ -284,7 +284,7 @@ namespace PrivaZo.ucWindows
                         // the other monitor and is not sent back.
                         callFromContext = true;
                         showViewZone(ref cardPrev);
-                        fillNotesAndSheetsheet(cardPrev.cardID);
+                        fillNotesAndCheatSheet(cardPrev.cardID);
                         centerCardInCardList(ref cardPrev);
 
                         break;

@@ -660,7 +660,7 @@ namespace PrivaZo.ucWindows
         }
 
 
-        private void fillNotesAndSheetsheet(string cardID)
+        private void fillNotesAndCheatSheet(string cardID)
         {
             try
             {
